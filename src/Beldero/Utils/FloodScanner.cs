@@ -42,11 +42,15 @@ namespace Beldero.Utils
             // prepare on following scan lines
             int dy = 1; // +1/-1
             // The first pass runs towards +y. The row on the other side of the seed is parked for
-            // the reverse pass.
-            lines.AddLast(new Span(span.x0, span.x1, span.y + dy));
+            // the reverse pass. Rows outside the bounds are neither queued nor parked.
+            if (span.y + dy <= yMax)
+                lines.AddLast(new Span(span.x0, span.x1, span.y + dy));
             LinkedList<Span> spans_skipped = new LinkedList<Span>();
-            spans_skipped.AddLast(new Span(span.x0, span.x1, span.y - dy));
-            (dy < 0 ? stacks_fwd : stacks_bwd).AddFirst(spans_skipped);
+            if (span.y - dy >= yMin)
+            {
+                spans_skipped.AddLast(new Span(span.x0, span.x1, span.y - dy));
+                (dy < 0 ? stacks_fwd : stacks_bwd).AddFirst(spans_skipped);
+            }
 
             // process per line
             while (true)

@@ -13,10 +13,8 @@ namespace Beldero.Utils
 
 		public static Pixmap<Color> Resampled(this Pixmap<Color> pixmap, int w_new, int h_new, bool keep_aspect = false)
 		{
-			// When the target size already matches, the copy it makes is dropped and resampling
-			// still runs.
 			if(pixmap._AspectSizeSame(ref w_new, ref h_new, keep_aspect))
-				pixmap.Copy();
+				return pixmap.Copy();
 
 			// CalcKernels fills shared static tables (kx, ky, wx, wy), so two resamples must not
 			// run at once.
@@ -207,7 +205,7 @@ namespace Beldero.Utils
 		public static Pixmap<Color32> Resampled(this Pixmap<Color32> pixmap, int w_new, int h_new, bool keep_aspect = false)
 		{
 			if(pixmap._AspectSizeSame(ref w_new, ref h_new, keep_aspect))
-				pixmap.Copy();
+				return pixmap.Copy();
 			
 			MagicKernel.CalcKernels(pixmap.w, pixmap.h, w_new, h_new);
 			Pixmap<Color32> pixel_new = new Pixmap<Color32>(w_new, h_new);
@@ -241,12 +239,11 @@ namespace Beldero.Utils
 						sy.b += sx.b * wy;
 						sy.a += sx.a * wy;
 					}
-					// Cast truncates and does not clamp; kernel overshoot outside 0..255 wraps
-					// around.
-					pix.r = (byte)sy.r;
-					pix.g = (byte)sy.g;
-					pix.b = (byte)sy.b;
-					pix.a = (byte)sy.a;
+					// Rounded and clamped to 0..255, so opaque stays 255.
+					pix.r = (byte)Mathf.Clamp(Mathf.RoundToInt(sy.r), 0, 255);
+					pix.g = (byte)Mathf.Clamp(Mathf.RoundToInt(sy.g), 0, 255);
+					pix.b = (byte)Mathf.Clamp(Mathf.RoundToInt(sy.b), 0, 255);
+					pix.a = (byte)Mathf.Clamp(Mathf.RoundToInt(sy.a), 0, 255);
 					pixel_new.pixels[i++] = pix;
 				}
 			}

@@ -665,9 +665,8 @@ namespace Beldero.Utils {
 		/// bottom, then the columns. Each pass stops at its first hit.
 		/// </summary>
 		public IntRect CropRect(Predicate<T> predicate) {
-			// A default rect starts at (0, 0), and Encapsulate only grows it. The origin therefore
-			// stays inside the result even when no pixel matches.
-			IntRect rect = new IntRect();
+			// The rect starts empty at (w, h)..(0, 0), so the first match sets all four edges.
+			IntRect rect = new IntRect() { xMin = w, yMin = h };
 			// Scan top border
 			for(int y = 0; y < h; y++) {
 				int iy = y * w;
@@ -709,7 +708,7 @@ namespace Beldero.Utils {
 			yMax = rect.yMax;
 			// Scan right border
 			for(int x = w - 1; x > xMax; x--) {
-				for(int y = yMin; y < yMax; y++) {
+				for(int y = yMin; y <= yMax; y++) {
 					if(predicate(pixels[x + y * w])) {
 						rect.Encapsulate(x, y);
 						goto RIGHT_ESCAPE;
@@ -1027,7 +1026,8 @@ namespace Beldero.Utils {
 				source = tmp;
 			}
 
-			return dest;
+			// After the last swap, source holds the finished pass.
+			return source;
 		}
 
 		private static void BoxGaussSizes(float sigma, int n, out int wl, out int wu, out int m) {

@@ -252,6 +252,11 @@ namespace Beldero.Utils
                     }
                 }
 
+                // A rejected neighbour that another member took in has a cluster by now.
+                if (start_node != null && start_node.Cluster != -1)
+                {
+                    start_node = null;
+                }
                 // Fallback order is the border nodes of earlier clusters, then any remaining node,
                 // so disconnected parts are still reached.
                 if (start_node == null)

@@ -1,0 +1,120 @@
+// The start: does the engine's part (scenes, frames, input) and prints what the game did.
+using System;
+using System.IO;
+using System.Linq;
+using Beldero.Utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            Scenes.Register();
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene " + scene.buildIndex + " '" + scene.name + "' loaded at frame " + Time.frameCount);
+            EngineHost.Boot();
+            EngineHost.Frames(3);
+
+            Library();
+        }
+
+        // The Beldero.Utils library and the data helpers, each called once on input made here.
+        static void Library()
+        {
+            // J1: a 6x6 white pixmap with a black ring, flood-filled inside.
+            var pm = new Pixmap<Color32>(6, 6, new Color32(255, 255, 255, 255));
+            var black = new Color32(0, 0, 0, 255);
+            var red = new Color32(255, 0, 0, 255);
+            for (int i = 1; i < 5; i++) { pm[i, 1] = black; pm[i, 4] = black; pm[1, i] = black; pm[4, i] = black; }
+            pm.FloodFill(2, 2, red);
+            Console.WriteLine("pixmap: " + pm.pixels.Count(c => c.Equals(red)) + " red pixels inside the ring, "
+                + pm.pixels.Count(c => c.Equals(black)) + " black, corner " + pm[0, 0]);
+            var half = pm.Resampled(3, 3);
+            Console.WriteLine("pixmap resampled to " + half.w + "x" + half.h + ", centre " + half[1, 1]);
+
+            // J2
+            var rects = TreeBinPacker.Pack(new[] { new Vector2(10, 4), new Vector2(4, 3), new Vector2(3, 3) }, out int pw, out int ph);
+            Console.WriteLine("packed into " + pw + "x" + ph + ": " + string.Join(" ", rects.Select(r => r.ToString())));
+            try { TreeBinPacker.Pack(new[] { new Vector2(10, 4), new Vector2(10, 4) }, 10, 6); }
+            catch (TreeBinPacker.PackerException e) { Console.WriteLine("packing 2 of 10x4 into 10x6: " + e.Message); }
+
+            // J3: a chain a-b-c-d and an island e.
+            var graph = new SimpleGraph<string>();
+            var nodes = "abcde".Select(c => graph.Add(c.ToString())).ToArray();
+            for (int i = 0; i < 3; i++) nodes[i].AddLink(nodes[i + 1], true);
+            var path = new System.Collections.Generic.List<string>();
+            for (SimpleGraph<string>.Node prev = null, n = graph.Find("a"); n != null; ) { path.Add(n.Data); var next = n.Other(prev); prev = n; n = next; }
+            var clusters = graph.ClusterizeData((x, y) => true);
+            Console.WriteLine("graph path from a: " + string.Join("-", path) + ", " + clusters.NodesCount + " connected parts");
+
+            // J4: a quad of two triangles.
+            var quad = new[] { 0, 1, 2, 2, 1, 3 };
+            var mesh = new GraphMesh(quad);
+            var border = GraphMesh.CreateEdgesOfRank(quad, 1);
+            Console.WriteLine("graph mesh: " + mesh.vertices.Count + " vertices, " + mesh.edges.Count + " edges, " + mesh.triangles.Count
+                + " triangles; border " + border.edges.Count + " edges, inner " + mesh.EdgesOfRank(2).Count());
+
+            // J5
+            "key=value".SplitBy("=", out string k, out string v);
+            Console.WriteLine("strings: '" + k + "' '" + v + "', " + StringUtils.ParseFloat("2.5") + ", " + StringUtils.ParseInt("x", -1) + ", " + "hello".Slice(-3, -1));
+
+            // J6
+            SplitRect.W(new Rect(0, 0, 100, 50), out Rect left, out Rect right, 30);
+            Console.WriteLine("split rect: " + left + " " + right);
+
+            // J7: the description of a shader, as its asset would hold it.
+            var info = ScriptableObject.CreateInstance<ShaderInfo>();
+            JsonUtility.FromJsonOverwrite(ShaderInfoJson, info);
+            EngineHost.AddResource("ShaderInfos/Paint", info);
+            ShaderInfo.Refresh();
+            var brush = (ShaderInfo.FloatProperty)ShaderInfo.Find("Custom/Paint")["_Size"];
+            var mat = new Material(Shader.Find("Custom/Paint"));
+            brush.Set(mat, 12f);
+            Console.WriteLine("shader info: " + string.Join(", ", ShaderInfo.Find("Custom/Paint").Select(p => p.name + ":" + p.context))
+                + "; _Size 12 clamped to " + brush.Get(mat) + ", set to 12 reads " + mat.GetFloat("_Size"));
+
+            // J8
+            var dir = Path.Combine(Application.persistentDataPath, "files", "a", "b.txt");
+            FileUtils.EnsureDir(dir);
+            File.WriteAllText(dir, "hello");
+            FileUtils.SplitPath(dir, out string d, out string f, out string ext);
+            Console.WriteLine("file: " + f + ext + " in " + FileUtils.RelativePath(Application.persistentDataPath, d) + " reads '" + File.ReadAllText(dir) + "'");
+
+            // J9
+            Console.WriteLine("platform: " + PlatformUtils.ScreenResolutionX + "x" + PlatformUtils.ScreenResolutionY + ", " + PlatformUtils.PixelsPerCm.ToString("F1") + " px/cm");
+
+            // J10
+            var line = "a" + TextWithFields.MakeMeta(TextWithFields.TAG_COLOR + "3") + "b";
+            Console.WriteLine("text elements: " + TextWithFields.ParseElements(line).Count() + ", tag of the second: " + TextWithFields.GetMetaData(TextWithFields.ParseElements(line).ElementAt(1)));
+
+            // J11
+            var file = Path.Combine(Application.persistentDataPath, "settings.json");
+            new Settings { volume = 0.5f, name = "kid" }.SaveToFile(file);
+            var loaded = Settings.CreateFromFile(file);
+            Console.WriteLine("json data: saved and loaded back volume " + loaded.volume + ", name " + loaded.name
+                + "; a missing file gives " + (Settings.CreateFromFile(file + ".none") == null ? "null" : "data"));
+            File.WriteAllText(file, "{\"itemsList\":[{\"fileName\":\"icon\",\"itemsSize\":{\"width\":64,\"height\":32}}]}");
+            var icons = AlvitroLoader.LoadEnterIconConfigWWW(file);
+            Console.WriteLine("icon config: " + icons.itemsList[0].fileName + " " + icons.itemsList[0].itemsSize.width + "x" + icons.itemsList[0].itemsSize.height
+                + ", path " + AlvitroLoader.GetStreamingAssetFilePath("ui", "icons", "json").Replace(Application.streamingAssetsPath, "<streaming>"));
+            Console.WriteLine("bundle: " + BundleInfoBindings.bundleIdentifier + ", " + BundleInfoBindings.bundleProductName
+                + "; " + SystemLanguage.Belarusian + " is " + SystemLanguage.Belarusian.ToCyreDorUILang().ToNameLocalization());
+            float started = Time.time;
+            MgCoroutineHelper.StartCoroutine(MgCoroutineHelper.WaitThenCallback(0.5f, () => Console.WriteLine("callback after " + (Time.time - started).ToString("F2") + " s")));
+            EngineHost.Seconds(1f);
+        }
+
+        [Serializable]
+        class Settings : MgBaseJSONData<Settings>
+        {
+            public float volume;
+            public string name;
+        }
+
+        const string ShaderInfoJson = "{\"shader_name\":\"Custom/Paint\",\"prop_infos\":["
+            + "{\"name\":\"_Color\",\"value\":\"1,1,1,1\",\"valueType\":3,\"context\":8},"
+            + "{\"name\":\"_Size\",\"value\":\"4\",\"meta\":\"1,10\",\"valueType\":0,\"context\":5}]}";
+    }
+}

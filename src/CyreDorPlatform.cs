@@ -1,0 +1,3 @@
+public enum CyreDorPlatform {
+    unityeditor, android, ios, tvos, wsa
+}
