@@ -18,6 +18,56 @@ namespace Example
             EngineHost.Frames(3);
 
             Library();
+
+            // Until the logo scene leads on by itself, the start opens the main scene.
+            SceneManager.LoadScene(Scenes.Main);
+            EngineHost.Frames(2);
+            SettingsJob();
+            LanguageAndButtons();
+        }
+
+        // J13: the settings assets for this platform and store, and what they drive.
+        static void SettingsJob()
+        {
+            var prj = PrjSettings.instance;
+            var app = AppSettings.instance;
+            Console.WriteLine("settings: brand " + prj.brand + ", platform " + prj.activeRuntimePlatform + ", store " + prj.activePlatformSettings.appStore
+                + ", asset " + AppSettings.assetFullName + ", edition " + app.appInfo.activeAppType + " " + app.appInfo.bundleIdentifier
+                + ", full version " + app.appInfo.GetFullVersionUri() + ", main scene " + app.scene.mainIndex);
+            Console.WriteLine("edition objects: LiteOnly " + (GameObject.Find("LiteOnly") != null ? "kept" : "gone") + ", FullOnly " + (GameObject.Find("FullOnly") != null ? "kept" : "gone"));
+        }
+
+        // J14, J15: language switchers and buttons, tapped at screen points.
+        static void LanguageAndButtons()
+        {
+            Console.WriteLine("language: " + State());
+            EngineHost.Tap(Scenes.ScreenPoint(new Vector2(-150, 0)));
+            Console.WriteLine("tap beside the buttons: " + State());
+            EngineHost.Tap(Scenes.ScreenPoint(new Vector2(-300, 200)));
+            EngineHost.Frames(30);
+            Console.WriteLine("tap on LangRu: " + State());
+
+            var button = GameObject.Find("Button").transform;
+            var clicks = GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots;
+            int before = clicks.Count;
+            EngineHost.MouseDown(Scenes.ScreenPoint(new Vector2(0, -200)));
+            EngineHost.Frame();
+            Console.Write("button pressed: scale " + button.localScale.x.ToString("F1") + "; released, wobble x:");
+            EngineHost.MouseUp(Scenes.ScreenPoint(new Vector2(0, -200)));
+            for (int i = 0; i < 24; i++) { EngineHost.Frame(); if (i % 4 == 0) Console.Write(" " + button.localScale.x.ToString("F1")); }
+            Console.WriteLine("; clicks played " + (clicks.Count - before));
+
+            Console.Write("quit requested: " + EngineHost.QuitRequested);
+            EngineHost.Tap(Scenes.ScreenPoint(new Vector2(300, 200)));
+            EngineHost.Frames(30);
+            Console.WriteLine(", after tapping Quit: " + EngineHost.QuitRequested);
+        }
+
+        static string State()
+        {
+            var flag = GameObject.Find("Flag").GetComponent<Renderer>().sharedMaterial.mainTexture;
+            return AppState.instance.currentLang + ", title " + (GameObject.Find("Title_en") != null ? "en" : GameObject.Find("Title_ru") != null ? "ru" : "none")
+                + ", flag " + (flag != null ? flag.name : "none") + ", badge scale " + GameObject.Find("Badge").transform.localScale.x;
         }
 
         // The Beldero.Utils library and the data helpers, each called once on input made here.

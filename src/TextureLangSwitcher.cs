@@ -36,7 +36,7 @@ public class TextureLangSwitcher : BaseLangSwitcher {
             return;
         
         // None maps to the default language.
-        var langStr = newLang == CyreDorUILang.None ? AppSettings.instance.ui.defaultLangStr : Enum.GetName(newLang.GetType(), newLang);
+        var langStr = newLang == CyreDorUILang.none ? AppSettings.instance.ui.defaultLangStr : Enum.GetName(newLang.GetType(), newLang);
         var newTexture = Resources.Load<Texture2D>(_suffixTextureUri + langStr);
 
         // A missing language texture falls back to the default language's texture.

@@ -36,7 +36,7 @@ namespace UnityEngine
 
         /// <summary>Forgets every object, scene, resource, setting and input, and restarts time.</summary>
         public static void Reset() {
-            foreach (var go in s_objects.ToList()) { go.m_destroyed = true; foreach (var c in go.m_components) c.m_destroyed = true; }
+            Object.s_generation++;
             s_objects.Clear();
             s_coroutines.Clear();
             s_invokes.Clear();

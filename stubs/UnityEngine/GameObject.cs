@@ -58,6 +58,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type) {
             var c = (Component)Activator.CreateInstance(type, true);
+            if (c is MonoBehaviour) InitSerializedFields(c);
             AttachComponent(c);
             if (c is MonoBehaviour mb && activeInHierarchy) EngineHost.Wake(mb);
             return c;

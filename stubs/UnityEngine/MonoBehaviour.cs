@@ -46,6 +46,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            InitSerializedFields(so);
             EngineHost.Call(so, "Awake");
             EngineHost.Call(so, "OnEnable");
             return so;

@@ -11,7 +11,10 @@ namespace UnityEngine
     public class Object
     {
         static int s_nextId = 1;
+        // Objects made before the host's last Reset count as destroyed.
+        internal static int s_generation;
         readonly int m_id = s_nextId++;
+        readonly int m_generation = s_generation;
         internal bool m_destroyed;
         internal string m_name = "";
 
@@ -24,7 +27,7 @@ namespace UnityEngine
 
         public int GetInstanceID() => m_id;
 
-        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_destroyed;
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_destroyed || o.m_generation != s_generation;
 
         public static bool operator ==(Object x, Object y) {
             bool xn = IsNull(x), yn = IsNull(y);
@@ -145,6 +148,26 @@ namespace UnityEngine
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     yield return f;
                 }
+            }
+        }
+
+        // Unity's serializer gives a new script no null serialized field: strings, arrays, lists
+        // and [Serializable] classes start empty, down to a depth of 7.
+        internal static void InitSerializedFields(object obj, int depth = 0) {
+            if (depth > 7) return;
+            foreach (var f in SerializedFields(obj.GetType())) {
+                if (f.GetValue(obj) != null) continue;
+                var t = f.FieldType;
+                object v = null;
+                if (t == typeof(string)) v = "";
+                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                    && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) {
+                    v = Activator.CreateInstance(t);
+                    InitSerializedFields(v, depth + 1);
+                }
+                if (v != null) f.SetValue(obj, v);
             }
         }
 

@@ -73,6 +73,10 @@ namespace UnityEngine
         }
 
         public static void UnloadUnusedAssets() { }
+
+        /// <summary>Every loaded object of the type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object =>
+            EngineHost.AllGameObjects().SelectMany(g => g.GetComponents<T>()).Concat(EngineHost.AllGameObjects().OfType<T>()).ToArray();
     }
 
     public static class JsonUtility
@@ -89,9 +93,11 @@ namespace UnityEngine
                 return p;
             }
 
-            // Only arrays and List<T> are collections to Unity; other enumerable types are objects.
+            // Only arrays, List<T> and the serializable dictionaries are collections to Unity; other
+            // enumerable types are objects.
             protected override JsonContract CreateContract(Type objectType) {
-                bool list = objectType.IsArray || objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(List<>);
+                bool list = objectType.IsArray || objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(List<>)
+                    || typeof(System.Collections.IDictionary).IsAssignableFrom(objectType);
                 if (!list && objectType != typeof(string) && typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType))
                     return CreateObjectContract(objectType);
                 return base.CreateContract(objectType);

@@ -63,6 +63,15 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
 
+    public class RenderTexture : Texture
+    {
+        public int depth { get; set; }
+        public RenderTexture(int width, int height, int depth) { base.width = width; base.height = height; this.depth = depth; }
+        public static RenderTexture active { get; set; }
+        public bool Create() => true;
+        public void Release() { }
+    }
+
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -82,7 +91,7 @@ namespace UnityEngine
         // Every shader name is taken to be in the build.
         public static Shader Find(string name) {
             if (string.IsNullOrEmpty(name)) return null;
-            if (!s_shaders.TryGetValue(name, out var s)) s_shaders[name] = s = new Shader { name = name };
+            if (!s_shaders.TryGetValue(name, out var s) || !s) s_shaders[name] = s = new Shader { name = name };
             return s;
         }
 

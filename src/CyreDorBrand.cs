@@ -1,0 +1,3 @@
+public enum CyreDorBrand {
+    MAGE, BELDERO, TALNETOR, PUBLISHER
+}
