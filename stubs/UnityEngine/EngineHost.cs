@@ -36,6 +36,8 @@ namespace UnityEngine
 
         /// <summary>Forgets every object, scene, resource, setting and input, and restarts time.</summary>
         public static void Reset() {
+            // The last run ends as a quitting player ends: every object is destroyed.
+            foreach (var go in s_objects.Where(g => !g.m_destroyed && g.transform.parent == null).ToList()) DestroyNow(go);
             Object.s_generation++;
             s_objects.Clear();
             s_coroutines.Clear();
