@@ -13,7 +13,8 @@ namespace Example
         public static void Main()
         {
             Scenes.Register();
-            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene " + scene.buildIndex + " '" + scene.name + "' loaded at frame " + Time.frameCount);
+            SceneManager.sceneLoaded += (scene, mode) => s_lastLoad = Time.frameCount;
+            SceneManager.sceneLoaded += (scene, mode) => { if (s_lastLoad < 100) Console.WriteLine("scene " + scene.buildIndex + " '" + scene.name + "' loaded at frame " + Time.frameCount); };
             EngineHost.Boot();
             EngineHost.Frames(3);
 
@@ -24,6 +25,97 @@ namespace Example
             EngineHost.Frames(2);
             SettingsJob();
             LanguageAndButtons();
+            GrownUpParts();
+        }
+
+        // J16-J21: gates, links, views, the offer, fades, the exit form and a screenshot.
+        static void GrownUpParts()
+        {
+            EngineHost.QuitRequested = false;
+            Console.WriteLine("-- grown-up parts, language " + AppState.instance.currentLang);
+            Scenes.TapAt(-250, -300);
+            Console.Write("link tapped: gate " + Gate() + "; one-finger tap on it: ");
+            Scenes.TapAt(0, 0);
+            Console.WriteLine("gate " + Gate() + ", opened " + Urls());
+            Scenes.TapAt(-250, -300);
+            Scenes.SwipeDownTwoFingers();
+            Console.WriteLine("link again, two-finger swipe down: gate " + Gate() + ", opened " + Urls());
+            Scenes.TapAt(-100, -300);
+            Scenes.SwipeDownTwoFingers();
+            Console.WriteLine("support: opened " + Urls().Substring(0, 60) + "...");
+
+            AppState.instance.currentLang = CyreDorUILang.de;
+            Scenes.TapAt(50, -300);
+            Console.Write("review in de: gate " + Gate() + ", wrong answer " + Scenes.AnswerMathGate(false));
+            Console.WriteLine(": gate " + Gate() + ", opened " + Urls());
+            Scenes.TapAt(50, -300);
+            Console.Write("review again, right answer " + Scenes.AnswerMathGate(true));
+            Console.WriteLine(": opened " + Urls());
+            Scenes.TapAt(50, -300);
+            EngineHost.KeyDown(KeyCode.Escape);
+            EngineHost.Frame();
+            EngineHost.KeyUp(KeyCode.Escape);
+            EngineHost.Frames(2);
+            Console.WriteLine("review, back on the gate: gate " + Gate() + ", opened " + Urls());
+            AppState.instance.currentLang = CyreDorUILang.en;
+
+            EngineHost.Frames(60);
+            Scenes.TapAt(-400, -300);
+            Scenes.SwipeDownTwoFingers();
+            var overlay = GameObject.Find("_fvtAuto_MgScreenFader").GetComponent<GUITexture>();
+            Console.Write("info: fade alpha");
+            for (int i = 0; i < 12; i++) { Console.Write(" " + overlay.color.a.ToString("F1")); EngineHost.Seconds(0.125f); }
+            Console.WriteLine("; view " + Views() + ", modes " + AppState.instance.uiViewMode);
+            Scenes.TapAt(400, 300);
+            Console.WriteLine("info closed: view " + Views() + ", modes " + (int)AppState.instance.uiViewMode);
+
+            EngineHost.Frames(60);
+            Scenes.TapAt(200, -300);
+            Scenes.SwipeDownTwoFingers();
+            Console.Write("offer: view " + Views());
+            Scenes.TapAt(0, 0);
+            Scenes.SwipeDownTwoFingers();
+            Console.Write(", buy opened " + Urls());
+            Scenes.TapAt(400, 300);
+            Console.WriteLine(", closed: view " + Views());
+
+            var saved = System.IO.Path.Combine(Application.persistentDataPath, "SavedTextures");
+            System.IO.Directory.CreateDirectory(saved);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(saved, "picture.png"), "");
+            Scenes.TapAt(450, 300);
+            Console.Write("clear menu: view " + Views());
+            Scenes.TapAt(0, 0);
+            Console.WriteLine(", confirmed: drawings " + (System.IO.Directory.Exists(saved) ? "kept" : "wiped") + ", scene " + SceneManager.GetActiveScene().name + " reloaded at frame " + s_lastLoad);
+
+            var shot = System.IO.Path.Combine(Application.persistentDataPath, "shots", "frame.png");
+            Camera.main.GetComponent<Screenshotter>().GrabFrame(shot, true);
+            EngineHost.Frames(2);
+            Console.WriteLine("screenshot: " + System.IO.File.Exists(shot) + ", " + new System.IO.FileInfo(shot).Length + " bytes");
+
+            Scenes.TapAt(350, -300);
+            Console.Write("back: form " + Views());
+            Scenes.TapAt(100, 0);
+            Console.Write(", no: form " + Views() + ", quit " + EngineHost.QuitRequested);
+            Scenes.TapAt(350, -300);
+            Scenes.TapAt(-100, 0);
+            Console.WriteLine(", back and yes: quit " + EngineHost.QuitRequested);
+        }
+
+        static int s_urlsShown, s_lastLoad;
+        static string Urls()
+        {
+            var fresh = EngineHost.OpenedUrls.Skip(s_urlsShown).ToList();
+            s_urlsShown = EngineHost.OpenedUrls.Count;
+            return fresh.Count == 0 ? "nothing" : string.Join(", ", fresh);
+        }
+
+        static string Gate() => UnityEngine.Object.FindObjectOfType<BaseParentalGateController>()?.name ?? "none";
+
+        static string Views()
+        {
+            var container = GameObject.Find("UIContainer").transform;
+            var views = container.Cast<Transform>().Select(t => t.name);
+            return views.Any() ? string.Join(", ", views) : "none";
         }
 
         // J13: the settings assets for this platform and store, and what they drive.

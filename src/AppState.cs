@@ -64,6 +64,11 @@ public class AppState : GlobalSingletonBehaviour<AppState> {
     /// </summary>
     public bool breakScroll { get; set; }
 
+    /// <summary>
+    /// Shows the parental gate before grown-up actions.
+    /// </summary>
+    public IParentalGateService parentalGateSvc { get; } = new ParentalGateService();
+
     public CyreDorAspectRatio aspect {
         get { return MgCommonUtils.GetAspectRatio(Camera.main); }
     }

@@ -19,6 +19,15 @@ public static class MgCommonUtils {
     }
 
     /// <summary>
+    /// World units a screen point measures through the camera, one unit in front of it for a
+    /// perspective camera: 768 * 2 / 1536 gives 1.
+    /// </summary>
+    public static float ScaleUnitToPoint(Camera cam) {
+        float height = cam.orthographic ? 2f * cam.orthographicSize : 2f * Mathf.Tan(cam.fieldOfView * Mathf.Deg2Rad / 2f);
+        return height / cam.pixelHeight;
+    }
+
+    /// <summary>
     /// The aspect bucket of the camera's screen; every aspect falls in the one bucket there is.
     /// </summary>
     public static CyreDorAspectRatio GetAspectRatio(Camera cam) {
@@ -61,6 +70,19 @@ public static class MgCommonUtils {
                 return "https://apps.apple.com/app/" + appId;
             default:
                 return "https://play.google.com/store/apps/details?id=" + appId;
+        }
+    }
+
+    /// <summary>
+    /// The publisher's page in this platform's store.
+    /// </summary>
+    public static string GetAppsDevUri() {
+        switch (MgUnityHelper.platform) {
+            case CyreDorPlatform.ios:
+            case CyreDorPlatform.tvos:
+                return "https://apps.apple.com/developer/" + AppConfig.prefixAppsDevUri + AppConfig.idAppsDevUri;
+            default:
+                return "https://play.google.com/store/apps/dev?id=" + AppConfig.prefixAppsDevUri + AppConfig.idAppsDevUri;
         }
     }
 

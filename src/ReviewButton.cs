@@ -5,8 +5,8 @@ using Sirenix.OdinInspector;
 public class ReviewButton : BaseOpenUrlButton {
 
   /// <summary>
-  /// Records only the touch and open actions in uaData; unlike the base class, it opens no URI
-  /// itself.
+  /// Records the touch and open actions in uaData and opens the review page through
+  /// ReviewRequestProxy rather than a URI of its own.
   /// </summary>
   protected override void DoTouch() {
     uaData["action"] = "touch";
@@ -16,9 +16,11 @@ public class ReviewButton : BaseOpenUrlButton {
       GlobalSingletonBehaviour<AppState>.instance.parentalGateSvc.
       CreateUIView(p => {
         uaData["action"] = "open";
+        ReviewRequestProxy.OpenReview();
       }, (Camera)null);
     } else {
       uaData["action"] = "open";
+      ReviewRequestProxy.OpenReview();
     }
   }
 }

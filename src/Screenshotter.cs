@@ -135,8 +135,20 @@ public class Screenshotter : MonoBehaviour
 
 	public static int ScreenshotEncodingState => 0;
 
+	/// <summary>
+	/// Writes the screen as it stands to path as a PNG file; encoding finishes before it returns.
+	/// </summary>
 	void ScreenshotEncode()
 	{
+		if (string.IsNullOrEmpty(path))
+			return;
+		if (ensure_dirs)
+			FileUtils.EnsureDir(path);
+		var shot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+		shot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+		shot.Apply();
+		System.IO.File.WriteAllBytes(path, shot.EncodeToPNG());
+		Destroy(shot);
 	}
 
 	IEnumerator Registration()

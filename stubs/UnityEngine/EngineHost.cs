@@ -29,10 +29,12 @@ namespace UnityEngine
 
         /// <summary>URLs passed to Application.OpenURL, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
+        /// <summary>The player's log: every Debug message, in order.</summary>
+        public static readonly List<string> Log = new List<string>();
         /// <summary>Messages logged with Debug.LogError and Debug.LogException.</summary>
         public static readonly List<string> Errors = new List<string>();
         /// <summary>Set by Application.Quit.</summary>
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
 
         /// <summary>Forgets every object, scene, resource, setting and input, and restarts time.</summary>
         public static void Reset() {
@@ -47,6 +49,7 @@ namespace UnityEngine
             s_building = null;
             s_activeScene = s_pendingScene = -1;
             OpenedUrls.Clear();
+            Log.Clear();
             Errors.Clear();
             QuitRequested = false;
             Time.Reset();
@@ -93,17 +96,42 @@ namespace UnityEngine
             RunInvokes();
             foreach (var co in s_coroutines.ToList()) if (!co.atEndOfFrame && Ready(co)) Step(co);
             foreach (var mb in Behaviours().Where(b => b.m_started).ToList()) if (mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            Render();
             foreach (var co in s_coroutines.Where(c => c.atEndOfFrame).ToList()) { co.atEndOfFrame = false; Step(co); }
             s_coroutines.RemoveAll(c => c.done);
             foreach (var d in s_destroyQueue.Where(d => d.Value <= Time.time).ToList()) { s_destroyQueue.Remove(d); DestroyNow(d.Key); }
             Input.EndFrame();
         }
 
+        // Each camera's scripts get their render callbacks, then every script its OnGUI.
+        static void Render() {
+            foreach (var cam in Camera.All().ToList()) {
+                Camera.current = cam;
+                var scripts = cam.GetComponents<MonoBehaviour>().Where(m => m.isActiveAndEnabled).ToList();
+                foreach (var message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+                    foreach (var mb in scripts) Call(mb, message);
+            }
+            Camera.current = null;
+            foreach (var mb in Behaviours().ToList()) if (mb.isActiveAndEnabled && mb.m_awoken) Call(mb, "OnGUI");
+        }
+
         // ---- input, set by the host and read by the game through Input ----
 
-        public static void MouseDown(Vector2 screenPoint) => Input.Press(screenPoint);
-        public static void MouseMove(Vector2 screenPoint) => Input.Move(screenPoint);
-        public static void MouseUp(Vector2 screenPoint) => Input.Release(screenPoint);
+        public static void MouseDown(Vector2 screenPoint) => TouchDown(0, screenPoint);
+        public static void MouseMove(Vector2 screenPoint) => TouchMove(0, screenPoint);
+        public static void MouseUp(Vector2 screenPoint) => TouchUp(0, screenPoint);
+        /// <summary>A finger on the screen; finger 0 is also the mouse.</summary>
+        public static void TouchDown(int finger, Vector2 screenPoint) => Input.Press(finger, screenPoint);
+        public static void TouchMove(int finger, Vector2 screenPoint) => Input.Move(finger, screenPoint);
+        public static void TouchUp(int finger, Vector2 screenPoint) => Input.Release(finger, screenPoint);
+        /// <summary>A press, a move to the end point over the given frames and a release.</summary>
+        public static void Swipe(Vector2 from, Vector2 to, int frames = 6) {
+            MouseDown(from);
+            Frame();
+            for (int i = 1; i <= frames; i++) { MouseMove(Vector2.Lerp(from, to, (float)i / frames)); Frame(); }
+            MouseUp(to);
+            Frame();
+        }
         /// <summary>A press and a release at one point, a frame each.</summary>
         public static void Tap(Vector2 screenPoint) { MouseDown(screenPoint); Frame(); MouseUp(screenPoint); Frame(); }
         public static void KeyDown(KeyCode key) => Input.SetKey(key, true);
@@ -111,6 +139,23 @@ namespace UnityEngine
 
         /// <summary>Makes obj loadable with Resources.Load(path).</summary>
         public static void AddResource(string path, Object obj) => Resources.Add(path, obj);
+
+        /// <summary>
+        /// A prefab at a Resources path: build fills its root object, which stays out of every
+        /// scene and never wakes; Instantiate makes live copies.
+        /// </summary>
+        public static GameObject AddPrefab(string path, Action<GameObject> build) {
+            var outer = s_building;
+            s_building = new List<GameObject>();
+            var root = new GameObject(System.IO.Path.GetFileName(path));
+            try { build(root); }
+            finally {
+                foreach (var go in s_building) s_objects.Remove(go);
+                s_building = outer;
+            }
+            Resources.Add(path, root);
+            return root;
+        }
 
         // ---- objects ----
 

@@ -22,6 +22,7 @@ namespace UnityEngine
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         // Unity rounds halves to the even neighbour, as Math.Round does.
         public static float Round(float f) => (float)Math.Round(f);

@@ -171,9 +171,16 @@ namespace UnityEngine
             }
         }
 
+        // A copy takes the serialized fields of the game's scripts and every field of the
+        // engine's own components, but not the object's identity or lifecycle state.
         static void CopyFields(object src, object dst, Dictionary<object, object> map) {
             foreach (var f in SerializedFields(src.GetType()))
                 f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map));
+            for (var t = src.GetType(); t != null && t != typeof(Object); t = t.BaseType) {
+                if (t.Assembly != typeof(Object).Assembly || t == typeof(MonoBehaviour) || t == typeof(Component)) continue;
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly) f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map));
+            }
         }
 
         static object CopyValue(object v, Type type, Dictionary<object, object> map) {

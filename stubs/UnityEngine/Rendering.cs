@@ -113,22 +113,28 @@ namespace UnityEngine
     // Keeps what it was told to play and for how long; no sound is made.
     public class AudioSource : Behaviour
     {
-        float m_started = -1f;
+        float m_started = -1f, m_offset;
         bool m_paused;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         /// <summary>The clips played with PlayOneShot, in order.</summary>
         public System.Collections.Generic.List<AudioClip> oneShots { get; } = new System.Collections.Generic.List<AudioClip>();
 
-        public bool isPlaying => m_started >= 0 && !m_paused && clip != null && (loop || Time.time - m_started < clip.length);
-        public float time => m_started < 0 ? 0f : Time.time - m_started;
+        float Elapsed => m_started < 0 ? 0f : m_offset + (Time.time - m_started) * Math.Abs(pitch);
+        public bool isPlaying => m_started >= 0 && !m_paused && clip != null && (loop || Elapsed < clip.length);
+        /// <summary>The play position in seconds, within the clip.</summary>
+        public float time {
+            get => clip == null || clip.length <= 0 ? 0f : loop ? Elapsed % clip.length : Math.Min(Elapsed, clip.length);
+            set { m_offset = value; if (m_started >= 0) m_started = Time.time; }
+        }
 
         public void Play() { m_started = Time.time; m_paused = false; }
-        public void Stop() { m_started = -1f; m_paused = false; }
+        public void Stop() { m_started = -1f; m_offset = 0f; m_paused = false; }
         public void Pause() => m_paused = true;
         public void UnPause() => m_paused = false;
         public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => oneShots.Add(oneShot);

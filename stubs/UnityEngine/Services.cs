@@ -53,17 +53,33 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
 
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+        public int tapCount { get; set; }
+    }
+
+    // Fingers and keys as the host sets them; finger 0 drives the mouse, as touches do on a device.
     public static class Input
     {
-        static Vector3 s_mouse;
-        static bool s_held, s_down, s_up;
+        static bool s_down, s_up;
         static readonly Queue<Action> s_events = new Queue<Action>();
+        static readonly SortedDictionary<int, Touch> s_touches = new SortedDictionary<int, Touch>();
         static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysDown = new HashSet<KeyCode>(), s_keysUp = new HashSet<KeyCode>();
+        static Vector3 s_mouse;
 
         public static Vector3 mousePosition => s_mouse;
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool touchPressureSupported => false;
-        public static bool GetMouseButton(int button) => button == 0 && s_held;
+        public static int touchCount => s_touches.Count;
+        public static Touch[] touches => s_touches.Values.ToArray();
+        public static Touch GetTouch(int index) => touches[index];
+        public static bool GetMouseButton(int button) => button == 0 && s_touches.TryGetValue(0, out var t) && t.phase != TouchPhase.Ended;
         public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
         public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
         public static bool GetKey(KeyCode key) => s_keys.Contains(key);
@@ -71,17 +87,43 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => s_keysUp.Contains(key);
         public static void ResetInputAxes() { s_down = s_up = false; s_keysDown.Clear(); s_keysUp.Clear(); }
 
-        internal static void Reset() { s_mouse = Vector3.zero; s_held = false; s_events.Clear(); s_keys.Clear(); ResetInputAxes(); }
+        internal static void Reset() { s_mouse = Vector3.zero; s_touches.Clear(); s_events.Clear(); s_keys.Clear(); ResetInputAxes(); }
 
         // Host events are queued and take effect at the start of the next frame.
-        internal static void Press(Vector2 p) => s_events.Enqueue(() => { s_mouse = p; s_held = true; s_down = true; });
-        internal static void Move(Vector2 p) => s_events.Enqueue(() => s_mouse = p);
-        internal static void Release(Vector2 p) => s_events.Enqueue(() => { s_mouse = p; s_held = false; s_up = true; });
+        internal static void Press(int finger, Vector2 p) => s_events.Enqueue(() => {
+            s_touches[finger] = new Touch { fingerId = finger, position = p, phase = TouchPhase.Began, tapCount = 1 };
+            if (finger == 0) { s_mouse = p; s_down = true; }
+        });
+        internal static void Move(int finger, Vector2 p) => s_events.Enqueue(() => {
+            if (finger == 0) s_mouse = p;
+            if (!s_touches.TryGetValue(finger, out var t)) return;
+            t.deltaPosition += p - t.position;
+            t.position = p;
+            if (t.phase != TouchPhase.Began) t.phase = TouchPhase.Moved;
+            s_touches[finger] = t;
+        });
+        internal static void Release(int finger, Vector2 p) => s_events.Enqueue(() => {
+            if (finger == 0) { s_mouse = p; s_up = true; }
+            if (!s_touches.TryGetValue(finger, out var t)) return;
+            t.deltaPosition += p - t.position;
+            t.position = p;
+            t.phase = TouchPhase.Ended;
+            s_touches[finger] = t;
+        });
         internal static void SetKey(KeyCode k, bool down) => s_events.Enqueue(() => {
             if (down) { s_keys.Add(k); s_keysDown.Add(k); } else { s_keys.Remove(k); s_keysUp.Add(k); }
         });
         internal static void BeginFrame() { while (s_events.Count > 0) s_events.Dequeue()(); }
-        internal static void EndFrame() => ResetInputAxes();
+        internal static void EndFrame() {
+            ResetInputAxes();
+            foreach (var t in s_touches.Values.ToList()) {
+                if (t.phase == TouchPhase.Ended) { s_touches.Remove(t.fingerId); continue; }
+                var n = t;
+                n.phase = TouchPhase.Stationary;
+                n.deltaPosition = Vector2.zero;
+                s_touches[t.fingerId] = n;
+            }
+        }
     }
 
     public enum RuntimePlatform
@@ -164,11 +206,16 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild => true;
-        public static void Log(object message) => Console.WriteLine(message);
+        // Messages go to the player's log, which the host keeps; errors also go to stderr.
+        public static void Log(object message) => EngineHost.Log.Add(message?.ToString());
         public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void LogWarning(object message) => EngineHost.Log.Add("Warning: " + message);
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogError(object message) { EngineHost.Errors.Add(message?.ToString()); Console.Error.WriteLine("Error: " + message); }
+        public static void LogError(object message) {
+            EngineHost.Log.Add("Error: " + message);
+            EngineHost.Errors.Add(message?.ToString());
+            Console.Error.WriteLine("Error: " + message);
+        }
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => LogError(exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }

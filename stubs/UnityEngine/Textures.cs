@@ -59,6 +59,27 @@ namespace UnityEngine
             base.height = height;
             m_pixels = new Color32[width * height];
         }
+        // There is no renderer: the screen reads back in the main camera's background colour.
+        public void ReadPixels(Rect source, int destX, int destY) {
+            var cam = Camera.main;
+            Color32 c = cam != null ? (Color)cam.backgroundColor : Color.black;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++) SetPixel(destX + x, destY + y, c);
+        }
+        // The rows run top to bottom in the file.
+        public byte[] EncodeToPNG() {
+            var data = new byte[width * height * 4];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++) {
+                    var c = m_pixels[x + (height - 1 - y) * width];
+                    int i = (x + y * width) * 4;
+                    data[i] = c.r; data[i + 1] = c.g; data[i + 2] = c.b; data[i + 3] = c.a;
+                }
+            using (var stream = new System.IO.MemoryStream()) {
+                new StbImageWriteSharp.ImageWriter().WritePng(data, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
+                return stream.ToArray();
+            }
+        }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
@@ -188,6 +209,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
+        public bool SetPass(int pass) => true;
         public string[] shaderKeywords { get { var a = new string[m_keywords.Count]; m_keywords.CopyTo(a); return a; } }
     }
 }
