@@ -36,6 +36,13 @@ public class AppState : GlobalSingletonBehaviour<AppState> {
         }
     }
 
+    /// <summary>
+    /// The language's code, as folders of language assets are named: "en", or "uni" for none.
+    /// </summary>
+    public string currentLangStr {
+        get { return currentLang.ToISO639_1(); }
+    }
+
     public CyreDorUILang defaultLang {
         get { return AppSettings.instance.ui.defaultLang; }
     }

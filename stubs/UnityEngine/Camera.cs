@@ -25,7 +25,10 @@ namespace UnityEngine
         /// <summary>The viewport, in parts of the screen.</summary>
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
+        public Rect pixelRect {
+            get => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
+            set => rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height);
+        }
         public int pixelWidth => targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height);
         public float aspect { get => m_aspect > 0 ? m_aspect : (float)pixelWidth / pixelHeight; set => m_aspect = value; }
@@ -111,6 +114,26 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider?.transform;
+        public Vector2 textureCoord { get; set; }
+    }
+
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+        public bool Raycast(Ray ray, out float enter) {
+            float d = Vector3.Dot(ray.direction, normal);
+            enter = 0;
+            if (Math.Abs(d) < 1e-9f) return false;
+            enter = -(Vector3.Dot(ray.origin, normal) + distance) / d;
+            return enter > 0;
+        }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
     }
 
     public struct Bounds
@@ -160,6 +183,10 @@ namespace UnityEngine
             return b;
         }
 
+        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
+        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
+        public override bool Equals(object o) => o is Bounds b && this == b;
+        public override int GetHashCode() => center.GetHashCode() ^ extents.GetHashCode();
         public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
 

@@ -51,3 +51,12 @@ namespace UnityEngine
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
     }
 }
+
+namespace UnityEngine.Rendering
+{
+    // The engine's own splash: it shows for the host's first frames.
+    public static class SplashScreen
+    {
+        public static bool isFinished => Time.frameCount > 3;
+    }
+}

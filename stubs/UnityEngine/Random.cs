@@ -10,5 +10,6 @@ namespace UnityEngine
         public static float Range(float min, float max) => min + (float)s_random.NextDouble() * (max - min);
         // The max is exclusive for ints, as in Unity.
         public static int Range(int min, int max) => max <= min ? min : s_random.Next(min, max);
+        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

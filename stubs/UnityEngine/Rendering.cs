@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set { m_vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Vector2[] uv3 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get => colors.Select(c => (Color32)c).ToArray(); set => colors = value.Select(c => (Color)c).ToArray(); }
         public Vector3[] normals { get; set; } = new Vector3[0];
@@ -33,6 +35,7 @@ namespace UnityEngine
             foreach (var v in m_vertices) b.Encapsulate(v);
             bounds = b;
         }
+        public void MarkDynamic() { }
         public void RecalculateNormals() => normals = m_vertices.Select(v => Vector3.back).ToArray();
     }
 
@@ -83,6 +86,19 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
+
+    public class LineRenderer : Renderer
+    {
+        Vector3[] m_positions = new Vector3[0];
+        public bool useWorldSpace { get; set; } = true;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, value); }
+        public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
+        public Vector3 GetPosition(int index) => m_positions[index];
+    }
 
     public class SpriteRenderer : Renderer
     {

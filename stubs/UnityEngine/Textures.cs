@@ -43,6 +43,40 @@ namespace UnityEngine
         int Index(int x, int y) => Mathf.Clamp(x, 0, width - 1) + Mathf.Clamp(y, 0, height - 1) * width;
 
         public Color GetPixel(int x, int y) => m_pixels[Index(x, y)];
+        // Bilinear between the four texel centres around the point; u and v run 0..1.
+        public Color GetPixelBilinear(float u, float v) {
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
+            float fx = x - x0, fy = y - y0;
+            var bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
+            var top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
+            return Color.Lerp(bottom, top, fy);
+        }
+        // Raw bytes in the texture's own format, rows bottom to top.
+        public void LoadRawTextureData(byte[] data) {
+            for (int i = 0; i < m_pixels.Length; i++) {
+                switch (format) {
+                    case TextureFormat.RGBA32: m_pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); break;
+                    case TextureFormat.ARGB32: m_pixels[i] = new Color32(data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3], data[i * 4]); break;
+                    case TextureFormat.BGRA32: m_pixels[i] = new Color32(data[i * 4 + 2], data[i * 4 + 1], data[i * 4], data[i * 4 + 3]); break;
+                    case TextureFormat.RGB24: m_pixels[i] = new Color32(data[i * 3], data[i * 3 + 1], data[i * 3 + 2], 255); break;
+                    case TextureFormat.Alpha8: m_pixels[i] = new Color32(255, 255, 255, data[i]); break;
+                    default: {
+                        // 16-bit formats, little-endian.
+                        int w = data[i * 2] | data[i * 2 + 1] << 8;
+                        if (format == TextureFormat.RGB565)
+                            m_pixels[i] = new Color32((byte)((w >> 11) * 255 / 31), (byte)((w >> 5 & 63) * 255 / 63), (byte)((w & 31) * 255 / 31), 255);
+                        else {
+                            int n0 = w >> 12, n1 = w >> 8 & 15, n2 = w >> 4 & 15, n3 = w & 15;
+                            m_pixels[i] = format == TextureFormat.RGBA4444
+                                ? new Color32((byte)(n0 * 17), (byte)(n1 * 17), (byte)(n2 * 17), (byte)(n3 * 17))
+                                : new Color32((byte)(n1 * 17), (byte)(n2 * 17), (byte)(n3 * 17), (byte)(n0 * 17));
+                        }
+                        break;
+                    }
+                }
+            }
+        }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[x + y * width] = c; }
         public Color32[] GetPixels32() => (Color32[])m_pixels.Clone();
         public Color[] GetPixels() => Array.ConvertAll(m_pixels, c => (Color)c);
@@ -60,6 +94,7 @@ namespace UnityEngine
             m_pixels = new Color32[width * height];
         }
         // There is no renderer: the screen reads back in the main camera's background colour.
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
         public void ReadPixels(Rect source, int destX, int destY) {
             var cam = Camera.main;
             Color32 c = cam != null ? (Color)cam.backgroundColor : Color.black;
@@ -206,6 +241,13 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public int renderQueue { get; set; } = 2000;
 
+        public void CopyPropertiesFromMaterial(Material source) {
+            shader = source.shader;
+            renderQueue = source.renderQueue;
+            foreach (var p in source.m_store.m_values) m_store.m_values[p.Key] = p.Value;
+            m_keywords.Clear();
+            m_keywords.UnionWith(source.m_keywords);
+        }
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);

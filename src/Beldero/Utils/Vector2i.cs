@@ -22,6 +22,8 @@ namespace Beldero.Utils
         /// </summary>
         public int min { get { return Math.Min(x, y); } }
 
+        public int max { get { return Math.Max(x, y); } }
+
         /// <summary>
         /// The pixel the point falls in.
         /// </summary>
