@@ -13,16 +13,12 @@ namespace Example
         public static void Main()
         {
             Scenes.Register();
-            SceneManager.sceneLoaded += (scene, mode) => s_lastLoad = Time.frameCount;
-            SceneManager.sceneLoaded += (scene, mode) => { if (s_lastLoad < 100) Console.WriteLine("scene " + scene.buildIndex + " '" + scene.name + "' loaded at frame " + Time.frameCount); };
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene " + scene.buildIndex + " '" + scene.name + "' loaded at frame " + Time.frameCount);
+            Messenger.AddListener<string>("LogoBeat", beat => Debug.Log(Time.time.ToString("F2") + " s: message LogoBeat " + beat + " received"));
             EngineHost.Boot();
-            EngineHost.Frames(3);
-
+            Logo();
             Library();
 
-            // Until the logo scene leads on by itself, the start opens the main scene.
-            SceneManager.LoadScene(Scenes.Main);
-            EngineHost.Frames(2);
             SettingsJob();
             LanguageAndButtons();
             GrownUpParts();
@@ -83,9 +79,9 @@ namespace Example
             System.IO.Directory.CreateDirectory(saved);
             System.IO.File.WriteAllText(System.IO.Path.Combine(saved, "picture.png"), "");
             Scenes.TapAt(450, 300);
-            Console.Write("clear menu: view " + Views());
+            var menu = Views();
             Scenes.TapAt(0, 0);
-            Console.WriteLine(", confirmed: drawings " + (System.IO.Directory.Exists(saved) ? "kept" : "wiped") + ", scene " + SceneManager.GetActiveScene().name + " reloaded at frame " + s_lastLoad);
+            Console.WriteLine("clear menu: view " + menu + ", confirmed: drawings " + (System.IO.Directory.Exists(saved) ? "kept" : "wiped"));
 
             var shot = System.IO.Path.Combine(Application.persistentDataPath, "shots", "frame.png");
             Camera.main.GetComponent<Screenshotter>().GrabFrame(shot, true);
@@ -101,7 +97,7 @@ namespace Example
             Console.WriteLine(", back and yes: quit " + EngineHost.QuitRequested);
         }
 
-        static int s_urlsShown, s_lastLoad;
+        static int s_urlsShown;
         static string Urls()
         {
             var fresh = EngineHost.OpenedUrls.Skip(s_urlsShown).ToList();
@@ -116,6 +112,25 @@ namespace Example
             var container = GameObject.Find("UIContainer").transform;
             var views = container.Cast<Transform>().Select(t => t.name);
             return views.Any() ? string.Join(", ", views) : "none";
+        }
+
+        // J12, J27: the splash, the logo scenario and its end leading on to the main scene.
+        static void Logo()
+        {
+            EngineHost.Frames(4);
+            var logo = GameObject.Find("Logo");
+            Console.WriteLine("splash over at frame " + Time.frameCount + ": logo shown " + (logo != null) + ", time scale " + Time.timeScale);
+            EngineHost.Tap(Scenes.ScreenPoint(Vector2.zero));
+            Console.WriteLine("tap on the logo at " + Time.time.ToString("F2") + " s: ignored, scene " + SceneManager.GetActiveScene().name);
+            int shown = 0;
+            for (int i = 0; i < 180 && SceneManager.GetActiveScene().name == Scenes.Logo; i++)
+            {
+                EngineHost.Frame();
+                foreach (var line in EngineHost.Log.Skip(shown).Where(l => l.Contains(": ")))
+                    Console.WriteLine("  " + line.Substring(line.IndexOf(": ") + 2));
+                shown = EngineHost.Log.Count;
+            }
+            EngineHost.Frames(2);
         }
 
         // J13: the settings assets for this platform and store, and what they drive.

@@ -69,10 +69,41 @@ namespace Example
             return child;
         }
 
-        // Scene 0: the logo (empty for now).
+        // Scene 0: the logo and its scenario, hidden while the engine's splash shows.
         static void BuildLogo()
         {
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.orthographicSize = Screen.height / 2f;
+            camera.transform.position = new Vector3(0, 0, -10);
+
+            var logo = Quad("Logo", Vector2.zero, 400);
+            var intro = new AnimationClip { name = "Intro", length = 0.5f };
+            logo.AddComponent<Animation>().AddClip(intro, intro.name);
+            logo.AddComponent<LogoTap>();
+            var player = logo.AddComponent<ScenarioPlayer>();
+            player.PrintTrace = true;
+            player.scenario = Scenario("logo",
+                Line("wait 0.5"),
+                Line("anim Intro", logo),
+                Line("nested 2",
+                    Line("[beat] := [beat] + 1"),
+                    Line("broadcast LogoBeat [beat]"),
+                    Line("wait 0.25")),
+                Line("end"));
+            new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
+            new GameObject("Fader").AddComponent<SceneFader>();
         }
+
+        /// <summary>A scenario line with its object and the lines under it.</summary>
+        public static ScenarioEntry Line(string text, Object obj, params ScenarioEntry[] children)
+        {
+            var entry = new ScenarioEntry { val_data = text, obj_data = obj };
+            entry.subentries.AddRange(children);
+            return entry;
+        }
+        public static ScenarioEntry Line(string text, params ScenarioEntry[] children) => Line(text, null, children);
+        public static ScenarioEntry Scenario(string name, params ScenarioEntry[] lines) => Line(name, lines);
 
         // Scene 1: the main screen. The camera shows 1 unit a pixel, so a world point (x, y)
         // is the screen point (x + width/2, y + height/2).
@@ -129,6 +160,14 @@ namespace Example
             go.AddComponent<BoxCollider>();
             go.transform.localScale = new Vector3(side, side, 1);
             return go;
+        }
+
+        /// <summary>Boots and runs frames until the logo leads on to the main scene.</summary>
+        public static void StartToMain()
+        {
+            EngineHost.Boot();
+            for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Main; i++) EngineHost.Frame();
+            EngineHost.Frames(2);
         }
 
         /// <summary>A tap at a world point of the main scene, then time for the game to react.</summary>

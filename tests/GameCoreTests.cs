@@ -15,13 +15,7 @@ namespace Tests
             Scenes.Register();
         }
 
-        static void OpenMain()
-        {
-            EngineHost.Boot();
-            EngineHost.Frames(3);
-            SceneManager.LoadScene(Scenes.Main);
-            EngineHost.Frames(2);
-        }
+        static void OpenMain() => Scenes.StartToMain();
 
         static void TapWorld(float x, float y)
         {
@@ -207,8 +201,10 @@ namespace Tests
             effect.seconds = 0.5f;
             effect.changeMat = new Material(Shader.Find("Glow"));
             effect.changeMesh = new Mesh { name = "Pressed" };
-            EngineHost.Seconds(0.6f);
+            EngineHost.Frame();
             Assert.Equal("Pressed", drawn.GetComponent<MeshFilter>().sharedMesh.name);
+            EngineHost.Seconds(0.55f);
+            Assert.NotEqual("Pressed", drawn.GetComponent<MeshFilter>().sharedMesh.name);
         }
     }
 }

@@ -14,10 +14,7 @@ namespace Tests
         public GrownUpTests()
         {
             Scenes.Register();
-            EngineHost.Boot();
-            EngineHost.Frames(3);
-            SceneManager.LoadScene(Scenes.Main);
-            EngineHost.Frames(2);
+            Scenes.StartToMain();
         }
 
         static BaseParentalGateController Gate() => Object.FindObjectOfType<BaseParentalGateController>();

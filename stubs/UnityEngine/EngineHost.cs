@@ -137,6 +137,13 @@ namespace UnityEngine
         public static void KeyDown(KeyCode key) => Input.SetKey(key, true);
         public static void KeyUp(KeyCode key) => Input.SetKey(key, false);
 
+        /// <summary>The app goes to the background for the given real seconds, then comes back.</summary>
+        public static void PauseApp(float seconds) {
+            foreach (var go in AllGameObjects()) if (go.activeInHierarchy) Send(go, "OnApplicationPause", true);
+            Time.AdvanceRealtime(seconds);
+            foreach (var go in AllGameObjects()) if (go.activeInHierarchy) Send(go, "OnApplicationPause", false);
+        }
+
         /// <summary>Makes obj loadable with Resources.Load(path).</summary>
         public static void AddResource(string path, Object obj) => Resources.Add(path, obj);
 

@@ -29,6 +29,8 @@ namespace UnityEngine
             frameCount = 0;
         }
 
+        internal static void AdvanceRealtime(float seconds) => realtimeSinceStartup += seconds;
+
         internal static void Advance(float dt) {
             frameCount++;
             unscaledDeltaTime = dt;
