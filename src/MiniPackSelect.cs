@@ -34,12 +34,12 @@ public class MiniPackSelect : ButtonWidget
     {
         // Touches are ignored for an already selected (hidden) button, while a UI view is open, or
         // while packs are moving.
-        return !GetComponent<Renderer>().enabled || _appState.IsShowUIView || MiniGalleryController.isMovingPack;
+        return !GetComponent<Renderer>().enabled || _appState.isShowUIView || MiniGalleryController.isMovingPack;
     }
 
     protected override void DoTouch()
 	{  
-		if (_appState.IsShowUIView) return;         
+		if (_appState.isShowUIView) return;         
 		
 		DoSelectPack();		        	    	        
     

@@ -80,8 +80,23 @@ namespace UnityEngine
             return ScreenPointToRay(new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, 0));
         }
 
+        Matrix4x4? m_projection, m_worldToCamera;
+
+        public Matrix4x4 worldToCameraMatrix {
+            get => m_worldToCamera ?? Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+            set => m_worldToCamera = value;
+        }
+        public void ResetWorldToCameraMatrix() => m_worldToCamera = null;
+        public void ResetProjectionMatrix() => m_projection = null;
+        /// <summary>The shader objects are drawn with instead of their own; nothing is drawn here.</summary>
+        public Shader replacementShader { get; private set; }
+        public void SetReplacementShader(Shader shader, string replacementTag) => replacementShader = shader;
+        public void ResetReplacementShader() => replacementShader = null;
+
         public Matrix4x4 projectionMatrix {
+            set => m_projection = value;
             get {
+                if (m_projection.HasValue) return m_projection.Value;
                 var half = HalfSize(nearClipPlane);
                 if (orthographic) return Matrix4x4.Ortho(-half.x, half.x, -half.y, half.y, nearClipPlane, farClipPlane);
                 var m = new Matrix4x4();

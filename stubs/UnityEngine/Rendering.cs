@@ -19,6 +19,8 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
         public int vertexCount => m_vertices.Length;
+        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
+        public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
 
         public void Clear() {
             m_vertices = new Vector3[0];
@@ -37,6 +39,12 @@ namespace UnityEngine
         }
         public void MarkDynamic() { }
         public void RecalculateNormals() => normals = m_vertices.Select(v => Vector3.back).ToArray();
+    }
+
+    public struct BoneWeight
+    {
+        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
+        public float weight0, weight1, weight2, weight3;
     }
 
     public class MeshFilter : Component
@@ -86,6 +94,12 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
+    }
 
     public class LineRenderer : Renderer
     {

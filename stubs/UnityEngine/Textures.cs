@@ -6,6 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, RGBA4444 = 13, BGRA32 = 14 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
@@ -123,6 +124,8 @@ namespace UnityEngine
     {
         public int depth { get; set; }
         public RenderTexture(int width, int height, int depth) { base.width = width; base.height = height; this.depth = depth; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+        public RenderTextureFormat format { get; set; }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
@@ -150,6 +153,11 @@ namespace UnityEngine
             if (!s_shaders.TryGetValue(name, out var s) || !s) s_shaders[name] = s = new Shader { name = name };
             return s;
         }
+
+        /// <summary>Values every material sees unless it sets its own.</summary>
+        public static readonly PropertyStore globals = new PropertyStore();
+        public static void SetGlobalColor(string name, Color value) => globals.SetColor(name, value);
+        public static void SetGlobalTexture(string name, Texture value) => globals.SetTexture(name, value);
 
         public static int PropertyToID(string name) {
             if (!s_ids.TryGetValue(name, out var id)) s_ids[name] = id = s_ids.Count + 1;

@@ -12,5 +12,13 @@ namespace Beldero.Utils
             V value;
             return dict.TryGetValue(key, out value) ? value : def;
         }
+
+        /// <summary>
+        /// The item at index, or def when the index is outside the list.
+        /// </summary>
+        public static T SafeGet<T>(this IList<T> list, int index, T def = default(T))
+        {
+            return list != null && index >= 0 && index < list.Count ? list[index] : def;
+        }
     }
 }

@@ -1,0 +1,2 @@
+// Only the tests may set the stand-ins' internal state, such as the premium flag.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
