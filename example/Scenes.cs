@@ -1,5 +1,8 @@
 // The game's scenes as the example builds them, in build order: what a Unity scene file would
 // hold. Shared with the tests.
+using System.Collections.Generic;
+using System.IO;
+using Beldero.Utils;
 using TMPro;
 using UnityEngine;
 
@@ -9,6 +12,7 @@ namespace Example
     {
         public const string Logo = "Logo";
         public const string Main = "Main";
+        public const string Drawing = "Drawing";
 
         /// <summary>Resets the engine stand-in, registers the scenes in build order and the art they load.</summary>
         public static void Register()
@@ -16,12 +20,14 @@ namespace Example
             EngineHost.Reset();
             EngineHost.AddScene(Logo, BuildLogo);
             EngineHost.AddScene(Main, BuildMain);
+            EngineHost.AddScene(Drawing, BuildDrawing);
             EngineHost.AddResource("UI/Sounds/SingleClick", AudioClip.Create("SingleClick", 4410, 1, 44100, false));
             foreach (var lang in new[] { "en", "ru" })
                 EngineHost.AddResource("UI/Textures/Flag_" + lang, new Texture2D(4, 4));
             EngineHost.AddPrefab("UI/MgScreenFader", root => { root.AddComponent<GUITexture>(); root.AddComponent<MgScreenFader>(); });
             EngineHost.AddPrefab("UI/parentalGateUIView", SwipeGate);
             EngineHost.AddPrefab("UI/parentalGateUIView_uni", MathGate);
+            EngineHost.AddPrefab("alert_back", SwipeGate);
             EngineHost.AddPrefab("UI/InfoUIViewControl", root => Child(root, Quad("Close", new Vector2(400, 300), 60)).AddComponent<CloseUIView>());
             EngineHost.AddPrefab("UI/gfvUIView", root => {
                 Child(root, Quad("Buy", new Vector2(0, 0), 120)).AddComponent<GetFullVersionButton>();
@@ -93,6 +99,81 @@ namespace Example
                 Line("end"));
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             new GameObject("Fader").AddComponent<SceneFader>();
+        }
+
+        // The drawing screen: a picture, the settings, its scenario and the GUI with colours,
+        // eraser, arrows and home.
+        static void BuildDrawing()
+        {
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.orthographicSize = Screen.height / 2f;
+            camera.transform.position = new Vector3(0, 0, -10);
+
+            var settings = new GameObject("ContourAnalyzisSettings").AddComponent<ContourAnalyzisSettings>();
+            var zone = new Material(Shader.Find("Custom/ZoneShader"));
+            zone.SetColor("_ColorR", Color.black);
+            foreach (var channel in new[] { "_ColorG", "_ColorB", "_ColorA" }) zone.SetColor(channel, Color.clear);
+            settings.DrawingZoneMaterial = zone;
+            settings.FillingAndDrawingMaterial = new Material(Shader.Find("Custom/FillingShader"));
+            settings.BrushPresets = new[] { new CanvasBrushPreset { name = "marker", interval = 0.25f }, new CanvasBrushPreset { name = "eraser", interval = 0.25f } };
+            settings.EraserBrushPresetID = 1;
+            settings.ZoneFadeDuration = 0.2f;
+
+            var picture = Picture("Picture", 64);
+            picture.SetActive(false);
+            var player = new GameObject("Picture_ACT").AddComponent<ScenarioPlayer>();
+            player.scenario = Scenario("draw", Line("draw", picture));
+
+            var gui = Child(new GameObject("GUI"), new GameObject("AnimDrawGUI_New"), 0);
+            gui.AddComponent<SpriteGUIWidget>();
+            gui.AddComponent<SpriteGUIController>();
+            gui.AddComponent<GUI_Reactions_New>().guiElements_parent = gui;
+            foreach (var widget in new[] { ("1:color=255,0,0", 420, 200), ("2:color=0,0,255", 420, 80), ("3:color=eraser", 420, -40), ("4:prev", -420, -300), ("5:next", 420, -300), ("6:home", -420, 300) })
+            {
+                var w = Child(gui, Quad(widget.Item1, new Vector2(widget.Item2, widget.Item3), 80), 0);
+                w.AddComponent<SpriteGUIWidget>().CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
+                w.AddComponent<WidgetWobbleReaction>();
+            }
+            var hand = Quad("Hand", new Vector2(0, -300), 60).AddComponent<DrawableHintAnimator>();
+            hand.wait_initial = 1f;
+            picture.SetActive(true);
+        }
+
+        /// <summary>
+        /// A square picture of side px pixels shown 512 units wide, made of two regions split by
+        /// a contour line down its middle: the derivative texture marks the line (red channel) and
+        /// the paintable area (green), and each pixel refers to the line's point in its row.
+        /// </summary>
+        public static GameObject Picture(string name, int px)
+        {
+            var deriv = new Texture2D(px, px) { name = name + "_deriv" };
+            var pixels = new Color32[px * px];
+            var meta = new ContourMetadata { TotalCount = px, TotalWeight = px, AverageRadius = 0.03f, RefMap = new ContourRefMap(new Pixmap<int>(px, px)), Points = new List<ContourPoint>(),
+                PaintPaths = new List<PaintPath> { new PaintPath(new List<Vector2> { new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.9f) }) } };
+            for (int y = 0; y < px; y++)
+            {
+                meta.Points.Add(new ContourPoint(px / 2, y, 1));
+                for (int x = 0; x < px; x++)
+                {
+                    bool line = System.Math.Abs(x - px / 2) <= 1;
+                    pixels[x + y * px] = new Color32((byte)(line ? 255 : 0), (byte)(line ? 0 : 255), 0, 255);
+                    meta.RefMap[x, y] = px / 2 + y * px;
+                }
+            }
+            deriv.SetPixels32(pixels);
+            var bytes = new MemoryStream();
+            meta.Write(new BinaryWriter(bytes));
+            var picture = Quad(name, Vector2.zero, 512);
+            picture.GetComponent<MeshFilter>().sharedMesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+            picture.AddComponent<ContourDrawable>().deriv_info = new ContourDerivativeInfo {
+                DstMat = new Material(Shader.Find("Custom/Derivative")) { mainTexture = deriv },
+                MetadataFile = new TextAsset(bytes.ToArray()),
+                GenerateDistanceFields = true,
+                MaskDFSize = new Vector2(4, 4),
+                SrcPath = name
+            };
+            return picture;
         }
 
         /// <summary>A scenario line with its object and the lines under it.</summary>
@@ -208,6 +289,48 @@ namespace Example
                 }
             }
             return question;
+        }
+
+        /// <summary>
+        /// The painted texels on the screen, counted by side of the picture's contour line and by
+        /// colour, read from the painter's tile textures.
+        /// </summary>
+        public static SortedDictionary<string, int> PaintedPixels()
+        {
+            var counts = new SortedDictionary<string, int>();
+            var canvas = GameObject.Find("CanvasCoordSystem");
+            if (canvas == null) return counts;
+            float middle = canvas.transform.parent.position.x;
+            foreach (Transform tile in canvas.transform)
+            {
+                var texture = tile.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D;
+                var key = tile.name.Split(',');
+                if (texture == null || key.Length != 2) continue;
+                int step = texture.width - 1, tx = int.Parse(key[0]) * step, ty = int.Parse(key[1]) * step;
+                var pixels = texture.GetPixels32();
+                for (int i = 0; i < pixels.Length; i++)
+                {
+                    var c = pixels[i];
+                    if (c.a < 128) continue;
+                    float x = canvas.transform.TransformPoint(new Vector3(tx + i % texture.width, ty + i / texture.width, 0)).x;
+                    var name = (x < middle ? "left " : "right ") + (c.r > 128 ? "red" : c.b > 128 ? "blue" : "other");
+                    counts[name] = counts.TryGetValue(name, out int n) ? n + 1 : 1;
+                }
+            }
+            return counts;
+        }
+
+        /// <summary>Frames until the drawing's completeness pass has run, as its worker thread takes real time.</summary>
+        public static float SettledCompleteness(ContourDrawable drawable)
+        {
+            float last = -1;
+            for (int i = 0; i < 200 && drawable.Completeness != last; i++)
+            {
+                last = drawable.Completeness;
+                EngineHost.Frame();
+                System.Threading.Thread.Sleep(2);
+            }
+            return drawable.Completeness;
         }
 
         /// <summary>The screen point of a world point under the main scene's camera.</summary>

@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         readonly byte[] m_bytes;
         public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
-        internal TextAsset(byte[] bytes) { m_bytes = bytes; }
+        public TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(m_bytes);
         public byte[] bytes => m_bytes;
         public override string ToString() => text;

@@ -63,22 +63,29 @@ namespace Beldero.Utils
         }
 
         /// <summary>
-        /// The rect the uv cover.
+        /// The rect in the mesh's space that the whole uv square [0, 1] maps to, for a mesh whose
+        /// positions follow its uv linearly, as a sprite's do.
         /// </summary>
         public static Rect FullUVRect(this Mesh mesh)
         {
             var uv = mesh.uv;
-            if (uv.Length == 0)
+            var v = mesh.vertices;
+            if (uv.Length == 0 || uv.Length != v.Length)
             {
                 return new Rect();
             }
-            float x0 = uv[0].x, y0 = uv[0].y, x1 = x0, y1 = y0;
-            foreach (var p in uv)
+            int ix0 = 0, ix1 = 0, iy0 = 0, iy1 = 0;
+            for (int i = 1; i < uv.Length; i++)
             {
-                x0 = Mathf.Min(x0, p.x); y0 = Mathf.Min(y0, p.y);
-                x1 = Mathf.Max(x1, p.x); y1 = Mathf.Max(y1, p.y);
+                if (uv[i].x < uv[ix0].x) ix0 = i;
+                if (uv[i].x > uv[ix1].x) ix1 = i;
+                if (uv[i].y < uv[iy0].y) iy0 = i;
+                if (uv[i].y > uv[iy1].y) iy1 = i;
             }
-            return Rect.MinMaxRect(x0, y0, x1, y1);
+            float sx = uv[ix1].x > uv[ix0].x ? (v[ix1].x - v[ix0].x) / (uv[ix1].x - uv[ix0].x) : 0f;
+            float sy = uv[iy1].y > uv[iy0].y ? (v[iy1].y - v[iy0].y) / (uv[iy1].y - uv[iy0].y) : 0f;
+            float x0 = v[ix0].x - uv[ix0].x * sx, y0 = v[iy0].y - uv[iy0].y * sy;
+            return new Rect(x0, y0, sx, sy);
         }
     }
 }
