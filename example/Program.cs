@@ -22,7 +22,49 @@ namespace Example
             SettingsJob();
             LanguageAndButtons();
             GrownUpParts();
+            Drawing();
         }
+
+        // J25, J26, J28: colours picked by tap, strokes, the eraser, the hint, completion with its
+        // save, home through the gate, the saved painting shown again, and the painting measure.
+        static void Drawing()
+        {
+            SceneManager.LoadScene(Scenes.Drawing);
+            EngineHost.Seconds(1.2f);
+            var picture = UnityEngine.Object.FindObjectOfType<ContourDrawable>();
+            var hand = GameObject.Find("Hand").transform;
+            Console.WriteLine("-- drawing: hint hand at " + string.Join(", ", Enumerable.Range(0, 5).Select(i => { EngineHost.Seconds(0.5f); return hand.position.ToString(); })));
+            Scenes.TapAt(420, 200);
+            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(-150, 200)), Scenes.ScreenPoint(new Vector2(-150, -200)), 20);
+            Console.WriteLine("red stroke on the left: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
+            Scenes.TapAt(420, -40);
+            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(-150, 200)), Scenes.ScreenPoint(new Vector2(-150, -200)), 20);
+            Console.WriteLine("eraser over it: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
+            Scenes.TapAt(-420, 300);
+            Console.WriteLine("home before the end: gate " + Gate());
+            Scenes.TapAt(0, 0);
+            Scenes.TapAt(420, 80);
+            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(150, 400)), Scenes.ScreenPoint(new Vector2(150, -400)), 40);
+            Console.WriteLine("blue stroke down the right: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
+            EngineHost.Seconds(3f);
+            Console.WriteLine("complete " + picture.IsComplete + ", saved " + File.Exists(Path.Combine(Application.persistentDataPath, "SavedTextures", "Picture.painting")));
+            Scenes.TapAt(-420, 300);
+            EngineHost.Seconds(1.5f);
+            var shown = Scenes.Picture("Picture", 64).GetComponent<ContourDrawable>();
+            EngineHost.Frames(2);
+            var pixels = shown.PaintingTexture.GetPixels32();
+            Console.WriteLine("home: scene " + SceneManager.GetActiveScene().name + ", the saved painting shown there has " + pixels.Count(c => c.a > 128 && c.b > 128) + " blue pixels");
+
+            SceneManager.LoadScene(Scenes.Drawing);
+            EngineHost.Frame();
+            var measure = new GameObject("PaintingTest").AddComponent<PaintingPerformanceTest>();
+            measure.PaintingRepeats = 2;
+            EngineHost.Frames(3);
+            Console.WriteLine("painting measure: AutoSpatialResolution " + ContourAnalyzisSettings.AutoSpatialResolution + ", MaxBakingPixels " + ContourAnalyzisSettings.MaxBakingPixels
+                + ", then scene " + SceneManager.GetActiveScene().name);
+        }
+
+        static string Painted() => string.Join(", ", Scenes.PaintedPixels().Select(p => p.Value + " " + p.Key));
 
         // J16-J21: gates, links, views, the offer, fades, the exit form and a screenshot.
         static void GrownUpParts()

@@ -123,7 +123,7 @@ namespace Example
             var picture = Picture("Picture", 64);
             picture.SetActive(false);
             var player = new GameObject("Picture_ACT").AddComponent<ScenarioPlayer>();
-            player.scenario = Scenario("draw", Line("draw", picture));
+            player.scenario = Scenario("draw", Line("draw", picture), Line("wait 0.5"), Line("enddraw"));
 
             var gui = Child(new GameObject("GUI"), new GameObject("AnimDrawGUI_New"), 0);
             gui.AddComponent<SpriteGUIWidget>();
@@ -300,7 +300,7 @@ namespace Example
             var counts = new SortedDictionary<string, int>();
             var canvas = GameObject.Find("CanvasCoordSystem");
             if (canvas == null) return counts;
-            float middle = canvas.transform.parent.position.x;
+            var picture = canvas.transform.parent.GetComponent<Renderer>().bounds;
             foreach (Transform tile in canvas.transform)
             {
                 var texture = tile.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D;
@@ -312,8 +312,10 @@ namespace Example
                 {
                     var c = pixels[i];
                     if (c.a < 128) continue;
-                    float x = canvas.transform.TransformPoint(new Vector3(tx + i % texture.width, ty + i / texture.width, 0)).x;
-                    var name = (x < middle ? "left " : "right ") + (c.r > 128 ? "red" : c.b > 128 ? "blue" : "other");
+                    var point = canvas.transform.TransformPoint(new Vector3(tx + i % texture.width, ty + i / texture.width, 0));
+                    // Paint off the picture is hidden by its mask when rendered.
+                    if (!picture.Contains(new Vector3(point.x, point.y, picture.center.z))) continue;
+                    var name = (point.x < picture.center.x ? "left " : "right ") + (c.r > 128 ? "red" : c.b > 128 ? "blue" : "other");
                     counts[name] = counts.TryGetValue(name, out int n) ? n + 1 : 1;
                 }
             }
@@ -323,13 +325,13 @@ namespace Example
         /// <summary>Frames until the drawing's completeness pass has run, as its worker thread takes real time.</summary>
         public static float SettledCompleteness(ContourDrawable drawable)
         {
-            float last = -1;
-            for (int i = 0; i < 200 && drawable.Completeness != last; i++)
+            EngineHost.Frame();
+            for (int i = 0; i < 1000 && !drawable.CompletenessIsCalculated; i++)
             {
-                last = drawable.Completeness;
+                System.Threading.Thread.Sleep(5);
                 EngineHost.Frame();
-                System.Threading.Thread.Sleep(2);
             }
+            EngineHost.Frame();
             return drawable.Completeness;
         }
 

@@ -47,6 +47,12 @@ namespace Beldero.Utils
         {
             for (int i = free.Count - 1; i >= 0; i--)
             {
+                // Engine objects destroyed by a scene change while free are dropped.
+                if (free[i] is UnityEngine.Object destroyed && destroyed == null)
+                {
+                    free.RemoveAt(i);
+                    continue;
+                }
                 var item = gate.Show(free[i], args, false);
                 if (item != null)
                 {

@@ -1,0 +1,125 @@
+// J25, J26, J28: the drawing screen as the example builds it: colours by tap, strokes counted
+// against the picture's contour, the eraser, completion with its save, home, the hint and the
+// painting measure.
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Example.Scenes;
+
+namespace Tests
+{
+    public class DrawingTests
+    {
+        readonly ContourDrawable picture;
+
+        public DrawingTests()
+        {
+            ScenarioPlayer.global_vars.Clear();
+            ContourAnalyzisSettings.PerformanceMeasured = false;
+            ContourAnalyzisSettings.AutoSpatialResolution = 1;
+            ContourAnalyzisSettings.MaxBakingPixels = 0;
+            Register();
+            StartToMain();
+            SceneManager.LoadScene(Drawing);
+            EngineHost.Seconds(1.2f);
+            picture = Object.FindObjectOfType<ContourDrawable>();
+        }
+
+        static void Stroke(float x, float fromY, float toY) => EngineHost.Swipe(ScreenPoint(new Vector2(x, fromY)), ScreenPoint(new Vector2(x, toY)), 40);
+        static BaseParentalGateController Gate() => Object.FindObjectOfType<BaseParentalGateController>();
+
+        [Fact]
+        public void StrokePaintsInThePickedColourAndTheEraserTakesItBack()
+        {
+            TapAt(420, 200);
+            Assert.Equal(new Color32(255, 0, 0, 255), ContourAnalyzisSettings.Instance.MarkerColor);
+            Stroke(-150, 200, -200);
+            Assert.Equal(new[] { "left red" }, PaintedPixels().Keys);
+            Assert.InRange(SettledCompleteness(picture), 0.5f, 0.9f);
+
+            TapAt(420, -40);
+            Stroke(-150, 200, -200);
+            Assert.Empty(PaintedPixels());
+            Assert.Equal(0f, SettledCompleteness(picture));
+        }
+
+        [Fact]
+        public void CompletenessCountsEachContourPointOnceAndNothingOffThePicture()
+        {
+            TapAt(420, 80);
+            Stroke(-150, 200, -200);
+            float half = SettledCompleteness(picture);
+            Stroke(150, 200, -200);
+            Assert.Equal(half, SettledCompleteness(picture));
+            Stroke(-420, 200, -200);
+            Assert.Equal(half, SettledCompleteness(picture));
+        }
+
+        [Fact]
+        public void CompletedPictureIsSavedAndShownAgainAfterHome()
+        {
+            TapAt(420, 80);
+            Stroke(150, 400, -400);
+            Assert.Equal(1f, SettledCompleteness(picture));
+            EngineHost.Seconds(3f);
+            Assert.True(picture.IsComplete);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SavedTextures", "Picture.painting")));
+
+            TapAt(-420, 300);
+            Assert.Null(Gate());
+            EngineHost.Seconds(1.5f);
+            Assert.Equal("Main", SceneManager.GetActiveScene().name);
+            var shown = Picture("Picture", 64).GetComponent<ContourDrawable>();
+            EngineHost.Frames(2);
+            Assert.True(shown.LoadedUserData);
+            // The save holds the paint over the contour line in the zone colour.
+            var colours = shown.PaintingTexture.GetPixels32().Where(c => c.a > 128).Select(c => new Color32(c.r, c.g, c.b, 255)).Distinct();
+            Assert.Equal(new[] { new Color32(0, 0, 0, 255), new Color32(0, 0, 255, 255) }, colours.OrderBy(c => c.b));
+        }
+
+        [Fact]
+        public void HomeBeforeTheEndAsksAGrownUpFirst()
+        {
+            TapAt(-420, 300);
+            Assert.NotNull(Gate());
+            TapAt(0, 0);
+            EngineHost.Seconds(1.5f);
+            Assert.Equal("Drawing", SceneManager.GetActiveScene().name);
+
+            TapAt(-420, 300);
+            SwipeDownTwoFingers();
+            EngineHost.Seconds(1.5f);
+            Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void HintHandFollowsThePaintPathThenReturns()
+        {
+            var hand = GameObject.Find("Hand").transform;
+            var ys = Enumerable.Range(0, 4).Select(i => { EngineHost.Seconds(0.5f); return Mathf.Round(hand.position.y * 10) / 10; }).ToArray();
+            Assert.Equal(new[] { -204.8f, 0f, 204.8f, -422.4f }, ys);
+        }
+
+        [Fact]
+        public void PaintingMeasureSetsTheLimitsOnceAndLoadsItsLevel()
+        {
+            var measure = new GameObject("PaintingTest").AddComponent<PaintingPerformanceTest>();
+            measure.TestOncePerInstall = true;
+            EngineHost.Frames(3);
+            Assert.True(ContourAnalyzisSettings.MaxBakingPixels > 0);
+            Assert.Equal(ContourAnalyzisSettings.MaxBakingPixels, PlayerPrefs.GetFloat("PaintingTest:MBR"));
+            Assert.Equal("Main", SceneManager.GetActiveScene().name);
+
+            PlayerPrefs.SetFloat("PaintingTest:MBR", 5);
+            ContourAnalyzisSettings.PerformanceMeasured = false;
+            SceneManager.LoadScene(Drawing);
+            EngineHost.Frame();
+            new GameObject("PaintingTest").AddComponent<PaintingPerformanceTest>().TestOncePerInstall = true;
+            EngineHost.Frames(3);
+            Assert.Equal(5, ContourAnalyzisSettings.MaxBakingPixels);
+        }
+    }
+}
