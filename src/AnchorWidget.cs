@@ -296,11 +296,9 @@ public class AnchorWidget : MonoBehaviour
 		if(rendererWidget == null)
 			rendererWidget = gameObject;
 		
-		// Waits so the camera has its final aspect before positioning. This calls _ResizeWidget
-		// directly and skips the __isResize guard. If a dependent widget already resized this one,
-		// the offset and scale are applied twice.
+		// Waits so the camera has its final aspect before positioning.
 		StartCoroutine(
-			MgCoroutineHelper.WaitThenCallback(waitFrameToResize, _ResizeWidget)
+			MgCoroutineHelper.WaitThenCallback(waitFrameToResize, ResizeWidget)
 		);
 	}
 

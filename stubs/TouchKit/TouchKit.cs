@@ -150,7 +150,10 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
         m_start = Time.time;
         m_from = touchLocation();
     }
+    // As in TouchKit, a swipe is recognised in the frame its distance is first reached, or at the end.
+    protected override void TouchesMoved(List<Touch> touches) => TouchesEnded(touches);
     protected override void TouchesEnded(List<Touch> touches) {
+        if (state == TKGestureRecognizerState.Recognized) return;
         var d = touchLocation() - m_from;
         float time = Math.Max(Time.time - m_start, 1e-3f);
         var dir = Math.Abs(d.x) >= Math.Abs(d.y) ? (d.x < 0 ? TKSwipeDirection.Left : TKSwipeDirection.Right)

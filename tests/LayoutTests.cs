@@ -1,0 +1,73 @@
+// J22, J23: the layout scene opened on two screens, its sprite GUI and the scrolling strip, as
+// the example builds them.
+using System.Collections.Generic;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class LayoutTests
+    {
+        public LayoutTests()
+        {
+            Scenes.Register();
+            Scenes.StartToMain();
+            Layout.Register();
+        }
+
+        static Transform T(string name) => GameObject.Find(name).transform;
+        static float StripX() => T("Strip").localPosition.x;
+
+        [Fact]
+        public void WidgetsFollowTheScreensAspectSizeAndDensity()
+        {
+            Layout.Open(1024, 768, 132);
+            Assert.Equal((1f, 100f, 100f, 0.1f), (T("UIContainer").localScale.x, T("Play").localScale.x, T("Star").localScale.x, GameObject.Find("Sparkles").GetComponent<ParticleSystemRenderer>().minParticleSize));
+            Assert.Equal(177.8f, T("Banner").localScale.x, 1);
+            // Menu resizes Home before Home's own turn: Home's scale is halved once, and Menu
+            // touches its right edge.
+            Assert.Equal((-964f, 708f, 60f), (T("Home").position.x, T("Home").position.y, T("Home").localScale.x));
+            Assert.Equal(-874f, T("Menu").position.x);
+
+            Layout.Open(2436, 1125, 458);
+            float aspect = 2436f / 1125f;
+            Assert.Equal(aspect / 1.79f, T("UIContainer").localScale.x, 3);
+            Assert.Equal(200 * aspect / 1.5f, T("Banner").localScale.x, 2);
+            Assert.Equal(126.8f, T("Play").localScale.x, 1);
+            Assert.Equal(126.8f, T("Star").localScale.x, 1);
+            Assert.Equal(-768 * aspect + 60, T("Home").position.x, 2);
+            Assert.Equal(0.15f, GameObject.Find("Sparkles").GetComponent<ParticleSystemRenderer>().minParticleSize, 3);
+            Assert.Equal(50f, T("Sparkles").position.y);
+            Assert.Equal(294.3f, GameObject.Find("PictureCamera").GetComponent<Camera>().orthographicSize, 1);
+        }
+
+        [Fact]
+        public void StripScrollsBySwipeAndTapsAndTheStarReactsToItsPress()
+        {
+            Layout.Open(2436, 1125, 458);
+            var tapped = new List<(int, int)>();
+            Messenger.AddListener<int, int>("mg_uiSPTapActiveItem", (item, zone) => tapped.Add((item, zone)));
+            EngineHost.Swipe(Layout.At(300, 0), Layout.At(-100, 0), 4);
+            EngineHost.Frames(60);
+            Assert.Equal(-2400f, StripX());
+            EngineHost.Tap(Layout.At(450, 0));
+            EngineHost.Frames(40);
+            Assert.Equal(-1800f, StripX());
+            EngineHost.Tap(Layout.At(0, 0));
+            Assert.Equal(new[] { (-3, 0) }, tapped);
+
+            var gui = SpriteGUIController.Instance;
+            var star = T("Star");
+            EngineHost.MouseDown(Layout.At(-700, 450));
+            EngineHost.Frames(4);
+            Assert.Equal(("Star", "Star"), (gui.WidgetUnderMouse?.name, gui.ClickedWidget?.name));
+            Assert.NotEqual(126.8f, star.localScale.x, 1);
+            EngineHost.MouseUp(Layout.At(-700, 450));
+            EngineHost.Frames(40);
+            Assert.Null(gui.ClickedWidget);
+            Assert.Equal(126.8f, star.localScale.x, 1);
+            Assert.Equal(-1800f, StripX());
+        }
+    }
+}
