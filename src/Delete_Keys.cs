@@ -4,7 +4,7 @@ using Sirenix.OdinInspector;
 /// <summary>
 /// Обнуление всех PlayerPrefs.
 /// </summary>
-public class delete_Keys : MonoBehaviour {
+public class Delete_Keys : MonoBehaviour {
     [ContextMenu("go")]
     void go() {
         // Clears every stored setting, not just this app's drawing data; run from the component's

@@ -209,8 +209,8 @@ public class Glow2DObject : MonoBehaviour {
             w = Mathf.RoundToInt(staticRect.width * PixelsPerUnit);
             h = Mathf.RoundToInt(staticRect.height * PixelsPerUnit);
         } else if(sizeMode == SizeMode.FitChildren) {
-            w = Mathf.RoundToInt(GlobalWidth() * PixelsPerUnit);
-            h = Mathf.RoundToInt(GlobalHeight() * PixelsPerUnit);
+            w = Mathf.RoundToInt(GlobalWidth() * 2 * PixelsPerUnit);
+            h = Mathf.RoundToInt(GlobalHeight() * 2 * PixelsPerUnit);
         } else {
             Camera target_cam = Camera.main;
             w = target_cam.pixelWidth;
