@@ -92,8 +92,6 @@ namespace Example
         /// </summary>
         public static void Run()
         {
-            Scenes.Register();
-            Scenes.StartToMain();
             Build();
             EngineHost.Frames(2);
             Console.WriteLine("-- effects");

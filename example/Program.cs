@@ -23,6 +23,8 @@ namespace Example
             LanguageAndButtons();
             GrownUpParts();
             Drawing();
+            Effects.Run();
+            Layout.Run();
         }
 
         // J25, J26, J28: colours picked by tap, strokes, the eraser, the hint, completion with its
