@@ -21,10 +21,41 @@ namespace Example
 
             SettingsJob();
             LanguageAndButtons();
+            Gallery();
             GrownUpParts();
             Drawing();
             Effects.Run();
             Layout.Run();
+        }
+
+        // J24: the gallery's packs, a swipe, a locked picture, a free one opened, coloured and left.
+        static void Gallery()
+        {
+            EngineHost.Frames(10);
+            Console.WriteLine("-- gallery: " + Scenes.GalleryBoxes());
+            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(200, 0)), Scenes.ScreenPoint(new Vector2(-200, 0)), 4);
+            EngineHost.Seconds(1.5f);
+            Console.WriteLine("swiped left: " + Scenes.GalleryBoxes());
+            Scenes.TapAt(150, 150);
+            EngineHost.Seconds(1.5f);
+            Console.WriteLine("pack 1 tab: " + Scenes.GalleryBoxes());
+            Scenes.TapAt(0, 0);
+            EngineHost.Seconds(1f);
+            Console.WriteLine("locked picture tapped: " + EngineHost.Log.Last(line => line.StartsWith("AlvitroSDK")) + "; running " + MiniGalleryController.isRunningItem);
+            Scenes.TapAt(-150, 150);
+            EngineHost.Seconds(1.5f);
+            Console.WriteLine("pack 0 tab: " + Scenes.GalleryBoxes());
+            Scenes.TapAt(0, 0);
+            EngineHost.Seconds(7f);
+            var picture = UnityEngine.Object.FindObjectsOfType<ContourDrawable>().Single(drawable => drawable.DrawingEnabled);
+            Console.WriteLine("free picture tapped: gallery " + (GameObject.Find("gallery") != null ? "shown" : "gone") + ", drawing " + picture.name);
+            Scenes.TapAt(420, 80);
+            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(40, 150)), Scenes.ScreenPoint(new Vector2(40, -150)), 40);
+            Console.WriteLine("blue stroke: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
+            EngineHost.Seconds(3f);
+            Scenes.TapAt(-420, 300);
+            EngineHost.Seconds(2f);
+            Console.WriteLine("complete " + picture.IsComplete + ", home: " + Scenes.GalleryBoxes());
         }
 
         // J25, J26, J28: colours picked by tap, strokes, the eraser, the hint, completion with its

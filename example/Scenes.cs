@@ -1,6 +1,7 @@
 // The game's scenes as the example builds them, in build order: what a Unity scene file would
 // hold. Shared with the tests.
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using Beldero.Utils;
 using TMPro;
@@ -40,6 +41,9 @@ namespace Example
                 Child(root, Quad("Yes", new Vector2(-100, 0), 80)).AddComponent<ExitFormSelectAnswer>().answer = ExitFormSelectAnswer.ExitFormAnswerType.ExitGame;
                 Child(root, Quad("No", new Vector2(100, 0), 80)).AddComponent<ExitFormSelectAnswer>();
             });
+            foreach (var pack in new[] { "0", "1" })
+                EngineHost.AddPrefab("Gallery/Box" + pack, root => Box(root, pack));
+            EngineHost.AddPrefab("Gallery/lockItem", root => Child(root, Quad("Padlock", Vector2.zero, 60), -1));
             EngineHost.AddPrefab("UI/ClearDrawingMenu", root =>
                 Child(root, Quad("Confirm", new Vector2(0, 0), 80)).AddComponent<ClearDrawing>().modeUIView = CyreDorUIViewMode.RollingAcorns);
         }
@@ -110,7 +114,21 @@ namespace Example
             camera.orthographicSize = Screen.height / 2f;
             camera.transform.position = new Vector3(0, 0, -10);
 
-            var settings = new GameObject("ContourAnalyzisSettings").AddComponent<ContourAnalyzisSettings>();
+            DrawingSettings(new GameObject("ContourAnalyzisSettings"));
+            var picture = Picture("Picture", 64);
+            picture.SetActive(false);
+            var player = new GameObject("Picture_ACT").AddComponent<ScenarioPlayer>();
+            player.scenario = Scenario("draw", Line("draw", picture), Line("wait 0.5"), Line("enddraw"));
+            DrawingGui(new GameObject("GUI"));
+            var hand = Quad("Hand", new Vector2(0, -300), 60).AddComponent<DrawableHintAnimator>();
+            hand.wait_initial = 1f;
+            picture.SetActive(true);
+        }
+
+        /// <summary>The drawing settings: the zone and filling materials and two brushes, a marker and the eraser.</summary>
+        static void DrawingSettings(GameObject go)
+        {
+            var settings = go.AddComponent<ContourAnalyzisSettings>();
             var zone = new Material(Shader.Find("Custom/ZoneShader"));
             zone.SetColor("_ColorR", Color.black);
             foreach (var channel in new[] { "_ColorG", "_ColorB", "_ColorA" }) zone.SetColor(channel, Color.clear);
@@ -119,25 +137,22 @@ namespace Example
             settings.BrushPresets = new[] { new CanvasBrushPreset { name = "marker", interval = 0.25f }, new CanvasBrushPreset { name = "eraser", interval = 0.25f } };
             settings.EraserBrushPresetID = 1;
             settings.ZoneFadeDuration = 0.2f;
+        }
 
-            var picture = Picture("Picture", 64);
-            picture.SetActive(false);
-            var player = new GameObject("Picture_ACT").AddComponent<ScenarioPlayer>();
-            player.scenario = Scenario("draw", Line("draw", picture), Line("wait 0.5"), Line("enddraw"));
-
-            var gui = Child(new GameObject("GUI"), new GameObject("AnimDrawGUI_New"), 0);
-            gui.AddComponent<SpriteGUIWidget>();
-            gui.AddComponent<SpriteGUIController>();
-            gui.AddComponent<GUI_Reactions_New>().guiElements_parent = gui;
+        /// <summary>The drawing GUI under gui: red, blue, the eraser, the arrows and home.</summary>
+        static GameObject DrawingGui(GameObject gui)
+        {
+            var buttons = Child(gui, new GameObject("AnimDrawGUI_New"), 0);
+            buttons.AddComponent<SpriteGUIWidget>();
+            buttons.AddComponent<SpriteGUIController>();
+            buttons.AddComponent<GUI_Reactions_New>().guiElements_parent = gui;
             foreach (var widget in new[] { ("1:color=255,0,0", 420, 200), ("2:color=0,0,255", 420, 80), ("3:color=eraser", 420, -40), ("4:prev", -420, -300), ("5:next", 420, -300), ("6:home", -420, 300) })
             {
-                var w = Child(gui, Quad(widget.Item1, new Vector2(widget.Item2, widget.Item3), 80), 0);
+                var w = Child(buttons, Quad(widget.Item1, new Vector2(widget.Item2, widget.Item3), 80), 0);
                 w.AddComponent<SpriteGUIWidget>().CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
                 w.AddComponent<WidgetWobbleReaction>();
             }
-            var hand = Quad("Hand", new Vector2(0, -300), 60).AddComponent<DrawableHintAnimator>();
-            hand.wait_initial = 1f;
-            picture.SetActive(true);
+            return buttons;
         }
 
         /// <summary>
@@ -228,6 +243,66 @@ namespace Example
 
             new GameObject("LiteOnly").AddComponent<JustToAppType>().appType = CyreDorType.free;
             new GameObject("FullOnly").AddComponent<JustToAppType>().appType = CyreDorType.paid;
+            BuildGallery(camera);
+        }
+
+        // The gallery under the camera: the boxes of two packs, made from the pictures under
+        // MainSceneObject, and the pack tabs; the drawing GUI waits inactive until MiniGameRunner
+        // opens a picture in this scene.
+        static void BuildGallery(Camera camera)
+        {
+            var gui = new GameObject("GUI");
+            DrawingGui(gui).SetActive(false);
+            var settings = Child(gui, new GameObject("ContourAnalyzisSettings"), 0);
+            DrawingSettings(settings);
+            settings.SetActive(false);
+            Child(gui, new GameObject("ChooseScriptMini"), 0).AddComponent<ChooseScriptMini>().gameObject.SetActive(false);
+            new GameObject("GameController") { tag = "GameController" }.AddComponent<MiniGameRunner>();
+
+            var items = new GameObject("MainSceneObject");
+            foreach (var name in new[] { "0_0", "0_1", "0_2", "1_0", "1_1", "1_2" })
+            {
+                var item = Child(items, new GameObject(name), 0);
+                Child(item, Quad("Preview", Vector2.zero, 200), 0);
+                var play = Child(item, new GameObject("Play"), 0).AddComponent<ScenarioPlayer>();
+                var picture = Child(play.gameObject, Picture("Picture" + name, 64), 0);
+                play.scenario = Scenario("play", Line("wait 3.5"), Line("draw", picture), Line("wait 0.5"), Line("enddraw"));
+                Child(item, new GameObject("Play_ACT"), 0).AddComponent<ScenarioPlayer>().scenario = Scenario("preview", Line("wait 1"));
+                item.AddComponent<MiniItemController>();
+            }
+
+            var gallery = Child(camera.gameObject, new GameObject("gallery"), 10);
+            var controller = Child(gallery, new GameObject("galleryController"), 0).AddComponent<MiniGalleryController>();
+            controller.sourceBoxes = new[] { Resources.Load<GameObject>("Gallery/Box0"), Resources.Load<GameObject>("Gallery/Box1") };
+            controller.lockItem = Resources.Load<GameObject>("Gallery/lockItem");
+            for (int pack = 0; pack < 2; pack++)
+            {
+                var tab = Quad("Pack" + pack, new Vector2(pack * 300 - 150, 150), 60);
+                Child(tab, new GameObject("Selected"));
+                tab.AddComponent<MiniPackSelect>().packIndex = pack;
+            }
+        }
+
+        /// <summary>
+        /// The gallery's boxes from left to right by the picture each holds, "*" after the centred
+        /// one and " locked" after those under a lock.
+        /// </summary>
+        public static string GalleryBoxes()
+        {
+            var controller = GameObject.Find("galleryController");
+            if (controller == null) return "no gallery";
+            return string.Join(", ", controller.transform.Cast<Transform>().OrderBy(box => box.position.x).Select(box =>
+                box.Cast<Transform>().Single(c => c.GetComponent<MiniItemController>() != null).name.Substring(0, 3)
+                + (Mathf.Abs(box.position.x) < 1 ? "*" : "") + (box.Find("lockItem") != null ? " locked" : "")));
+        }
+
+        /// <summary>A gallery box of the given pack tag, 240 by 160 at scale 1, with its collider.</summary>
+        static void Box(GameObject root, string pack)
+        {
+            root.tag = pack;
+            root.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-120, -80), new Vector3(120, -80), new Vector3(-120, 80), new Vector3(120, 80) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
+            root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+            root.AddComponent<BoxCollider>().size = new Vector3(240, 160, 1);
         }
 
         /// <summary>A square of the given side with a renderer and a box collider, at a world point.</summary>

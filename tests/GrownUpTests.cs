@@ -82,13 +82,13 @@ namespace Tests
             Assert.StartsWith("mailto:feedback@studio.example?subject=Support%20for%3A%20Game%201.0&body=", mail);
             Assert.Contains(System.Uri.EscapeDataString("INTERNAL_NAME: com.zenvalor.colouring.lite"), mail);
 
-            var dev = Scenes.Quad("Dev", new Vector2(-400, 0), 80).AddComponent<DevPageButton>();
+            var dev = Scenes.Quad("Dev", new Vector2(-400, -150), 80).AddComponent<DevPageButton>();
             dev.widgetSettings.parentalGate = false;
-            Scenes.TapAt(-400, 0);
+            Scenes.TapAt(-400, -150);
             Assert.Equal("https://play.google.com/store/apps/dev?id=publisher/id000000000", EngineHost.OpenedUrls.Last());
 
-            Scenes.Quad("Home", new Vector2(-300, 0), 80).AddComponent<UrlHomeButton>();
-            Scenes.TapAt(-300, 0);
+            Scenes.Quad("Home", new Vector2(-300, -150), 80).AddComponent<UrlHomeButton>();
+            Scenes.TapAt(-300, -150);
             Scenes.SwipeDownTwoFingers();
             Assert.Equal("https://www.homepage.example", EngineHost.OpenedUrls.Last());
         }

@@ -14,7 +14,10 @@ namespace AlvitroSDK
         public static bool _DebugAuthReturn;
 
         /// <summary>Sign-in and purchase: the stand-in has no service, so it reports the account as it is.</summary>
-        public static void Auth() => AuthEvent?.Invoke(IsPremiumAccount);
+        public static void Auth() {
+            UnityEngine.Debug.Log("AlvitroSDK stand-in: sign-in and purchase asked; no service here, premium " + IsPremiumAccount);
+            AuthEvent?.Invoke(IsPremiumAccount);
+        }
 
         public static void DebugAuthReturnSet(bool authReturn) => _DebugAuthReturn = authReturn;
 
