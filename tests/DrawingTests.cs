@@ -104,6 +104,46 @@ namespace Tests
         }
 
         [Fact]
+        public void AntialiasFollowsTheZoomOfAPictureShownWithoutSettings()
+        {
+            SceneManager.LoadScene(Main);
+            EngineHost.Frames(2);
+            var thumb = Picture("Thumb", 64);
+            var material = thumb.GetComponent<Renderer>().sharedMaterial;
+            material.SetFloat("_AA_Size", 0);
+            thumb.GetComponent<ContourDrawable>().UpdateAntialiasing = true;
+            EngineHost.Frames(2);
+            material = thumb.GetComponent<Renderer>().sharedMaterial;
+            float near = material.GetFloat("_AA_Size");
+            Camera.main.orthographicSize *= 2;
+            EngineHost.Frame();
+            Assert.True(near > 0);
+            Assert.Equal(near * 2, material.GetFloat("_AA_Size"), 4);
+        }
+
+        [Fact]
+        public void MarkersBuildOneQuadPerSegmentOrSpot()
+        {
+            var trail = Quad("Trail", Vector2.zero, 1).AddComponent<MarkerTrail>();
+            EngineHost.Frame();
+            trail.AddSegment(Vector3.zero, 1);
+            trail.AddSegment(new Vector3(1, 0, 5), 1);
+            trail.AddSegment(new Vector3(1.05f, 0, 0), 1);
+            trail.Rebuild();
+            Assert.Equal(11, trail.segments.Count);
+            Assert.Equal(44, trail.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+
+            var marker = new GameObject("Spots").AddComponent<MulticolorMarker>();
+            marker.AddSpot(new Vector3(-5, 0), 1, Color.red);
+            var middle = marker.AddSpot(Vector3.zero, 1, Color.green);
+            marker.AddSpot(new Vector3(5, 0), 1, Color.blue);
+            marker.RemoveSpot(middle);
+            Assert.Equal(new Color32[] { Color.red, Color.blue }, marker.Spots.Select(spot => spot.color));
+            var bounds = marker.GetComponent<MeshFilter>().sharedMesh.bounds;
+            Assert.Equal((new Vector3(-6, -1), new Vector3(6, 1)), (bounds.min, bounds.max));
+        }
+
+        [Fact]
         public void PaintingMeasureSetsTheLimitsOnceAndLoadsItsLevel()
         {
             var measure = new GameObject("PaintingTest").AddComponent<PaintingPerformanceTest>();
