@@ -60,17 +60,17 @@ namespace Example
 
             // The sprite GUI: bars at the top and bottom edges and a star with its wobble.
             var gui = new GameObject("GUI");
-            var root = Under(gui, new GameObject("SpriteGUI"));
+            var root = Child(gui, new GameObject("SpriteGUI"), 0);
             root.AddComponent<SpriteGUIWidget>();
             root.AddComponent<SpriteGUIController>();
             foreach (var bar in new[] { ("TopBar", AnchorWidget.AnchorType.TopMidle), ("BottomBar", AnchorWidget.AnchorType.BottomMidle) })
             {
-                var b = Under(root, Quad(bar.Item1, Vector2.zero, 1));
+                var b = Child(root, Quad(bar.Item1, Vector2.zero, 1), 0);
                 b.transform.localScale = new Vector3(600, 100, 1);
                 b.AddComponent<SpriteGUIWidget>().CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
                 b.AddComponent<AnchorWidget>().anchor = bar.Item2;
             }
-            var star = Under(root, Quad("Star", new Vector2(-700, 450), 1)).AddComponent<SpriteGUIWidget>();
+            var star = Child(root, Quad("Star", new Vector2(-700, 450), 1), 0).AddComponent<SpriteGUIWidget>();
             star.CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
             star.NormalizationUnitX = star.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Pixel;
             star.NormalizationScale = new Vector2(100, 100);
@@ -85,7 +85,7 @@ namespace Example
 
             // The strip: pictures 600 apart, arrows beside it and its centre as the tap zones.
             var strip = new GameObject("Strip").AddComponent<HScrollProxyWidget>();
-            for (int i = 0; i < 5; i++) Under(strip.gameObject, Quad("Picture" + i, new Vector2(600 * i, 0), 400));
+            for (int i = 0; i < 5; i++) Child(strip.gameObject, Quad("Picture" + i, new Vector2(600 * i, 0), 400), 0);
             strip.settings = new HScrollProxyWidget.HScrollSettings {
                 itemWidth = 600,
                 moving = new HScrollProxyWidget.MovingData(),
@@ -99,12 +99,6 @@ namespace Example
                     tapRight = new[] { Quad("Right", new Vector2(450, 0), 100) }
                 }
             };
-        }
-
-        static GameObject Under(GameObject parent, GameObject child)
-        {
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
 
         static string V(Vector3 v) => "(" + v.x.ToString("0.#") + ", " + v.y.ToString("0.#") + ")";

@@ -47,10 +47,10 @@ namespace Example
             Console.WriteLine("pack 0 tab: " + Scenes.GalleryBoxes());
             Scenes.TapAt(0, 0);
             EngineHost.Seconds(7f);
-            var picture = UnityEngine.Object.FindObjectsOfType<ContourDrawable>().Single(drawable => drawable.DrawingEnabled);
+            var picture = Scenes.DrawnPicture();
             Console.WriteLine("free picture tapped: gallery " + (GameObject.Find("gallery") != null ? "shown" : "gone") + ", drawing " + picture.name);
             Scenes.TapAt(420, 80);
-            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(40, 150)), Scenes.ScreenPoint(new Vector2(40, -150)), 40);
+            Scenes.Stroke(40, 150, -150);
             Console.WriteLine("blue stroke: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
             EngineHost.Seconds(3f);
             Scenes.TapAt(-420, 300);
@@ -68,16 +68,16 @@ namespace Example
             var hand = GameObject.Find("Hand").transform;
             Console.WriteLine("-- drawing: hint hand at " + string.Join(", ", Enumerable.Range(0, 5).Select(i => { EngineHost.Seconds(0.5f); return hand.position.ToString(); })));
             Scenes.TapAt(420, 200);
-            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(-150, 200)), Scenes.ScreenPoint(new Vector2(-150, -200)), 20);
+            Scenes.Stroke(-150, 200, -200, 20);
             Console.WriteLine("red stroke on the left: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
             Scenes.TapAt(420, -40);
-            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(-150, 200)), Scenes.ScreenPoint(new Vector2(-150, -200)), 20);
+            Scenes.Stroke(-150, 200, -200, 20);
             Console.WriteLine("eraser over it: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
             Scenes.TapAt(-420, 300);
             Console.WriteLine("home before the end: gate " + Gate());
             Scenes.TapAt(0, 0);
             Scenes.TapAt(420, 80);
-            EngineHost.Swipe(Scenes.ScreenPoint(new Vector2(150, 400)), Scenes.ScreenPoint(new Vector2(150, -400)), 40);
+            Scenes.Stroke(150, 400, -400);
             Console.WriteLine("blue stroke down the right: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
             EngineHost.Seconds(3f);
             Console.WriteLine("complete " + picture.IsComplete + ", saved " + File.Exists(Path.Combine(Application.persistentDataPath, "SavedTextures", "Picture.painting")));
@@ -180,7 +180,7 @@ namespace Example
             return fresh.Count == 0 ? "nothing" : string.Join(", ", fresh);
         }
 
-        static string Gate() => UnityEngine.Object.FindObjectOfType<BaseParentalGateController>()?.name ?? "none";
+        static string Gate() => Scenes.Gate()?.name ?? "none";
 
         static string Views()
         {

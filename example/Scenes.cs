@@ -71,7 +71,17 @@ namespace Example
         }
 
         // Children stand a little in front of their parent, the nearer to the camera.
-        static GameObject Child(GameObject parent, GameObject child, float z = -0.2f)
+        /// <summary>The scene's main camera, showing 1 unit a pixel around the origin.</summary>
+        static Camera MainCamera()
+        {
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.orthographicSize = Screen.height / 2f;
+            camera.transform.position = new Vector3(0, 0, -10);
+            return camera;
+        }
+
+        public static GameObject Child(GameObject parent, GameObject child, float z = -0.2f)
         {
             child.transform.SetParent(parent.transform, false);
             var p = child.transform.localPosition;
@@ -82,10 +92,7 @@ namespace Example
         // Scene 0: the logo and its scenario, hidden while the engine's splash shows.
         static void BuildLogo()
         {
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.orthographicSize = Screen.height / 2f;
-            camera.transform.position = new Vector3(0, 0, -10);
+            var camera = MainCamera();
 
             var logo = Quad("Logo", Vector2.zero, 400);
             var intro = new AnimationClip { name = "Intro", length = 0.5f };
@@ -109,10 +116,7 @@ namespace Example
         // eraser, arrows and home.
         static void BuildDrawing()
         {
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.orthographicSize = Screen.height / 2f;
-            camera.transform.position = new Vector3(0, 0, -10);
+            var camera = MainCamera();
 
             DrawingSettings(new GameObject("ContourAnalyzisSettings"));
             var picture = Picture("Picture", 64);
@@ -205,10 +209,7 @@ namespace Example
         // is the screen point (x + width/2, y + height/2).
         static void BuildMain()
         {
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.orthographicSize = Screen.height / 2f;
-            camera.transform.position = new Vector3(0, 0, -10);
+            var camera = MainCamera();
 
             var english = new GameObject("Title_en");
             var russian = new GameObject("Title_ru");
@@ -300,7 +301,7 @@ namespace Example
         static void Box(GameObject root, string pack)
         {
             root.tag = pack;
-            root.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-120, -80), new Vector3(120, -80), new Vector3(-120, 80), new Vector3(120, 80) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
+            root.AddComponent<MeshFilter>().sharedMesh = QuadMesh(240, 160);
             root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
             root.AddComponent<BoxCollider>().size = new Vector3(240, 160, 1);
         }
@@ -310,12 +311,18 @@ namespace Example
         {
             var go = new GameObject(name);
             go.transform.position = position;
-            var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
-            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshFilter>().sharedMesh = QuadMesh(1, 1);
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
             go.AddComponent<BoxCollider>();
             go.transform.localScale = new Vector3(side, side, 1);
             return go;
+        }
+
+        /// <summary>A rectangle of the given width and height around its origin.</summary>
+        static Mesh QuadMesh(float width, float height)
+        {
+            float x = width / 2, y = height / 2;
+            return new Mesh { vertices = new[] { new Vector3(-x, -y), new Vector3(x, -y), new Vector3(-x, y), new Vector3(x, y) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
         }
 
         /// <summary>Boots and runs frames until the logo leads on to the main scene.</summary>
@@ -409,6 +416,15 @@ namespace Example
             EngineHost.Frame();
             return drawable.Completeness;
         }
+
+        /// <summary>A stroke down the screen at world x, from one world y to another, over the given frames.</summary>
+        public static void Stroke(float x, float fromY, float toY, int frames = 40) => EngineHost.Swipe(ScreenPoint(new Vector2(x, fromY)), ScreenPoint(new Vector2(x, toY)), frames);
+
+        /// <summary>The picture being drawn now, if any.</summary>
+        public static ContourDrawable DrawnPicture() => Object.FindObjectsOfType<ContourDrawable>().SingleOrDefault(drawable => drawable.DrawingEnabled);
+
+        /// <summary>The parental gate that is open, if any.</summary>
+        public static BaseParentalGateController Gate() => Object.FindObjectOfType<BaseParentalGateController>();
 
         /// <summary>The screen point of a world point under the main scene's camera.</summary>
         public static Vector2 ScreenPoint(Vector2 world) => new Vector2(world.x + Screen.width / 2f, world.y + Screen.height / 2f);

@@ -28,9 +28,6 @@ namespace Tests
             picture = Object.FindObjectOfType<ContourDrawable>();
         }
 
-        static void Stroke(float x, float fromY, float toY) => EngineHost.Swipe(ScreenPoint(new Vector2(x, fromY)), ScreenPoint(new Vector2(x, toY)), 40);
-        static BaseParentalGateController Gate() => Object.FindObjectOfType<BaseParentalGateController>();
-
         [Fact]
         public void StrokePaintsInThePickedColourAndTheEraserTakesItBack()
         {

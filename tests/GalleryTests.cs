@@ -20,8 +20,6 @@ namespace Tests
             EngineHost.Frames(10);
         }
 
-        static ContourDrawable Drawing() => Object.FindObjectsOfType<ContourDrawable>().SingleOrDefault(drawable => drawable.DrawingEnabled);
-
         static void Tab(int pack)
         {
             TapAt(pack * 300 - 150, 150);
@@ -36,7 +34,7 @@ namespace Tests
             Assert.True(MiniGalleryController.isRunningItem);
             EngineHost.Seconds(7f);
             Assert.Null(GameObject.Find("gallery"));
-            Assert.Equal("Picture0_0", Drawing().name);
+            Assert.Equal("Picture0_0", DrawnPicture().name);
             Assert.True(GameObject.Find("AnimDrawGUI_New").activeInHierarchy);
         }
 
@@ -56,7 +54,7 @@ namespace Tests
             Assert.DoesNotContain("locked", GalleryBoxes());
             TapAt(0, 0);
             EngineHost.Seconds(7f);
-            Assert.Equal("Picture1_0", Drawing().name);
+            Assert.Equal("Picture1_0", DrawnPicture().name);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Example.Scenes;
 
 namespace Tests
 {
@@ -17,7 +18,6 @@ namespace Tests
             Scenes.StartToMain();
         }
 
-        static BaseParentalGateController Gate() => Object.FindObjectOfType<BaseParentalGateController>();
         static string[] Views() => GameObject.Find("UIContainer").transform.Cast<Transform>().Select(t => t.name).ToArray();
 
         static void PressEscape()
