@@ -81,6 +81,11 @@ namespace Example
             Console.WriteLine("blue stroke down the right: " + Painted() + ", completeness " + Scenes.SettledCompleteness(picture));
             EngineHost.Seconds(3f);
             Console.WriteLine("complete " + picture.IsComplete + ", saved " + File.Exists(Path.Combine(Application.persistentDataPath, "SavedTextures", "Picture.painting")));
+            var player = UnityEngine.Object.FindObjectOfType<ScenarioPlayer>();
+            Console.Write("choice shown: scenario paused " + !player.enabled + ", [choose] " + ScenarioPlayer.global_vars["[choose]"]);
+            Scenes.TapAt(-420, 80);
+            EngineHost.Seconds(1f);
+            Console.WriteLine("; dancing tapped: [toplay] " + ScenarioPlayer.global_vars["[toplay]"] + ", scenario paused " + !player.enabled + ", picture dances " + picture.GetComponent<Animation>().IsPlaying("Dance"));
             Scenes.TapAt(-420, 300);
             EngineHost.Seconds(1.5f);
             var shown = Scenes.Picture("Picture", 64).GetComponent<ContourDrawable>();
@@ -229,20 +234,28 @@ namespace Example
             EngineHost.Frames(30);
             Console.WriteLine("tap on LangRu: " + State());
 
-            var button = GameObject.Find("Button").transform;
-            var clicks = GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots;
-            int before = clicks.Count;
-            EngineHost.MouseDown(Scenes.ScreenPoint(new Vector2(0, -200)));
-            EngineHost.Frame();
-            Console.Write("button pressed: scale " + button.localScale.x.ToString("F1") + "; released, wobble x:");
-            EngineHost.MouseUp(Scenes.ScreenPoint(new Vector2(0, -200)));
-            for (int i = 0; i < 24; i++) { EngineHost.Frame(); if (i % 4 == 0) Console.Write(" " + button.localScale.x.ToString("F1")); }
-            Console.WriteLine("; clicks played " + (clicks.Count - before));
+            Console.WriteLine("button pressed: " + PressAndRelease("Button", new Vector2(0, -200)));
+            Console.WriteLine("std button pressed: " + PressAndRelease("ButtonStd", new Vector2(150, -200)) + ", touches in process " + ButtonWidgetStd.countTouchInProcess);
 
             Console.Write("quit requested: " + EngineHost.QuitRequested);
             EngineHost.Tap(Scenes.ScreenPoint(new Vector2(300, 200)));
             EngineHost.Frames(30);
             Console.WriteLine(", after tapping Quit: " + EngineHost.QuitRequested);
+        }
+
+        // A press and release on a button, with its scale on the press, every fourth frame of its
+        // wobble and the clicks played.
+        static string PressAndRelease(string name, Vector2 at)
+        {
+            var button = GameObject.Find(name).transform;
+            var clicks = GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots;
+            int before = clicks.Count;
+            EngineHost.MouseDown(Scenes.ScreenPoint(at));
+            EngineHost.Frame();
+            var text = "scale " + button.localScale.x.ToString("F1") + "; released, wobble x:";
+            EngineHost.MouseUp(Scenes.ScreenPoint(at));
+            for (int i = 0; i < 24; i++) { EngineHost.Frame(); if (i % 4 == 0) text += " " + button.localScale.x.ToString("F1"); }
+            return text + "; clicks played " + (clicks.Count - before);
         }
 
         static string State()

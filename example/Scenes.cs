@@ -113,7 +113,7 @@ namespace Example
         }
 
         // The drawing screen: a picture, the settings, its scenario and the GUI with colours,
-        // eraser, arrows and home.
+        // eraser, arrows and home; once the picture is done, the scenario asks to draw again or dance.
         static void BuildDrawing()
         {
             var camera = MainCamera();
@@ -121,9 +121,13 @@ namespace Example
             DrawingSettings(new GameObject("ContourAnalyzisSettings"));
             var picture = Picture("Picture", 64);
             picture.SetActive(false);
+            var dance = new AnimationClip { name = "Dance", length = 2f };
+            picture.AddComponent<Animation>().AddClip(dance, dance.name);
             var player = new GameObject("Picture_ACT").AddComponent<ScenarioPlayer>();
-            player.scenario = Scenario("draw", Line("draw", picture), Line("wait 0.5"), Line("enddraw"));
+            player.scenario = Scenario("draw", Line("draw", picture), Line("wait 0.5"), Line("enddraw"),
+                Line("[choose] := 1"), Line("wait 0.1"), Line("if [toplay] = 1", Line("anim Dance", picture)), Line("if [toplay] = 0", Line("draw", picture)));
             DrawingGui(new GameObject("GUI"));
+            new GameObject("ChooseScriptMini").AddComponent<ChooseScriptMini>();
             var hand = Quad("Hand", new Vector2(0, -300), 60).AddComponent<DrawableHintAnimator>();
             hand.wait_initial = 1f;
             picture.SetActive(true);
@@ -143,14 +147,17 @@ namespace Example
             settings.ZoneFadeDuration = 0.2f;
         }
 
-        /// <summary>The drawing GUI under gui: red, blue, the eraser, the arrows and home.</summary>
+        /// <summary>The drawing GUI under gui: red, blue, the eraser, the arrows, home and the draw/dance choice.</summary>
         static GameObject DrawingGui(GameObject gui)
         {
             var buttons = Child(gui, new GameObject("AnimDrawGUI_New"), 0);
             buttons.AddComponent<SpriteGUIWidget>();
             buttons.AddComponent<SpriteGUIController>();
             buttons.AddComponent<GUI_Reactions_New>().guiElements_parent = gui;
-            foreach (var widget in new[] { ("1:color=255,0,0", 420, 200), ("2:color=0,0,255", 420, 80), ("3:color=eraser", 420, -40), ("4:prev", -420, -300), ("5:next", 420, -300), ("6:home", -420, 300) })
+            var choose = new AnimationClip { name = "Choose", length = 0.5f };
+            buttons.AddComponent<Animation>().AddClip(choose, choose.name);
+            foreach (var widget in new[] { ("1:color=255,0,0", 420, 200), ("2:color=0,0,255", 420, 80), ("3:color=eraser", 420, -40), ("4:prev", -420, -300), ("5:next", 420, -300), ("6:home", -420, 300),
+                ("7:drawing", -420, 200), ("8:dancing", -420, 80) })
             {
                 var w = Child(buttons, Quad(widget.Item1, new Vector2(widget.Item2, widget.Item3), 80), 0);
                 w.AddComponent<SpriteGUIWidget>().CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
@@ -221,6 +228,7 @@ namespace Example
 
             Quad("LangRu", new Vector2(-300, 200), 100).AddComponent<SelectLangButton>().lang = CyreDorUILang.ru;
             Quad("Button", new Vector2(0, -200), 100).AddComponent<ButtonWidget>();
+            Quad("ButtonStd", new Vector2(150, -200), 100).AddComponent<ButtonWidgetStd>();
             Quad("Quit", new Vector2(300, 200), 100).AddComponent<QuitAppBtn>();
 
             var ui = new GameObject("UIContainer");

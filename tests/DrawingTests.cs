@@ -78,6 +78,22 @@ namespace Tests
         }
 
         [Fact]
+        public void DoneDrawingAsksToDrawOrDanceAndATapPicksTheDance()
+        {
+            TapAt(420, 80);
+            Stroke(150, 400, -400);
+            SettledCompleteness(picture);
+            EngineHost.Seconds(3f);
+            var player = Object.FindObjectOfType<ScenarioPlayer>();
+            Assert.False(player.enabled);
+            TapAt(-420, 80);
+            EngineHost.Seconds(0.5f);
+            Assert.True(player.enabled);
+            Assert.Equal("1", ScenarioPlayer.global_vars["[toplay]"]);
+            Assert.True(picture.GetComponent<Animation>().IsPlaying("Dance"));
+        }
+
+        [Fact]
         public void HomeBeforeTheEndAsksAGrownUpFirst()
         {
             TapAt(-420, 300);

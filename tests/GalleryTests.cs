@@ -13,7 +13,6 @@ namespace Tests
     {
         public GalleryTests()
         {
-            AlvitroHelper.IsPremiumAccount = false;
             ScenarioPlayer.global_vars.Clear();
             Register();
             StartToMain();
@@ -49,12 +48,19 @@ namespace Tests
             Assert.NotNull(GameObject.Find("gallery"));
 
             AlvitroHelper.IsPremiumAccount = true;
-            AlvitroHelper.Auth();
-            EngineHost.Frame();
-            Assert.DoesNotContain("locked", GalleryBoxes());
-            TapAt(0, 0);
-            EngineHost.Seconds(7f);
-            Assert.Equal("Picture1_0", DrawnPicture().name);
+            try
+            {
+                AlvitroHelper.Auth();
+                EngineHost.Frame();
+                Assert.DoesNotContain("locked", GalleryBoxes());
+                TapAt(0, 0);
+                EngineHost.Seconds(7f);
+                Assert.Equal("Picture1_0", DrawnPicture().name);
+            }
+            finally
+            {
+                AlvitroHelper.IsPremiumAccount = false;
+            }
         }
 
         [Fact]

@@ -142,6 +142,24 @@ namespace Tests
         }
 
         [Fact]
+        public void StdButtonSquashesOnPressAndWobblesAndClicksOnRelease()
+        {
+            OpenMain();
+            var button = GameObject.Find("ButtonStd").transform;
+            EngineHost.MouseDown(Scenes.ScreenPoint(new Vector2(150, -200)));
+            EngineHost.Frame();
+            Assert.Equal(101f, button.localScale.x, 3);
+            EngineHost.MouseUp(Scenes.ScreenPoint(new Vector2(150, -200)));
+            EngineHost.Frames(2);
+            Assert.True(button.localScale.x > 101f);
+            Assert.Equal(1, ButtonWidgetStd.countTouchInProcess);
+            Assert.Single(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots);
+            EngineHost.Frames(30);
+            Assert.Equal(100f, button.localScale.x, 3);
+            Assert.Equal(0, ButtonWidgetStd.countTouchInProcess);
+        }
+
+        [Fact]
         public void TapBesideOrAwayOrOnALockedButtonDoesNothing()
         {
             OpenMain();

@@ -65,7 +65,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) result.Add(go);
                 foreach (var c in go.m_components)
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) result.Add(c);
+                    if (type.IsInstanceOfType(c)) result.Add(c);
             }
             return result.ToArray();
         }
@@ -152,12 +152,16 @@ namespace UnityEngine
         }
 
         // Unity's serializer gives a new script no null serialized field: strings, arrays, lists
-        // and [Serializable] classes start empty, down to a depth of 7.
+        // and [Serializable] classes start empty, down to a depth of 7, inside those the script made itself too.
         internal static void InitSerializedFields(object obj, int depth = 0) {
             if (depth > 7) return;
             foreach (var f in SerializedFields(obj.GetType())) {
-                if (f.GetValue(obj) != null) continue;
                 var t = f.FieldType;
+                var cur = f.GetValue(obj);
+                if (cur != null) {
+                    if (t.IsClass && !(cur is Object || cur is string) && cur.GetType().IsDefined(typeof(SerializableAttribute), false)) InitSerializedFields(cur, depth + 1);
+                    continue;
+                }
                 object v = null;
                 if (t == typeof(string)) v = "";
                 else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
