@@ -146,10 +146,10 @@ namespace Example
             GameObject.Find("Keys").SendMessage("go");
             Console.WriteLine("keys cleared: Drawing_1 " + PlayerPrefs.HasKey("Drawing_1") + ", lang " + PlayerPrefs.HasKey("lang"));
 
-            Console.Write("messenger: " + string.Join(",", Messenger.eventTable.Keys));
+            Console.WriteLine("messenger: " + string.Join(",", Messenger.eventTable.Keys));
             SceneManager.LoadScene(Scenes.Drawing);
             EngineHost.Frames(2);
-            Console.WriteLine("; after the scene change: " + string.Join(",", Messenger.eventTable.Keys));
+            Console.WriteLine("after the scene change: " + string.Join(",", Messenger.eventTable.Keys));
 
             var picture = GameObject.Find("Picture");
             var frames = picture.GetComponent<ContourDrawable>().deriv_info.DstFrames;

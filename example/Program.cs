@@ -17,6 +17,7 @@ namespace Example
             Messenger.AddListener<string>("LogoBeat", beat => Debug.Log(Time.time.ToString("F2") + " s: message LogoBeat " + beat + " received"));
             EngineHost.Boot();
             Logo();
+            PauseAndMusic();
             Library();
 
             SettingsJob();
@@ -26,6 +27,21 @@ namespace Example
             Drawing();
             Effects.Run();
             Layout.Run();
+        }
+
+        // J12: the main scene's music and its restarter, through a short and a long pause.
+        static void PauseAndMusic()
+        {
+            var music = GameObject.Find("Music").GetComponent<AudioSource>();
+            Console.Write("music in scene " + SceneManager.GetActiveScene().buildIndex + ": playing " + music.isPlaying);
+            EngineHost.PauseApp(10f);
+            EngineHost.Frames(2);
+            Console.WriteLine("; paused 10 s: scene " + SceneManager.GetActiveScene().name + ", music playing " + music.isPlaying);
+            EngineHost.PauseApp(31f);
+            EngineHost.Frames(2);
+            Console.WriteLine("paused 31 s: scene " + SceneManager.GetActiveScene().name + ", music " + (music == null ? "gone with its scene" : "playing " + music.isPlaying));
+            for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != Scenes.Main; i++) EngineHost.Frame();
+            Console.WriteLine("back in scene " + SceneManager.GetActiveScene().buildIndex + ": music playing " + GameObject.Find("Music").GetComponent<AudioSource>().isPlaying);
         }
 
         // J24: the gallery's packs, a swipe, a locked picture, a free one opened, coloured and left.

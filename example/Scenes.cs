@@ -250,6 +250,12 @@ namespace Example
             clear.modeUIView = CyreDorUIViewMode.RollingAcorns;
             clear.widgetSettings.parentalGate = false;
 
+            var music = Child(camera.gameObject, new GameObject("Music")).AddComponent<AudioSource>();
+            music.clip = AudioClip.Create("Theme", 441000, 1, 44100, false);
+            music.loop = true;
+            music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
+            new GameObject("Restarter").AddComponent<PausedGameRestarter>().sceneToLoad = 0;
+
             new GameObject("LiteOnly").AddComponent<JustToAppType>().appType = CyreDorType.free;
             new GameObject("FullOnly").AddComponent<JustToAppType>().appType = CyreDorType.paid;
             BuildGallery(camera);

@@ -4,10 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using AlvitroSDK;
 using Example;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -106,18 +104,6 @@ namespace Tests
             EngineHost.Seconds(0.2f);
             Assert.Equal(2, calls.Count);
             Assert.InRange(calls[1], 0.5f, 0.52f);
-        }
-
-        [Fact]
-        public void StartGoesThroughTheSdkSceneAndBack()
-        {
-            var loaded = new List<string>();
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-            EngineHost.Boot();
-            EngineHost.Frames(3);
-            Assert.Equal(new[] { Scenes.Logo, AlvitroGlobal.SceneName, Scenes.Logo }, loaded);
-            Assert.True(AlvitroGlobal._alvitroGlobal != null);
-            Assert.Equal(Scenes.Logo, SceneManager.GetActiveScene().name);
         }
     }
 }

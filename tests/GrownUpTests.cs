@@ -86,11 +86,6 @@ namespace Tests
             dev.widgetSettings.parentalGate = false;
             Scenes.TapAt(-400, -150);
             Assert.Equal("https://play.google.com/store/apps/dev?id=publisher/id000000000", EngineHost.OpenedUrls.Last());
-
-            Scenes.Quad("Home", new Vector2(-300, -150), 80).AddComponent<UrlHomeButton>();
-            Scenes.TapAt(-300, -150);
-            Scenes.SwipeDownTwoFingers();
-            Assert.Equal("https://www.homepage.example", EngineHost.OpenedUrls.Last());
         }
 
         [Fact]

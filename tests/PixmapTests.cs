@@ -118,8 +118,7 @@ namespace Tests
         {
             var pm = new Pixmap<int>(4, 4, 0);
             pm.TriDraw(new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 4), w => 1);
-            Assert.Equal(pm.count, pm.pixels.Count(v => v == 1) + pm.pixels.Count(v => v == 0));
-            Assert.InRange(pm.pixels.Count(v => v == 1), 6, 10);
+            Assert.Equal(6, pm.pixels.Count(v => v == 1));
             Assert.Equal(1, pm[0, 0]);
             Assert.Equal(0, pm[3, 3]);
         }

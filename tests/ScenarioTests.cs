@@ -118,28 +118,24 @@ namespace Tests
         public void LongPauseRestartsAndMusicWaitsForItsScene()
         {
             StartToMain();
-            var music = new GameObject("Music");
-            Object.DontDestroyOnLoad(music);
-            var source = music.AddComponent<AudioSource>();
-            source.clip = AudioClip.Create("Theme", 441000, 1, 44100, false);
-            source.loop = true;
-            source.Play();
-            music.AddComponent<RestartFonAudio>();
-            new GameObject("Restarter").AddComponent<PausedGameRestarter>().sceneToLoad = 0;
-
+            var music = GameObject.Find("Music").GetComponent<AudioSource>();
+            Assert.True(music.isPlaying);
             EngineHost.PauseApp(10f);
             EngineHost.Frames(2);
             Assert.Equal(Main, SceneManager.GetActiveScene().name);
-            Assert.True(source.isPlaying);
+            Assert.True(music.isPlaying);
 
+            // Nothing in the game keeps the music past its scene; kept here, it waits for it.
+            music.transform.SetParent(null);
+            Object.DontDestroyOnLoad(music.gameObject);
             EngineHost.PauseApp(31f);
             EngineHost.Frames(2);
             Assert.Equal(Logo, SceneManager.GetActiveScene().name);
-            Assert.False(source.isPlaying);
+            Assert.False(music.isPlaying);
             EngineHost.Seconds(3f);
             Assert.Equal(Main, SceneManager.GetActiveScene().name);
             EngineHost.Frame();
-            Assert.True(source.isPlaying);
+            Assert.True(music.isPlaying);
         }
     }
 }

@@ -179,6 +179,8 @@ namespace UnityEngine
             foreach (var t in go.transform.SelfAndDescendants()) t.gameObject.m_building = false;
             foreach (var t in go.transform.SelfAndDescendants())
                 if (t.gameObject.activeInHierarchy) foreach (var mb in t.gameObject.m_components.OfType<MonoBehaviour>().ToList()) Wake(mb);
+            // A source set to play on awake starts when its object comes into the scene.
+            foreach (var source in go.GetComponentsInChildren<AudioSource>()) if (source.playOnAwake && source.enabled && source.clip != null) source.Play();
         }
 
         internal static void Wake(MonoBehaviour mb) {
