@@ -202,7 +202,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (!IsDrawingInitialized) return 1.0f;
 		var dzr = DrawingZoneFullRect;
 		var tz = PaintingTextureSize;
-		var pcs = dzr.size.Div((Vector2)tz);
+		var pcs = dzr.size().Div((Vector2)tz);
 		return transform.TransformDirection(pcs.To3D()).magnitude/Mathf.Sqrt(2.0f);
 	} }
 	
@@ -979,10 +979,10 @@ public class ContourDrawable : MonoBehaviour {
 	GameObject canvas_coodrsys { get {
 		if (_canvas_coodrsys == null) {
 			var dz_fr = DrawingZoneFullRect;
-			var pixel_size = dz_fr.size.Div((Vector2)PaintingTextureSize);
+			var pixel_size = dz_fr.size().Div((Vector2)PaintingTextureSize);
 			// Places pixel centres so that canvas pixel (canvas_offset) sits at the rect's minimum
 			// corner. The offset of one pixel matches the tile coordinates used elsewhere.
-			var start_offset = (dz_fr.min + pixel_size.Mul(Vector2.one*0.5f-canvas_offset)).To3D();
+			var start_offset = (dz_fr.min() + pixel_size.Mul(Vector2.one*0.5f-canvas_offset)).To3D();
 			_canvas_coodrsys = new GameObject("CanvasCoordSystem");
 			var tfm = _canvas_coodrsys.transform;
 			tfm.parent = transform;
@@ -1023,8 +1023,8 @@ public class ContourDrawable : MonoBehaviour {
 				_painter.CanvasMaterial.renderQueue = RenderQueue_Painter;
 				var cctf = canvas_coodrsys.transform;
 				var zdr = DrawingZoneFullRect;
-				var dz_min = cctf.InverseTransformPoint(zdr.min.To3D(),DrawingZone.transform);
-				var dz_max = cctf.InverseTransformPoint(zdr.max.To3D(),DrawingZone.transform);
+				var dz_min = cctf.InverseTransformPoint(zdr.min().To3D(),DrawingZone.transform);
+				var dz_max = cctf.InverseTransformPoint(zdr.max().To3D(),DrawingZone.transform);
 				var offset_size = new Vector4(dz_min.x,dz_min.y,(dz_max-dz_min).x,(dz_max-dz_min).y);
 				_painter.CanvasMaterial.SetVector("_OffsetSize",offset_size);
 
@@ -1766,8 +1766,8 @@ public class ContourDrawable : MonoBehaviour {
 		int point_direction = 1,
 		int point_id_offset = 0
 	) {
-		var sz = r.size;
-		var pt = r.min;
+		var sz = r.size();
+		var pt = r.min();
 		int total = path.Points.Count;
 		Vector3 prev_pt = Vector3.zero;
 		var oldm = Gizmos.matrix;

@@ -168,7 +168,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
         Vector2 local_pos = drawable_tfm.worldToLocalMatrix.MultiplyPoint3x4(transform.position).To2D();
         // Normalizes to the drawing rect, so (0,0) is its min corner and (1,1) its max, matching
         // the units of the path points.
-        local_pos = (local_pos - drawable_rect.min).Div(drawable_rect.size);
+        local_pos = (local_pos - drawable_rect.min()).Div(drawable_rect.size());
 
         if (drawable.PaintPath_HasOrder)
         {
@@ -370,7 +370,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
         }
 
         PaintPath path = paint_paths[current_path_id];
-        Vector3 pos = (path.Points[WrappedPointID(path)].Mul(drawable_rect.size) + drawable_rect.min).To3D();
+        Vector3 pos = (path.Points[WrappedPointID(path)].Mul(drawable_rect.size()) + drawable_rect.min()).To3D();
         pos = m.MultiplyPoint3x4(pos);
         return pos;
     }

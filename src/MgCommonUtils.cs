@@ -67,7 +67,7 @@ public static class MgCommonUtils {
         switch (MgUnityHelper.platform) {
             case CyreDorPlatform.ios:
             case CyreDorPlatform.tvos:
-                return "https://apps.apple.com/app/" + appId;
+                return "https://itunes.apple.com/WebObjects/MZStore.woa/wa/viewSoftware?id=" + appId;
             default:
                 return "https://play.google.com/store/apps/details?id=" + appId;
         }

@@ -21,7 +21,7 @@ public class Rendania_Part_Alpha : MonoBehaviour {
 		
 		// Each event subtracts one step of the original alpha. An alpha of 1 with
 		// circlesBeforeHide 4 falls by 0.25 per event.
-		for(int i = 0; i < _goPartSyst.Count-1; i++)		
+		for(int i = 0; i < _goPartSyst.Count; i++)		
 			_goPartSyst[i].startColor = new Color(_goPartSyst[i].startColor.r, _goPartSyst[i].startColor.g, _goPartSyst[i].startColor.b, _goPartSyst[i].startColor.a - _goAlphaStand[i]/circlesBeforeHide);	
 		
 		// _countRound is an int divided by 2 with integer division, so the hide happens when that
@@ -33,7 +33,7 @@ public class Rendania_Part_Alpha : MonoBehaviour {
 			
 			// The original alphas are restored while the objects are hidden, so they reappear
 			// fully visible.
-			for(int i = 0; i < _goPartSyst.Count-1; i++)		
+			for(int i = 0; i < _goPartSyst.Count; i++)		
 				_goPartSyst[i].startColor = new Color(_goPartSyst[i].startColor.r, _goPartSyst[i].startColor.g, _goPartSyst[i].startColor.b,_goAlphaStand[i]);
 			
 			_isHide = true;

@@ -36,8 +36,6 @@ public class ScenarioPlayer : MonoBehaviour {
         }
     }
 
-    private static readonly HashSet<System.Action> scenario_inits = new HashSet<System.Action>();
-
     private static string Key(string name, bool add_brackets, string open, string close) {
         return add_brackets ? open + name + close : name;
     }
@@ -72,7 +70,7 @@ public class ScenarioPlayer : MonoBehaviour {
 
     private void Start() {
         foreach (var info in ScenarioStages.StageInfos.Values) {
-            if (info.OnScenarioInit != null && scenario_inits.Add(info.OnScenarioInit)) {
+            if (info.OnScenarioInit != null) {
                 info.OnScenarioInit();
             }
         }

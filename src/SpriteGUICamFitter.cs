@@ -54,8 +54,8 @@ public class SpriteGUICamFitter : MonoBehaviour {
 			cr.xMin = Mathf.Max (cr.xMin, CalcBorderPos (AnchorLeft, MarginLeft).x);
 		}
 
-		var cr_y0 = new Vector2 (cam.rect.center.x, cam.rect.xMin);
-		var cr_y1 = new Vector2 (cam.rect.center.x, cam.rect.xMax);
+		var cr_y0 = new Vector2 (cam.rect.center.x, cam.rect.yMin);
+		var cr_y1 = new Vector2 (cam.rect.center.x, cam.rect.yMax);
 		// Positions become fractions of the clipped rect, then are mapped onto the target's
 		// viewport rect so the target fills the area left between anchors.
 		var cr_y0_rel = (cr_y0 - cr.position).Div (cr.size);

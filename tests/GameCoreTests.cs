@@ -40,7 +40,7 @@ namespace Tests
         {
             Application.platform = RuntimePlatform.IPhonePlayer;
             Assert.Equal("AppSettings_ios_std", AppSettings.assetFullName);
-            Assert.Equal("https://apps.apple.com/app/com.zenvalor.colouring.full", AppSettings.instance.appInfo.GetFullVersionUri());
+            Assert.Equal("https://itunes.apple.com/WebObjects/MZStore.woa/wa/viewSoftware?id=com.zenvalor.colouring.full", AppSettings.instance.appInfo.GetFullVersionUri());
 
             // No asset ships for this platform: the settings fall back to their defaults.
             Scenes.Register();

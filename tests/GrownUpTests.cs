@@ -66,6 +66,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ReviewOnIosOpensTheStorePageWithItsMarker()
+        {
+            Application.platform = RuntimePlatform.IPhonePlayer;
+            Scenes.TapAt(50, -300);
+            Scenes.SwipeDownTwoFingers();
+            Assert.Equal("?id=com.zenvalor.colouring.lite&reviewId=0", new System.Uri(EngineHost.OpenedUrls.Single()).Query);
+        }
+
+        [Fact]
         public void OnlyOneGateAtATime()
         {
             Scenes.TapAt(-250, -300);
@@ -223,7 +232,9 @@ namespace Tests
             Assert.False(popup.activeSelf);
 
             var sparkles = new GameObject("Sparkles");
-            var system = sparkles.AddComponent<ParticleSystem>();
+            sparkles.AddComponent<ParticleSystem>();
+            // A child's system stands last in the fader's list.
+            var system = Scenes.Child(sparkles, new GameObject("Glow"), 0).AddComponent<ParticleSystem>();
             var alpha = new GameObject("Alpha");
             alpha.SetActive(false);
             var fader = alpha.AddComponent<Rendania_Part_Alpha>();

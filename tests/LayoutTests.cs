@@ -43,6 +43,16 @@ namespace Tests
         }
 
         [Fact]
+        public void PictureCameraFitsTheHeightItsViewportLeaves()
+        {
+            Layout.Open(1024, 768, 132);
+            var picture = GameObject.Find("PictureCamera").GetComponent<Camera>();
+            picture.rect = new Rect(0, 0.1f, 1, 0.8f);
+            EngineHost.Frame();
+            Assert.Equal(256f, picture.orthographicSize, 1);
+        }
+
+        [Fact]
         public void StripScrollsBySwipeAndTapsAndTheStarReactsToItsPress()
         {
             Layout.Open(2436, 1125, 458);

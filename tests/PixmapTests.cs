@@ -52,6 +52,23 @@ namespace Tests
         }
 
         [Fact]
+        public void FloodScanWithAPlainPredicateTestsEachPixelOnce()
+        {
+            // #... / ..#. / .... with every pixel holding its own index.
+            var pm = new Pixmap<int>(4, 3, 0);
+            for (int i = 0; i < pm.count; i++) pm.pixels[i] = i;
+            var taken = new System.Collections.Generic.List<int>();
+            int evaluations = 0;
+            pm.FloodScan(1, 0, i => {
+                Assert.True(++evaluations <= pm.count);
+                if (i == 0 || i == 6) return false;
+                taken.Add(i);
+                return true;
+            });
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 7, 8, 9, 10, 11 }, taken.OrderBy(i => i));
+        }
+
+        [Fact]
         public void ResampleKeepsPixelsAtTheSameSizeAndOpaqueAlpha()
         {
             var pm = Ring();

@@ -79,6 +79,18 @@ namespace Tests
         }
 
         [Fact]
+        public void EachScenarioStartsAtTheNormalTimeScale()
+        {
+            StartToMain();
+            Play(Line("timescale 0.5"));
+            EngineHost.Frame();
+            Assert.Equal(0.5f, Time.timeScale);
+            Play(Line("wait 1"));
+            EngineHost.Frame();
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
         public void StartRunsTheLogoScenarioIntoTheMainScene()
         {
             EngineHost.Boot();

@@ -1182,7 +1182,15 @@ namespace Beldero.Utils {
 		}
 
 		public void FloodScan(int sx, int sy, Predicate<T> predicate) {
-			FloodScanner.FloodScan(sx, sy, 0, 0, w - 1, h - 1, (x, y) => predicate(pixels[x + y * w]));
+			// The scanner revisits rows it has scanned and relies on its test to mark what it took,
+			// so each pixel is tested once and rejected on any later visit.
+			var scanned = new bool[w * h];
+			FloodScanner.FloodScan(sx, sy, 0, 0, w - 1, h - 1, (x, y) => {
+				int i = x + y * w;
+				if(scanned[i]) return false;
+				scanned[i] = true;
+				return predicate(pixels[i]);
+			});
 		}
 
 		//-----------------------------------------------------------

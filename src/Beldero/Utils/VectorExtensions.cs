@@ -40,6 +40,21 @@ namespace Beldero.Utils
             return new Vector3(ix == 0 ? b.min.x : b.max.x, iy == 0 ? b.min.y : b.max.y, iz == 0 ? b.min.z : b.max.z);
         }
 
+        public static Vector2 size(this Rect r)
+        {
+            return r.size;
+        }
+
+        public static Vector2 min(this Rect r)
+        {
+            return r.min;
+        }
+
+        public static Vector2 max(this Rect r)
+        {
+            return r.max;
+        }
+
         /// <summary>
         /// The rect grown to take in the point.
         /// </summary>
