@@ -653,9 +653,7 @@ public class ContourDrawable : MonoBehaviour {
 					var wdgt_ud_mouse = sgc.WidgetUnderMouse;
 					startedOnWidget = wdgt_ud_mouse != null;
 				}
-				// This result overwrites the widget check just above, so only the EventSystem
-				// raycast decides.
-				startedOnWidget = IsPointerOverUIObject();
+				startedOnWidget |= IsPointerOverUIObject();
 			}
 			if (startedOnWidget) paint_mode = 0;
 		}

@@ -16,4 +16,9 @@ public interface IParentalGateService {
     /// parentalGateSuccess runs when the gate is passed, parentalGateReject when it is failed.
     /// </summary>
     bool CreateUIView(Action<MonoBehaviour> parentalGateSuccess, Action<MonoBehaviour> parentalGateReject);
+
+    /// <summary>
+    /// As above; parentalGateClose runs when the gate is closed with Back.
+    /// </summary>
+    bool CreateUIView(Action<MonoBehaviour> parentalGateSuccess, Action<MonoBehaviour> parentalGateReject, Action<MonoBehaviour> parentalGateClose);
 }

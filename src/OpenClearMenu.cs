@@ -27,14 +27,15 @@ public class OpenClearMenu : OpenUIView
         {
             // With a parental gate, OnAction runs only when the gate passes. Otherwise the mode
             // bit is cleared and a cancel is broadcast.
-            _appState.parentalGateSvc.CreateUIView(p =>
-            {
-                OnAction();
-            }, r =>
+            System.Action<MonoBehaviour> cancel = r =>
             {
                 _appState.uiViewMode &= ~modeUIView;
                 Messenger.Broadcast("CyreDorUIViewEvent.CancelCreateUIView", modeUIView);
-            });
+            };
+            _appState.parentalGateSvc.CreateUIView(p =>
+            {
+                OnAction();
+            }, cancel, cancel);
         }
         else
         {

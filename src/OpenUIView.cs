@@ -129,12 +129,13 @@ public class OpenUIView : ButtonWidget {
     _appState.uiViewMode |= modeUIView;
     Messenger.Broadcast<CyreDorUIViewMode>("CyreDorUIViewEvent.BeforeCreateUIView", modeUIView);
     if (widgetSettings.parentalGate) {
-      _appState.parentalGateSvc.CreateUIView((MonoBehaviour p) => {
-        OnAction();
-      }, (MonoBehaviour r) => {
+      Action<MonoBehaviour> cancel = (MonoBehaviour r) => {
         _appState.uiViewMode &= ~modeUIView;
         Messenger.Broadcast<CyreDorUIViewMode>("CyreDorUIViewEvent.CancelCreateUIView", modeUIView);
-      });
+      };
+      _appState.parentalGateSvc.CreateUIView((MonoBehaviour p) => {
+        OnAction();
+      }, cancel, cancel);
       return;
     }
     OnAction();

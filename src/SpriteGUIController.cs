@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Runs the SpriteGUI: it lays out the tree from root_widget again after a widget changes, and
 /// finds each frame the widget under the pointer through GUICamera (the main camera when not set),
-/// the nearest whose collision test passes, and the widget the button went down on.
+/// the nearest whose collision test passes, and the widget the button went down on. Its state is
+/// taken once a frame, on first use, so scripts that update before it read this frame's.
 /// </summary>
 [MonoBehaviourSingleton(AutoCreate = true)]
 public class SpriteGUIController : MonoBehaviourSingleton<SpriteGUIController> {
@@ -14,13 +15,15 @@ public class SpriteGUIController : MonoBehaviourSingleton<SpriteGUIController> {
     public SpriteGUIWidget root_widget;
     public Camera GUICamera;
 
-    public SpriteGUIWidget WidgetUnderMouse { get; private set; }
-    public SpriteGUIWidget PrevWidgetUnderMouse { get; private set; }
-    public SpriteGUIWidget ClickedWidget { get; private set; }
+    public SpriteGUIWidget WidgetUnderMouse { get { Refresh(); return _underMouse; } }
+    public SpriteGUIWidget PrevWidgetUnderMouse { get { Refresh(); return _prevUnderMouse; } }
+    public SpriteGUIWidget ClickedWidget { get { Refresh(); return _clicked; } }
 
     private bool _dirty;
     private SpriteGUIWidget _emulated;
     private int _emulatedFrames;
+    private SpriteGUIWidget _underMouse, _prevUnderMouse, _clicked;
+    private int _frame = -1;
 
     public void SetDirty() {
         _dirty = true;
@@ -32,7 +35,7 @@ public class SpriteGUIController : MonoBehaviourSingleton<SpriteGUIController> {
     public void EmulateMouseCollision(SpriteGUIWidget widget, int frames) {
         _emulated = widget;
         _emulatedFrames = frames;
-        WidgetUnderMouse = widget;
+        _underMouse = widget;
     }
 
     private void Awake() {
@@ -42,22 +45,30 @@ public class SpriteGUIController : MonoBehaviourSingleton<SpriteGUIController> {
     }
 
     private void Update() {
+        Refresh();
+    }
+
+    private void Refresh() {
+        if (_frame == Time.frameCount) {
+            return;
+        }
+        _frame = Time.frameCount;
         if (_dirty && root_widget != null) {
             _dirty = false;
             root_widget.UpdateLayout();
         }
-        PrevWidgetUnderMouse = WidgetUnderMouse;
+        _prevUnderMouse = _underMouse;
         if (_emulatedFrames > 0) {
             _emulatedFrames--;
-            WidgetUnderMouse = _emulated;
+            _underMouse = _emulated;
         } else {
-            WidgetUnderMouse = FindUnderPointer();
+            _underMouse = FindUnderPointer();
         }
         var pointer = MouseEmulator.Instance;
         if (pointer.GetButtonDown(0)) {
-            ClickedWidget = WidgetUnderMouse;
+            _clicked = _underMouse;
         } else if (!pointer.GetButton(0)) {
-            ClickedWidget = null;
+            _clicked = null;
         }
     }
 

@@ -44,6 +44,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ColourTapOnASwatchOverThePicturePaintsNothingUnderIt()
+        {
+            GameObject.Find("2:color=0,0,255").transform.position = new Vector3(-150, 0, 0);
+            // A finger's tap on the blue swatch, moving a little while down.
+            Stroke(-150, 30, -30, 10);
+            Assert.Empty(PaintedPixels());
+            Assert.Equal(0f, SettledCompleteness(picture));
+            Stroke(-150, 200, -200);
+            Assert.Equal(new[] { "left blue" }, PaintedPixels().Keys);
+        }
+
+        [Fact]
         public void CompletenessCountsEachContourPointOnceAndNothingOffThePicture()
         {
             TapAt(420, 80);

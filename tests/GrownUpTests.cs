@@ -144,6 +144,19 @@ namespace Tests
         }
 
         [Fact]
+        public void BackOnTheGateOfAViewLeavesItsModeClear()
+        {
+            Scenes.TapAt(200, -300);
+            PressEscape();
+            Assert.Null(Gate());
+            Assert.Equal(0, (int)AppState.instance.uiViewMode);
+            Scenes.TapAt(-400, -300);
+            Scenes.SwipeDownTwoFingers();
+            EngineHost.Seconds(1.5f);
+            Assert.Equal(new[] { "InfoUIViewControl" }, Views());
+        }
+
+        [Fact]
         public void ClearMenuWipesSavedDrawingsOnlyWhenThereAreSome()
         {
             Scenes.TapAt(450, 300);
