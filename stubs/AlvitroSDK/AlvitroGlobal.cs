@@ -11,10 +11,7 @@ namespace AlvitroSDK
 
         public static AlvitroGlobal _alvitroGlobal;
 
-        /// <summary>Whether the SDK's own buttons are shown over the game.</summary>
-        public static bool SDKUIShown { get; private set; }
-
-        public static void ShowSDKUI(bool show) => SDKUIShown = show;
+        public static void ShowSDKUI(bool show) { }
 
         // The SDK's scene joins the build after the game's own scenes.
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]

@@ -20,16 +20,10 @@ public static class Messenger
     public static void AddListener(string eventType, Callback handler) => Add(eventType, handler);
     public static void AddListener<T>(string eventType, Callback<T> handler) => Add(eventType, handler);
     public static void AddListener<T, U>(string eventType, Callback<T, U> handler) => Add(eventType, handler);
-    public static void AddListener<T, U, V>(string eventType, Callback<T, U, V> handler) => Add(eventType, handler);
-    public static void AddListener<T, U, V, X>(string eventType, Callback<T, U, V, X> handler) => Add(eventType, handler);
-    public static void AddListener<T, U, V, X, Y>(string eventType, Callback<T, U, V, X, Y> handler) => Add(eventType, handler);
 
     public static void RemoveListener(string eventType, Callback handler) => Remove(eventType, handler);
     public static void RemoveListener<T>(string eventType, Callback<T> handler) => Remove(eventType, handler);
     public static void RemoveListener<T, U>(string eventType, Callback<T, U> handler) => Remove(eventType, handler);
-    public static void RemoveListener<T, U, V>(string eventType, Callback<T, U, V> handler) => Remove(eventType, handler);
-    public static void RemoveListener<T, U, V, X>(string eventType, Callback<T, U, V, X> handler) => Remove(eventType, handler);
-    public static void RemoveListener<T, U, V, X, Y>(string eventType, Callback<T, U, V, X, Y> handler) => Remove(eventType, handler);
 
     public static void Broadcast(string eventType) => Listeners<Callback>(eventType)?.Invoke();
     public static void Broadcast<T>(string eventType, T arg1) => Listeners<Callback<T>>(eventType)?.Invoke(arg1);

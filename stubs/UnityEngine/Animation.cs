@@ -91,7 +91,6 @@ namespace UnityEngine
         }
         public void Stop(string name) { var state = this[name]; if (state != null) { state.enabled = false; state.time = 0; } }
         public bool IsPlaying(string name) => this[name]?.enabled ?? false;
-        public bool isPlaying => m_states.Exists(s => s.enabled);
     }
 
     public class Avatar : Object { }
@@ -130,7 +129,6 @@ namespace UnityEngine
         public bool loop { get; set; } = true;
         public bool isPlaying => m_started >= 0 && (loop || Time.time - m_started < duration);
         public void Play() => m_started = Time.time;
-        public void Stop() => m_started = -1f;
     }
 
     public class ParticleSystemRenderer : Renderer

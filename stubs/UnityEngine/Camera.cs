@@ -66,18 +66,10 @@ namespace UnityEngine
             var local = new Vector3((v.x * 2 - 1) * half.x, (v.y * 2 - 1) * half.y, v.z);
             return transform.position + transform.rotation * local;
         }
-        public Vector3 ScreenToViewportPoint(Vector3 s) {
-            var r = pixelRect;
-            return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z);
-        }
         public Ray ScreenPointToRay(Vector3 s) {
             var near = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane));
             var dir = orthographic ? transform.forward : (near - transform.position).normalized;
             return new Ray(near, dir);
-        }
-        public Ray ViewportPointToRay(Vector3 v) {
-            var r = pixelRect;
-            return ScreenPointToRay(new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, 0));
         }
 
         Matrix4x4? m_projection, m_worldToCamera;
@@ -88,10 +80,8 @@ namespace UnityEngine
         }
         public void ResetWorldToCameraMatrix() => m_worldToCamera = null;
         public void ResetProjectionMatrix() => m_projection = null;
-        /// <summary>The shader objects are drawn with instead of their own; nothing is drawn here.</summary>
-        public Shader replacementShader { get; private set; }
-        public void SetReplacementShader(Shader shader, string replacementTag) => replacementShader = shader;
-        public void ResetReplacementShader() => replacementShader = null;
+        public void SetReplacementShader(Shader shader, string replacementTag) { }
+        public void ResetReplacementShader() { }
 
         public Matrix4x4 projectionMatrix {
             set => m_projection = value;
@@ -108,8 +98,6 @@ namespace UnityEngine
                 return m;
             }
         }
-
-        public void Render() { }
     }
 
     public struct Ray
@@ -124,11 +112,8 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider?.transform;
         public Vector2 textureCoord { get; set; }
     }
 
@@ -146,10 +131,7 @@ namespace UnityEngine
         }
     }
 
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
-    }
+    public class UnityException : Exception { }
 
     public struct Bounds
     {
@@ -165,7 +147,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
         public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-        public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
 
         // Slab test; the distance along the ray to the first face, 0 when the origin is inside.
         public bool IntersectRay(Ray ray, out float distance) {
@@ -209,7 +190,6 @@ namespace UnityEngine
     {
         bool m_enabled = true;
         public bool enabled { get => m_enabled; set => m_enabled = value; }
-        public bool isTrigger { get; set; }
 
         internal virtual Bounds LocalBounds => new Bounds();
         public Bounds bounds => Bounds.Transformed(LocalBounds, transform);
@@ -224,7 +204,7 @@ namespace UnityEngine
             var point = t.TransformPoint(localOrigin + localDir.normalized * d);
             float distance = (point - ray.origin).magnitude;
             if (distance > maxDistance) return false;
-            hitInfo = new RaycastHit { point = point, distance = distance, collider = this, normal = -ray.direction };
+            hitInfo = new RaycastHit { distance = distance, collider = this };
             return true;
         }
     }
@@ -258,15 +238,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity) => Raycast(ray, out _, maxDistance);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity) {
-            var hits = new List<RaycastHit>();
-            foreach (var go in EngineHost.AllGameObjects())
-                if (go.activeInHierarchy)
-                    foreach (var c in go.GetComponents<Collider>())
-                        if (c.enabled && c.Raycast(ray, out var hit, maxDistance)) hits.Add(hit);
-            return hits.OrderBy(h => h.distance).ToArray();
         }
     }
 }

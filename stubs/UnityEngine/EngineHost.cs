@@ -23,7 +23,6 @@ namespace UnityEngine
         static int s_activeScene = -1, s_pendingScene = -1;
 
         internal static int CurrentSceneHandle => s_activeScene;
-        internal static int SceneCount => s_scenes.Count;
         internal static string SceneName(int handle) => handle >= 0 && handle < s_scenes.Count ? s_scenes[handle].Key : null;
         internal static int SceneIndex(string name) => s_scenes.FindIndex(s => s.Key == name);
 
@@ -288,7 +287,7 @@ namespace UnityEngine
             var m = FindMethod(obj.GetType(), name, 0);
             if (m == null) return;
             var result = Invoke(m, obj);
-            if (result is IEnumerator routine && obj is MonoBehaviour mb) StartCoroutine(mb, routine, name);
+            if (result is IEnumerator routine && obj is MonoBehaviour mb) StartCoroutine(mb, routine);
         }
 
         static object Invoke(MethodInfo m, object target, params object[] args) {
@@ -307,16 +306,16 @@ namespace UnityEngine
                 if (m == null) continue;
                 received = true;
                 var r = m.GetParameters().Length == 1 ? Invoke(m, mb, value) : Invoke(m, mb);
-                if (r is IEnumerator routine && mb.gameObject.activeInHierarchy) StartCoroutine(mb, routine, name);
+                if (r is IEnumerator routine && mb.gameObject.activeInHierarchy) StartCoroutine(mb, routine);
             }
             return received;
         }
 
         // ---- coroutines and invokes ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName) {
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
             if (routine == null) return null;
-            var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             s_coroutines.Add(co);
             Step(co);
@@ -363,7 +362,6 @@ namespace UnityEngine
             s_invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             s_invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => s_invokes.Any(e => e.owner == (object)owner && e.method == method);
 
         static void RunInvokes() {
             foreach (var e in s_invokes.Where(e => e.due <= Time.time).ToList()) {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's immediate-mode drawing (UnityEngine): GUI, GUITexture, GL and
+// Stand-in for the Unity engine's immediate-mode drawing (UnityEngine): GUI, GUITexture and
 // Gizmos keep what they were given; nothing is drawn.
 namespace UnityEngine
 {
@@ -6,34 +6,30 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static int depth { get; set; }
-        /// <summary>The texture last drawn, where and in which colour.</summary>
+        /// <summary>The texture last drawn and in which colour.</summary>
         public static Texture lastTexture { get; private set; }
-        public static Rect lastPosition { get; private set; }
         public static Color lastColor { get; private set; }
 
-        public static void DrawTexture(Rect position, Texture image) { lastTexture = image; lastPosition = position; lastColor = color; }
+        public static void DrawTexture(Rect position, Texture image) { lastTexture = image; lastColor = color; }
     }
 
     public class GUITexture : Behaviour
     {
         public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-        public Texture texture { get; set; }
         public Rect pixelInset { get; set; }
     }
 
     public static class GL
     {
-        public const int LINES = 1, TRIANGLES = 4, QUADS = 7;
-        /// <summary>The vertices given since the last Begin.</summary>
-        public static readonly System.Collections.Generic.List<Vector3> vertices = new System.Collections.Generic.List<Vector3>();
+        public const int QUADS = 7;
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadOrtho() { }
-        public static void Begin(int mode) => vertices.Clear();
+        public static void Begin(int mode) { }
         public static void End() { }
         public static void TexCoord2(float x, float y) { }
-        public static void Vertex3(float x, float y, float z) => vertices.Add(new Vector3(x, y, z));
+        public static void Vertex3(float x, float y, float z) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
     }
 

@@ -14,34 +14,24 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_dontDestroy;
         internal bool m_building;
-        internal int m_sceneHandle;
         readonly Transform m_transform;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { EngineHost.Activate(this); }
-        public GameObject(string name, params Type[] components) : this(name, true) {
-            foreach (var t in components) AddComponent(t);
-            EngineHost.Activate(this);
-        }
         // A GameObject under construction: its components do not wake until it is activated.
         internal GameObject(string name, bool building) {
             m_name = name;
             m_building = building;
-            m_sceneHandle = EngineHost.CurrentSceneHandle;
             m_transform = new Transform();
             AttachComponent(m_transform);
             EngineHost.Register(this);
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeSelf && !m_building && !m_destroyed && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy);
-        public SceneManagement.Scene scene => new SceneManagement.Scene(m_sceneHandle);
-
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value) {
             if (m_activeSelf == value) return;
@@ -68,7 +58,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_destroyed);
         public Component GetComponent(string type) => m_components.FirstOrDefault(c => c.GetType().Name == type && !c.m_destroyed);
         public T[] GetComponents<T>() => m_components.Where(c => c is T && !c.m_destroyed).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_components.Where(c => type.IsInstanceOfType(c) && !c.m_destroyed).ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
@@ -88,12 +77,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-            var result = new List<T>();
-            for (var t = m_transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.GetComponents<T>());
-            return result.ToArray();
-        }
 
         // Messages reach every script of the object, non-public methods too.
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
@@ -101,14 +84,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            bool received = false;
-            foreach (var go in m_transform.SelfAndDescendants().Select(t => t.gameObject).ToList())
-                if (go.activeInHierarchy) received |= EngineHost.Send(go, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
         public static GameObject Find(string name) {
             foreach (var go in EngineHost.AllGameObjects()) {
@@ -143,16 +118,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_gameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_gameObject.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => m_gameObject.SendMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_gameObject.BroadcastMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_gameObject.BroadcastMessage(methodName, null, options);
     }
 
     public class Behaviour : Component

@@ -71,20 +71,10 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-            return (T)InstantiateInto(original, parent, worldPositionStays);
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
             var copy = Instantiate(original);
             var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
             if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-            var copy = Instantiate(original, parent, false);
-            var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            t.position = position; t.rotation = rotation;
             return copy;
         }
         public static Object Instantiate(Object original) => InstantiateInto(original, null, false);

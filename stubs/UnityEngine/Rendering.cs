@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3[] normals { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public int vertexCount => m_vertices.Length;
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
 
@@ -38,14 +37,9 @@ namespace UnityEngine
             bounds = b;
         }
         public void MarkDynamic() { }
-        public void RecalculateNormals() => normals = m_vertices.Select(v => Vector3.back).ToArray();
     }
 
-    public struct BoneWeight
-    {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
-    }
+    public struct BoneWeight { }
 
     public class MeshFilter : Component
     {
@@ -69,9 +63,6 @@ namespace UnityEngine
         bool m_instanced;
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial { get => m_materials.FirstOrDefault(); set { m_materials = new[] { value }; m_instanced = false; } }
         public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = (Material[])value.Clone(); m_instanced = false; } }
@@ -111,33 +102,16 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, value); }
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
-        public Vector3 GetPosition(int index) => m_positions[index];
-    }
-
-    public class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        internal override Bounds LocalBounds {
-            get {
-                if (sprite == null) return new Bounds();
-                var r = sprite.rect;
-                var size = new Vector3(r.width, r.height, 0) / sprite.pixelsPerUnit;
-                var pivot = new Vector3(sprite.pivot.x, sprite.pivot.y, 0) / sprite.pixelsPerUnit;
-                return new Bounds(size * 0.5f - pivot, size);
-            }
-        }
     }
 
     public class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     // Keeps what it was told to play and for how long; no sound is made.
@@ -150,8 +124,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         /// <summary>The clips played with PlayOneShot, in order.</summary>
         public System.Collections.Generic.List<AudioClip> oneShots { get; } = new System.Collections.Generic.List<AudioClip>();
 
@@ -164,9 +136,7 @@ namespace UnityEngine
         }
 
         public void Play() { m_started = Time.time; m_paused = false; }
-        public void Stop() { m_started = -1f; m_offset = 0f; m_paused = false; }
         public void Pause() => m_paused = true;
-        public void UnPause() => m_paused = false;
         public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => oneShots.Add(oneShot);
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] m_bytes;
-        public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         public TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(m_bytes);
         public byte[] bytes => m_bytes;

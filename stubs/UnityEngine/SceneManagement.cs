@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's scene management (UnityEngine.SceneManagement): scenes are
 // registered by the host in build order; LoadScene swaps them at the start of the next frame.
 using System;
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
@@ -14,16 +13,7 @@ namespace UnityEngine.SceneManagement
 
         public string name => EngineHost.SceneName(m_handle);
         public int buildIndex => m_handle;
-        public int handle => m_handle;
-        public bool isLoaded => m_handle >= 0 && m_handle == EngineHost.CurrentSceneHandle;
-        public bool IsValid() => name != null;
-        public GameObject[] GetRootGameObjects() {
-            int handle = m_handle;
-            return EngineHost.AllGameObjects().Where(g => g.m_sceneHandle == handle && g.transform.parent == null && !g.m_dontDestroy).ToArray();
-        }
 
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
         public override bool Equals(object o) => o is Scene s && s.m_handle == m_handle;
         public override int GetHashCode() => m_handle;
     }
@@ -32,7 +22,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCountInBuildSettings => EngineHost.SceneCount;
         public static Scene GetActiveScene() => new Scene(EngineHost.CurrentSceneHandle);
 
         public static void LoadScene(int sceneBuildIndex) => EngineHost.RequestScene(sceneBuildIndex);

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeScale { get; set; } = 1f;
@@ -22,7 +21,7 @@ namespace UnityEngine
         public static int renderedFrameCount => frameCount;
 
         internal static void Reset() {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = smoothDeltaTime = realtimeSinceStartup = 0f;
+            time = deltaTime = unscaledTime = smoothDeltaTime = realtimeSinceStartup = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             maximumDeltaTime = 1f / 3f;
@@ -33,7 +32,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt) {
             frameCount++;
-            unscaledDeltaTime = dt;
             unscaledTime += dt;
             realtimeSinceStartup += dt;
             deltaTime = Math.Min(dt, maximumDeltaTime) * timeScale;
@@ -48,7 +46,7 @@ namespace UnityEngine
         public static int height { get; set; }
         public static float dpi { get; set; }
         static Screen() { Reset(); }
-        public static Resolution[] resolutions => new[] { new Resolution { width = width, height = height, refreshRate = 60 } };
+        public static Resolution[] resolutions => new[] { new Resolution { width = width, height = height } };
 
         internal static void Reset() { width = 1024; height = 768; dpi = 132f; }
     }
@@ -63,7 +61,6 @@ namespace UnityEngine
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     // Fingers and keys as the host sets them; finger 0 drives the mouse, as touches do on a device.
@@ -72,7 +69,7 @@ namespace UnityEngine
         static bool s_down, s_up;
         static readonly Queue<Action> s_events = new Queue<Action>();
         static readonly SortedDictionary<int, Touch> s_touches = new SortedDictionary<int, Touch>();
-        static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysDown = new HashSet<KeyCode>(), s_keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
         static Vector3 s_mouse;
 
         public static Vector3 mousePosition => s_mouse;
@@ -80,20 +77,17 @@ namespace UnityEngine
         public static bool touchPressureSupported => false;
         public static int touchCount => s_touches.Count;
         public static Touch[] touches => s_touches.Values.ToArray();
-        public static Touch GetTouch(int index) => touches[index];
         public static bool GetMouseButton(int button) => button == 0 && s_touches.TryGetValue(0, out var t) && t.phase != TouchPhase.Ended;
         public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
         public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
-        public static bool GetKey(KeyCode key) => s_keys.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => s_keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_keysUp.Contains(key);
-        public static void ResetInputAxes() { s_down = s_up = false; s_keysDown.Clear(); s_keysUp.Clear(); }
+        public static void ResetInputAxes() { s_down = s_up = false; s_keysUp.Clear(); }
 
-        internal static void Reset() { s_mouse = Vector3.zero; s_touches.Clear(); s_events.Clear(); s_keys.Clear(); ResetInputAxes(); }
+        internal static void Reset() { s_mouse = Vector3.zero; s_touches.Clear(); s_events.Clear(); ResetInputAxes(); }
 
         // Host events are queued and take effect at the start of the next frame.
         internal static void Press(int finger, Vector2 p) => s_events.Enqueue(() => {
-            s_touches[finger] = new Touch { fingerId = finger, position = p, phase = TouchPhase.Began, tapCount = 1 };
+            s_touches[finger] = new Touch { fingerId = finger, position = p, phase = TouchPhase.Began };
             if (finger == 0) { s_mouse = p; s_down = true; }
         });
         internal static void Move(int finger, Vector2 p) => s_events.Enqueue(() => {
@@ -113,7 +107,7 @@ namespace UnityEngine
             s_touches[finger] = t;
         });
         internal static void SetKey(KeyCode k, bool down) => s_events.Enqueue(() => {
-            if (down) { s_keys.Add(k); s_keysDown.Add(k); } else { s_keys.Remove(k); s_keysUp.Add(k); }
+            if (!down) s_keysUp.Add(k);
         });
         internal static void BeginFrame() { while (s_events.Count > 0) s_events.Dequeue()(); }
         internal static void EndFrame() {
@@ -197,7 +191,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) => s_values[key] = value;
         public static void SetString(string key, string value) => s_values[key] = value;
         public static bool HasKey(string key) => s_values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_values.Remove(key);
         public static void DeleteAll() => s_values.Clear();
         public static void Save() =>
             File.WriteAllLines(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"), s_values.Select(p => p.Key + "=" + p.Value));
@@ -210,15 +203,11 @@ namespace UnityEngine
         public static bool isDebugBuild => true;
         // Messages go to the player's log, which the host keeps; errors also go to stderr.
         public static void Log(object message) => EngineHost.Log.Add(message?.ToString());
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => EngineHost.Log.Add("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) {
             EngineHost.Log.Add("Error: " + message);
             EngineHost.Errors.Add(message?.ToString());
             Console.Error.WriteLine("Error: " + message);
         }
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => LogError(exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
     }

@@ -122,24 +122,14 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; set; }
-        public RenderTexture(int width, int height, int depth) { base.width = width; base.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth) { base.width = width; base.height = height; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite();
     }
 
     public class Shader : Object
@@ -177,11 +167,8 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => m_values[id] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public int GetInt(int id) => (int)GetFloat(id);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
         public void SetInt(int id, int value) => SetFloat(id, value);
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public Vector4 GetVector(int id) => Get(id, Vector4.zero);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public void SetVector(int id, Vector4 value) => m_values[id] = value;
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public Color GetColor(int id) => GetVector(id);
@@ -204,7 +191,6 @@ namespace UnityEngine
         public void SetColor(int id, Color value) => m_store.SetColor(id, value);
         public Texture GetTexture(int id) => m_store.GetTexture(id);
         public void SetTexture(int id, Texture value) => m_store.SetTexture(id, value);
-        public void Clear() => m_store.m_values.Clear();
     }
 
     public class Material : Object
@@ -229,11 +215,8 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => m_store.SetFloat(id, value);
         public void SetFloat(string name, float value) => m_store.SetFloat(name, value);
         public int GetInt(int id) => m_store.GetInt(id);
-        public int GetInt(string name) => m_store.GetInt(name);
         public void SetInt(int id, int value) => m_store.SetInt(id, value);
-        public void SetInt(string name, int value) => m_store.SetInt(name, value);
         public Vector4 GetVector(int id) => m_store.GetVector(id);
-        public Vector4 GetVector(string name) => m_store.GetVector(name);
         public void SetVector(int id, Vector4 value) => m_store.SetVector(id, value);
         public void SetVector(string name, Vector4 value) => m_store.SetVector(name, value);
         public Color GetColor(int id) => m_store.GetColor(id);
@@ -258,8 +241,6 @@ namespace UnityEngine
         }
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
         public bool SetPass(int pass) => true;
-        public string[] shaderKeywords { get { var a = new string[m_keywords.Count]; m_keywords.CopyTo(a); return a; } }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine.UI
     public class Image : MonoBehaviour
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 }
 
@@ -28,8 +27,6 @@ namespace UnityEngine.Events
     {
         UnityAction m_listeners;
         public void AddListener(UnityAction call) => m_listeners += call;
-        public void RemoveListener(UnityAction call) => m_listeners -= call;
-        public void RemoveAllListeners() => m_listeners = null;
         public void Invoke() => m_listeners?.Invoke();
     }
 }
