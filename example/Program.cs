@@ -40,7 +40,7 @@ namespace Example
             EngineHost.PauseApp(31f);
             EngineHost.Frames(2);
             Console.WriteLine("paused 31 s: scene " + SceneManager.GetActiveScene().name + ", music " + (music == null ? "gone with its scene" : "playing " + music.isPlaying));
-            for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != Scenes.Main; i++) EngineHost.Frame();
+            Scenes.RunToMain();
             Console.WriteLine("back in scene " + SceneManager.GetActiveScene().buildIndex + ": music playing " + GameObject.Find("Music").GetComponent<AudioSource>().isPlaying);
         }
 

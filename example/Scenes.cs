@@ -343,6 +343,12 @@ namespace Example
         public static void StartToMain()
         {
             EngineHost.Boot();
+            RunToMain();
+        }
+
+        /// <summary>Runs frames until the main scene is loaded, then two more.</summary>
+        public static void RunToMain()
+        {
             for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Main; i++) EngineHost.Frame();
             EngineHost.Frames(2);
         }

@@ -122,18 +122,25 @@ namespace Tests
             Assert.False(visible.GetComponent<Renderer>().enabled);
         }
 
+        // Presses and releases the named button: it squashes on the press, then wobbles with one click.
+        static Transform PressAndRelease(string name, Vector2 at)
+        {
+            var button = GameObject.Find(name).transform;
+            EngineHost.MouseDown(Scenes.ScreenPoint(at));
+            EngineHost.Frame();
+            Assert.Equal(101f, button.localScale.x, 3);
+            EngineHost.MouseUp(Scenes.ScreenPoint(at));
+            EngineHost.Frames(2);
+            Assert.True(button.localScale.x > 101f);
+            Assert.Single(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots);
+            return button;
+        }
+
         [Fact]
         public void TappedButtonWobblesClicksAndActs()
         {
             OpenMain();
-            var button = GameObject.Find("Button").transform;
-            EngineHost.MouseDown(Scenes.ScreenPoint(new Vector2(0, -200)));
-            EngineHost.Frame();
-            Assert.Equal(101f, button.localScale.x, 3);
-            EngineHost.MouseUp(Scenes.ScreenPoint(new Vector2(0, -200)));
-            EngineHost.Frames(2);
-            Assert.True(button.localScale.x > 101f);
-            Assert.Single(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots);
+            var button = PressAndRelease("Button", new Vector2(0, -200));
             EngineHost.Frames(30);
             Assert.Equal(100f, button.localScale.x, 3);
 
@@ -145,15 +152,8 @@ namespace Tests
         public void StdButtonSquashesOnPressAndWobblesAndClicksOnRelease()
         {
             OpenMain();
-            var button = GameObject.Find("ButtonStd").transform;
-            EngineHost.MouseDown(Scenes.ScreenPoint(new Vector2(150, -200)));
-            EngineHost.Frame();
-            Assert.Equal(101f, button.localScale.x, 3);
-            EngineHost.MouseUp(Scenes.ScreenPoint(new Vector2(150, -200)));
-            EngineHost.Frames(2);
-            Assert.True(button.localScale.x > 101f);
+            var button = PressAndRelease("ButtonStd", new Vector2(150, -200));
             Assert.Equal(1, ButtonWidgetStd.countTouchInProcess);
-            Assert.Single(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().oneShots);
             EngineHost.Frames(30);
             Assert.Equal(100f, button.localScale.x, 3);
             Assert.Equal(0, ButtonWidgetStd.countTouchInProcess);

@@ -77,9 +77,7 @@ namespace UnityEngine
             if (t != null) { t.position = position; t.rotation = rotation; }
             return copy;
         }
-        public static Object Instantiate(Object original) => InstantiateInto(original, null, false);
-
-        static Object InstantiateInto(Object original, Transform parent, bool worldPositionStays) {
+        public static Object Instantiate(Object original) {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (!(original is GameObject) && !(original is Component)) {
                 var map1 = new Dictionary<object, object>();
@@ -97,7 +95,6 @@ namespace UnityEngine
             var ct = clone.transform;
             var st = srcGo.transform;
             ct.localPosition = st.localPosition; ct.localRotation = st.localRotation; ct.localScale = st.localScale;
-            if (parent != null) ct.SetParent(parent, worldPositionStays);
             EngineHost.Activate(clone);
             return original is GameObject ? clone : (Object)map[original];
         }
@@ -147,21 +144,18 @@ namespace UnityEngine
             if (depth > 7) return;
             foreach (var f in SerializedFields(obj.GetType())) {
                 var t = f.FieldType;
-                var cur = f.GetValue(obj);
-                if (cur != null) {
-                    if (t.IsClass && !(cur is Object || cur is string) && cur.GetType().IsDefined(typeof(SerializableAttribute), false)) InitSerializedFields(cur, depth + 1);
-                    continue;
+                var v = f.GetValue(obj);
+                if (v == null) {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                    else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                        && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+                        v = Activator.CreateInstance(t);
+                    if (v != null) f.SetValue(obj, v);
                 }
-                object v = null;
-                if (t == typeof(string)) v = "";
-                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
-                else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
-                    && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) {
-                    v = Activator.CreateInstance(t);
+                if (t.IsClass && v != null && !(v is Object || v is string) && v.GetType().IsDefined(typeof(SerializableAttribute), false))
                     InitSerializedFields(v, depth + 1);
-                }
-                if (v != null) f.SetValue(obj, v);
             }
         }
 
