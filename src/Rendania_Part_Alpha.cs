@@ -46,10 +46,6 @@ public class Rendania_Part_Alpha : MonoBehaviour {
 		// Формируем список GameObject и присваиваем частицы и дочерние к ним
 		for(int i = 0; i < controlGo.Length; i++)
 		{			
-			// The root's own system is added first, and GetComponentsInChildren also returns the
-			// root's system. The list indexes must stay aligned with _goAlphaStand.
-			_goPartSyst.Add(controlGo[i].GetComponent<ParticleSystem>());
-			
 			foreach(ParticleSystem m in controlGo[i].GetComponentsInChildren<ParticleSystem>())
 			    _goPartSyst.Add(m);						
 		}

@@ -240,7 +240,7 @@ namespace Tests
             Assert.False(popup.activeSelf);
 
             var sparkles = new GameObject("Sparkles");
-            sparkles.AddComponent<ParticleSystem>();
+            var ring = sparkles.AddComponent<ParticleSystem>();
             // A child's system stands last in the fader's list.
             var system = Scenes.Child(sparkles, new GameObject("Glow"), 0).AddComponent<ParticleSystem>();
             var alpha = new GameObject("Alpha");
@@ -252,6 +252,7 @@ namespace Tests
             alpha.SetActive(true);
             Messenger.Broadcast("CircleComplete");
             Assert.Equal(0.5f, system.startColor.a, 3);
+            Assert.Equal(0.5f, ring.startColor.a, 3);
             for (int i = 0; i < 3; i++) Messenger.Broadcast("CircleComplete");
             Assert.False(sparkles.activeSelf);
             Assert.Equal(1f, system.startColor.a);
