@@ -29,7 +29,7 @@ namespace Example
             Layout.Run();
         }
 
-        // J12: the main scene's music and its restarter, through a short and a long pause.
+        // J12: the music kept with the app's state and the main scene's restarter, through a short and a long pause.
         static void PauseAndMusic()
         {
             var music = GameObject.Find("Music").GetComponent<AudioSource>();
@@ -39,9 +39,9 @@ namespace Example
             Console.WriteLine("; paused 10 s: scene " + SceneManager.GetActiveScene().name + ", music playing " + music.isPlaying);
             EngineHost.PauseApp(31f);
             EngineHost.Frames(2);
-            Console.WriteLine("paused 31 s: scene " + SceneManager.GetActiveScene().name + ", music " + (music == null ? "gone with its scene" : "playing " + music.isPlaying));
+            Console.WriteLine("paused 31 s: scene " + SceneManager.GetActiveScene().name + ", music playing " + music.isPlaying);
             Scenes.RunToMain();
-            Console.WriteLine("back in scene " + SceneManager.GetActiveScene().buildIndex + ": music playing " + GameObject.Find("Music").GetComponent<AudioSource>().isPlaying);
+            Console.WriteLine("back in scene " + SceneManager.GetActiveScene().buildIndex + ": music playing " + music.isPlaying);
         }
 
         // J24: the gallery's packs, a swipe, a locked picture, a free one opened, coloured and left.

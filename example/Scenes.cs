@@ -110,6 +110,12 @@ namespace Example
                 Line("end"));
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             new GameObject("Fader").AddComponent<SceneFader>();
+
+            // The app's state, kept across loads, with the music that plays in the main scene.
+            var music = Child(new GameObject("AppState").AddComponent<AppState>().gameObject, new GameObject("Music")).AddComponent<AudioSource>();
+            music.clip = AudioClip.Create("Theme", 441000, 1, 44100, false);
+            music.loop = true;
+            music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
         }
 
         // The drawing screen: a picture, the settings, its scenario and the GUI with colours,
@@ -250,10 +256,6 @@ namespace Example
             clear.modeUIView = CyreDorUIViewMode.RollingAcorns;
             clear.widgetSettings.parentalGate = false;
 
-            var music = Child(camera.gameObject, new GameObject("Music")).AddComponent<AudioSource>();
-            music.clip = AudioClip.Create("Theme", 441000, 1, 44100, false);
-            music.loop = true;
-            music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
             new GameObject("Restarter").AddComponent<PausedGameRestarter>().sceneToLoad = 0;
 
             new GameObject("LiteOnly").AddComponent<JustToAppType>().appType = CyreDorType.free;

@@ -136,14 +136,12 @@ namespace Tests
             EngineHost.Frames(2);
             Assert.Equal(Main, SceneManager.GetActiveScene().name);
             Assert.True(music.isPlaying);
-
-            // Nothing in the game keeps the music past its scene; kept here, it waits for it.
-            music.transform.SetParent(null);
-            Object.DontDestroyOnLoad(music.gameObject);
             EngineHost.PauseApp(31f);
             EngineHost.Frames(2);
             Assert.Equal(Logo, SceneManager.GetActiveScene().name);
             Assert.False(music.isPlaying);
+            // The logo scene's own copy of the app's state went with its music.
+            Assert.Single(Object.FindObjectsOfType<RestartFonAudio>());
             EngineHost.Seconds(3f);
             Assert.Equal(Main, SceneManager.GetActiveScene().name);
             EngineHost.Frame();
