@@ -120,11 +120,11 @@ public class AlvitroLoader : MonoBehaviour
         {
             if (www.isDone)
             {
-                // The sprite always covers IconSize x IconSize with a bottom-left pivot; the
-                // default is 180.
+                // The texture starts at IconSize x IconSize (default 180) and takes the image's
+                // size on loading; the sprite covers the whole texture with a bottom-left pivot.
                 Texture2D texture = new Texture2D(IconSize, IconSize);
                 www.LoadImageIntoTexture(texture);
-                Sprite newPic = Sprite.Create(texture, new Rect(0, 0, IconSize, IconSize), new Vector2(0, 0));
+                Sprite newPic = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                 button.GetComponent<Image>().sprite = newPic;
             }
         }

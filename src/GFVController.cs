@@ -50,6 +50,7 @@ public class GFVController : GlobalSingletonBehaviour<GFVController>
 	public bool RealaseUIView()
 	{
 		_senderEvent = null;
+		__isclosing = false;
 		var appState = GlobalSingletonBehaviour<AppState>.instance;
 		appState.uiViewMode	&= ~_gfvUIViewMode;
 		var respond	= _gfvUIViewMode == default( CyreDorUIViewMode ) ? false : true;

@@ -983,6 +983,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
     void OnDestroy() {
         // The static flags report false once the instance is gone.
         __hInstance = null;
+        AlvitroSDK.AlvitroHelper.AuthEvent -= bugolockUpdate;
         if (Messenger.eventTable.ContainsKey("MiniOnClickPack")) {
             Messenger.RemoveListener<int, int>("MiniOnClickPack", OnPackTap);
         }

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// [Obsolete] use an image instead. It causes new render pass.
 /// </summary>
-[RequireComponent(typeof(Material))]
+[RequireComponent(typeof(Renderer))]
 [DisallowMultipleComponent]
 public class ParentalGateBackScreen : MonoBehaviour {
 	/// <summary>

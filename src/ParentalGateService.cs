@@ -59,11 +59,12 @@ public class ParentalGateService : IParentalGateService
 		else
 		{
 			c = camera;
-			SetLayerRecursively(_uiView, 8);
 		}
 		if( _uiView != null )
 		{
 			_uiView = GameObject.Instantiate( _uiView );
+			if( camera != null )
+				SetLayerRecursively(_uiView, 8);
 			// One unit in front of the camera, x and y scaled by the camera's unit-to-point
 			// factor, z keeping the prefab's scale.
 			_uiView.transform.position = c.transform.position + Vector3.forward;

@@ -10,7 +10,7 @@ public class PrjSettings : ScriptableObject {
 
     public static PrjSettings instance {
         get {
-            // Any exception while loading is swallowed and replaced with a fresh in-memory
+            // Any exception while loading is logged and replaced with a fresh in-memory
             // instance holding default values. That instance is never saved, and because _instance
             // is then non-null, loading is not retried.
             try {
@@ -20,7 +20,8 @@ public class PrjSettings : ScriptableObject {
                     _instance = MgUnityHelper.CreateFromResources<PrjSettings>( subPath, assetName, ".asset");
                 }
             }
-            catch {
+            catch (Exception e) {
+                Debug.LogException(e);
                 _instance = CreateInstance<PrjSettings>();
             }
             return _instance;
@@ -85,7 +86,7 @@ public class PrjSettings : ScriptableObject {
     public PrjPlatformSettings activePlatformSettings {
         get {
             var platform = MgUnityHelper.platform;
-            return _platformSettings[platform];
+            return _platformSettings.SafeGet(platform, _defaultSettings);
         }
         private set {
             var platform = MgUnityHelper.platform;

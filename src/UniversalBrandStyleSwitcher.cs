@@ -21,9 +21,9 @@ public class UniversalBrandStyleSwitcher : MonoBehaviour {
 
 	void SetStyle(CyreDorBrand _brand) {
 		// Inspector references win; otherwise children are found by name.
-		var _body = Body ?? transform.Find("body");
-		var _closeButton = CloseButton ?? transform.Find("closeButton");
-		var _bodyStroke = BodyStroke ?? transform.Find("bodyStroke");
+		var _body = Body != null ? Body : transform.Find("body");
+		var _closeButton = CloseButton != null ? CloseButton : transform.Find("closeButton");
+		var _bodyStroke = BodyStroke != null ? BodyStroke : transform.Find("bodyStroke");
 		RoundRectMesh _mesh = null;
 
 		switch(_brand) {

@@ -60,6 +60,14 @@ namespace Tests
             File.WriteAllText(file, "{\"itemsList\":[{\"fileName\":\"shop\",\"filePath\":{\"android\":\"a/shop\"},\"itemsLocation\":{\"x\":10,\"y\":20}}]}");
             var config = AlvitroLoader.LoadEnterIconConfigWWW(file);
             Assert.Equal(("shop", "a/shop", 20), (config.itemsList[0].fileName, config.itemsList[0].filePath.android, config.itemsList[0].itemsLocation.y));
+
+            // An icon image smaller than the icon size still becomes the button's sprite.
+            var icon = Path.Combine(Application.persistentDataPath, "shop.png");
+            File.WriteAllBytes(icon, new Texture2D(16, 16).EncodeToPNG());
+            var image = new GameObject("Shop").AddComponent<UnityEngine.UI.Image>();
+            image.StartCoroutine(AlvitroLoader.LoadSDKButtonIcon("file://" + icon, image.gameObject));
+            EngineHost.Frames(2);
+            Assert.NotNull(image.sprite);
         }
 
         [Fact]

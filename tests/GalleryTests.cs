@@ -64,6 +64,15 @@ namespace Tests
         }
 
         [Fact]
+        public void GalleryLeftBehindNoLongerHearsSignIns()
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Main);
+            EngineHost.Frames(2);
+            var auth = (System.Delegate)typeof(AlvitroHelper).GetField("AuthEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.Single(auth.GetInvocationList(), h => h.Target is MiniGalleryController);
+        }
+
+        [Fact]
         public void NeighbourTapSlidesAndWrapsPastTheLastPack()
         {
             Tab(1);

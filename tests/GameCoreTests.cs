@@ -48,6 +48,9 @@ namespace Tests
             Assert.Equal("AppSettings_wsa_std", AppSettings.assetFullName);
             Assert.Equal(CyreDorType.paid, AppSettings.instance.appInfo.activeAppType);
             Assert.Equal(CyreDorUILang.en, AppSettings.instance.ui.defaultLang);
+
+            // A fresh project settings instance, the fallback of a failed load, gives the default entry.
+            Assert.Equal(CyreDorStore.std, ScriptableObject.CreateInstance<PrjSettings>().activePlatformSettings.appStore);
         }
 
         [Fact]
@@ -68,6 +71,30 @@ namespace Tests
             EngineHost.Frame();
             Assert.Equal(CyreDorBrand.MAGE, PrjSettings.instance.brand);
             Assert.Equal(new[] { false, false, false, true }, additional.transform.Cast<Transform>().Select(t => t.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void BrandStyleFindsTheBodyByNameWhenItsFieldIsGone()
+        {
+            var prj = ScriptableObject.CreateInstance<PrjSettings>();
+            JsonUtility.FromJsonOverwrite("{\"_brand\":1}", prj);
+            EngineHost.AddResource("Settings/PrjSettings", prj);
+            var popup = new GameObject("Popup");
+            var body = Scenes.Child(popup, new GameObject("body")).AddComponent<Beldero.Utils.RoundRectMesh>();
+            var close = Scenes.Child(popup, new GameObject("closeButton"));
+            close.AddComponent<Beldero.Utils.RoundRectMesh>();
+            var additional = Scenes.Child(popup, new GameObject("Additional"));
+            foreach (var parent in new[] { close, close, additional, additional })
+                Scenes.Child(parent, new GameObject("C" + parent.transform.childCount));
+            Scenes.Child(popup, new GameObject("bodyStroke")).SetActive(false);
+            var switcher = popup.AddComponent<UniversalBrandStyleSwitcher>();
+            switcher.Additional = additional.transform;
+            var gone = new GameObject("OldBody");
+            switcher.Body = gone.transform;
+            Object.DestroyImmediate(gone);
+            EngineHost.Frame();
+            Assert.Equal(CyreDorBrand.BELDERO, PrjSettings.instance.brand);
+            Assert.Equal(110f, body.roundRect.borderRadius);
         }
 
         [Fact]

@@ -83,6 +83,19 @@ namespace Tests
         }
 
         [Fact]
+        public void GateOnAGivenCameraLeavesLaterGatesOnTheirOwnLayer()
+        {
+            var gates = AppState.instance.parentalGateSvc;
+            Assert.True(gates.CreateUIView(p => { }, Camera.main));
+            Assert.Equal(8, Gate().gameObject.layer);
+            EngineHost.Frames(2);
+            Scenes.TapAt(0, 0);
+            Assert.Null(Gate());
+            Assert.True(gates.CreateUIView(p => { }, (Camera)null));
+            Assert.Equal(0, Gate().gameObject.layer);
+        }
+
+        [Fact]
         public void LinksOpenTheirAddresses()
         {
             Scenes.TapAt(-100, -300);
