@@ -50,6 +50,7 @@ public class ContourFrameAnim : MonoBehaviour
 	{
 		// Frame -1 restores the default material or texture.
 		ReplaceTexture(-1);
+		if (Application.isPlaying && Messenger.eventTable.ContainsKey("AE_ReplaceTexture")) Messenger.RemoveListener<int, GameObject>("AE_ReplaceTexture", AE_ReplaceTexture);
 	}
 
 	void Update()
@@ -63,14 +64,13 @@ public class ContourFrameAnim : MonoBehaviour
 
 	void ReplaceTexture(int index)
 	{
-		// While disabled, ReplaceTexture does nothing, so the -1 reset sent from OnDisable and
-		// OnDestroy may not apply.
-		if (!enabled) return;
+		// While disabled, only the -1 reset sent from OnDisable and OnDestroy applies.
+		if (!enabled && index != -1) return;
 		// Skips work when the frame is unchanged; current_frame starts at -1, so a first index of
 		// -1 is skipped too.
 		if (index == current_frame) return;
 		current_frame = index;
-		tex_replacer.activeTextureIndex = index;
+		if (tex_replacer != null) tex_replacer.activeTextureIndex = index;
 		if (drawable == null || rndr == null) return;
 
 		if (default_mat == null)
@@ -94,7 +94,7 @@ public class ContourFrameAnim : MonoBehaviour
 		}
 		else
 		{
-			var tex = tex_replacer.textures.SafeGet(index);
+			var tex = tex_replacer != null ? tex_replacer.textures.SafeGet(index) : null;
 			if (tex == null) tex = default_tex;
 			// In play mode this edits a per-renderer material instance instead of the shared
 			// asset.

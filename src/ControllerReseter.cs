@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.Events;
 
 /// <summary>
@@ -64,25 +65,25 @@ public class ControllerReseter : MonoBehaviour {
                 switch (key) {
                     case "p": {
                             p_apply = true;
-                            p.x = float.Parse(v[0].Trim());
-                            p.y = float.Parse(v[1].Trim());
-                            p.z = float.Parse(v[2].Trim());
+                            p.x = float.Parse(v[0].Trim(), CultureInfo.InvariantCulture);
+                            p.y = float.Parse(v[1].Trim(), CultureInfo.InvariantCulture);
+                            p.z = float.Parse(v[2].Trim(), CultureInfo.InvariantCulture);
                         }
                         break;
                     // Rotation is four raw quaternion components, not Euler angles.
                     case "r": {
                             r_apply = true;
-                            r.x = float.Parse(v[0].Trim());
-                            r.y = float.Parse(v[1].Trim());
-                            r.z = float.Parse(v[2].Trim());
-                            r.w = float.Parse(v[3].Trim());
+                            r.x = float.Parse(v[0].Trim(), CultureInfo.InvariantCulture);
+                            r.y = float.Parse(v[1].Trim(), CultureInfo.InvariantCulture);
+                            r.z = float.Parse(v[2].Trim(), CultureInfo.InvariantCulture);
+                            r.w = float.Parse(v[3].Trim(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "s": {
                             s_apply = true;
-                            s.x = float.Parse(v[0].Trim());
-                            s.y = float.Parse(v[1].Trim());
-                            s.z = float.Parse(v[2].Trim());
+                            s.x = float.Parse(v[0].Trim(), CultureInfo.InvariantCulture);
+                            s.y = float.Parse(v[1].Trim(), CultureInfo.InvariantCulture);
+                            s.z = float.Parse(v[2].Trim(), CultureInfo.InvariantCulture);
                         }
                         break;
                 }
@@ -117,11 +118,11 @@ public class ControllerReseter : MonoBehaviour {
         string prefix = controller.name+":";
 
         Vector3 p = controller.localPosition;
-        string parameter_p = string.Format("p={0},{1},{2}", p.x, p.y, p.z);
+        string parameter_p = string.Format(CultureInfo.InvariantCulture, "p={0},{1},{2}", p.x, p.y, p.z);
         Quaternion r = controller.localRotation;
-        string parameter_r = string.Format("r={0},{1},{2},{3}", r.x, r.y, r.z, r.w);
+        string parameter_r = string.Format(CultureInfo.InvariantCulture, "r={0},{1},{2},{3}", r.x, r.y, r.z, r.w);
         Vector3 s = controller.localScale;
-        string parameter_s = string.Format("s={0},{1},{2}", s.x, s.y, s.z);
+        string parameter_s = string.Format(CultureInfo.InvariantCulture, "s={0},{1},{2}", s.x, s.y, s.z);
 
         string parameters = prefix;
         if (p_apply) { parameters += parameter_p + ";"; }

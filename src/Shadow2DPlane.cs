@@ -131,6 +131,9 @@ public class Shadow2DPlane : MonoBehaviour {
 		if (tex_2d != null) {
 			tex_2d = ObjectUtils.Dispose (tex_2d);
 		}
+		TexturedMaterial = ObjectUtils.Dispose (TexturedMaterial);
+		FilterMaterial = ObjectUtils.Dispose (FilterMaterial);
+		ObjectUtils.Dispose (PlaneMesh);
 		if (plane_renderer != null) {
 			ObjectUtils.Dispose (plane_renderer.gameObject);
 			plane_renderer = null;
@@ -313,7 +316,7 @@ public class Shadow2DPlane : MonoBehaviour {
 		if (tex_2d != null) {
 			// Copies the rendered frame into the texture; requires the pixel rect set in
 			// SetupTexture.
-			tex_2d.ReadPixels (new Rect (2.0f, 2.0f, tex_2d.width, tex_2d.height), 0, 0, false);
+			tex_2d.ReadPixels (new Rect (0.0f, 0.0f, tex_2d.width, tex_2d.height), 0, 0, false);
 			tex_2d.Apply (false);
 		}
 		UpdatePlaneVertices ();

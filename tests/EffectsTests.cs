@@ -109,6 +109,41 @@ namespace Tests
         }
 
         [Fact]
+        public void ResetEventsWriteAndReadDecimalPointsInACommaCulture()
+        {
+            var arm = new GameObject("Arm").transform;
+            arm.localPosition = new Vector3(1.5f, 2, 3);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var parameters = ControllerReseter.MakeParameters(arm, true, false, false);
+                arm.localPosition = Vector3.zero;
+                ControllerReseter.ResetController(parameters + "s=0.5,2,1;", arm);
+                Assert.Equal(("Arm:p=1.5,2,3;", new Vector3(1.5f, 2, 3), new Vector3(0.5f, 2, 1)), (parameters, arm.localPosition, arm.localScale));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void FrameAnimShowsEventFramesWithoutAReplacerThenRestoresAndUnhooksWhenDisabled()
+        {
+            SceneManager.LoadScene(Scenes.Drawing);
+            EngineHost.Frames(2);
+            var picture = GameObject.Find("Picture");
+            foreach (var name in new[] { "Frame0", "Frame1" })
+                picture.GetComponent<ContourDrawable>().deriv_info.DstFrames.Add(new Material(Shader.Find("Custom/Derivative")) { name = name });
+            var anim = picture.AddComponent<ContourFrameAnim>();
+            var renderer = picture.GetComponent<Renderer>();
+            var shader = renderer.sharedMaterial.shader;
+            Messenger.Broadcast("AE_ReplaceTexture", 1, picture);
+            Assert.Equal("Frame1 (Instance)", renderer.sharedMaterial.name);
+            anim.enabled = false;
+            Assert.Equal(shader, renderer.sharedMaterial.shader);
+            Assert.False(Messenger.eventTable.ContainsKey("AE_ReplaceTexture"));
+        }
+
+        [Fact]
         public void ScenesKeepPersistentListenersWhileTheMessengerHelperLives()
         {
             new GameObject("MessengerHelper").AddComponent<MessengerHelper>();
