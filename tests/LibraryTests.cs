@@ -126,6 +126,7 @@ namespace Tests
             var mode = (ShaderInfo.EnumProperty)found["_Mode"];
             Assert.Equal(1, mode["On"]);
             Assert.Null(found["_Missing"]);
+            Assert.Equal(new[] { "_Size", "_Mode" }, Object.Instantiate(found).Select(p => p.name));
             Assert.Null(ShaderInfo.Find("Custom/None"));
         }
 
@@ -139,6 +140,9 @@ namespace Tests
             FileUtils.EnsureDir(Path.Combine(root, "copy") + "/");
             FileUtils.CopyDirectory(Path.Combine(root, "a"), Path.Combine(root, "copy"));
             Assert.Equal("hello", File.ReadAllText(Path.Combine(root, "copy", "b.txt")));
+            FileUtils.EnsureDir("b.txt");
+            FileUtils.CopyDirectory(Path.Combine(root, "a"), Path.Combine(root, "new"));
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(root, "new", "b.txt")));
             FileUtils.SplitPath("x/y.png", out string dir, out string name, true);
             Assert.Equal(("x/", "y.png"), (dir, name));
             Assert.Equal("x/y", FileUtils.StripExtension("x/y.png"));

@@ -74,6 +74,9 @@ namespace Tests
             var pm = Ring();
             var same = pm.Resampled(6, 6);
             Assert.Equal(pm.pixels, same.pixels);
+            var soft = new Pixmap<Color>(3, 3, Color.white);
+            soft[1, 1] = Color.black;
+            Assert.Equal(soft.pixels, soft.Resampled(3, 3).pixels);
 
             var opaque = new Pixmap<Color32>(13, 13, new Color32(10, 200, 30, 255));
             var big = opaque.Resampled(37, 37);
@@ -108,6 +111,17 @@ namespace Tests
             for (int x = 2; x <= 5; x++) line[x, 3] = Red;
             var lr = line.CropRect(c => c.a > 0);
             Assert.Equal((2, 3, 6, 4), (lr.xMin, lr.yMin, lr.xMax, lr.yMax));
+        }
+
+        [Fact]
+        public void BlitClipsASourceBesideTheDestination()
+        {
+            var pm = Ring();
+            pm.Blit(new Pixmap<Color32>(2, 2, Red), 7, 1);
+            pm.Blit(new Pixmap<Color32>(2, 2, Red), -3, 1);
+            Assert.Equal(Ring().pixels, pm.pixels);
+            pm.Blit(new Pixmap<Color32>(2, 2, Red), 5, 5);
+            Assert.Equal(1, pm.pixels.Count(c => c.Equals(Red)));
         }
 
         [Fact]

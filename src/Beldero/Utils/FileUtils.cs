@@ -154,7 +154,8 @@ namespace Beldero.Utils
             else if (ignore_after_slash)
                 path = Path.GetDirectoryName(path);
 
-            if (!Directory.Exists(path))
+            // A bare file name leaves no directory part, and there is nothing to create.
+            if (!String.IsNullOrEmpty(path) && !Directory.Exists(path))
                 Directory.CreateDirectory(path);
         }
 
@@ -175,6 +176,7 @@ namespace Beldero.Utils
         /// </summary>
         public static void CopyDirectory(DirectoryInfo source, DirectoryInfo target)
         {
+            target.Create();
             foreach (DirectoryInfo dir in source.GetDirectories())
             {
                 CopyDirectory(dir, target.CreateSubdirectory(dir.Name));

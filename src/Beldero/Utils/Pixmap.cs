@@ -544,7 +544,7 @@ namespace Beldero.Utils {
 
 			// Rows are copied until the source index reaches the row after the last visible one.
 			// If the clipped width or height is zero or negative, no row is copied.
-			while(i1 < i1m) {
+			while(w1 > 0 && i1 < i1m) {
 				Array.Copy(pixmap.pixels, i1, this.pixels, i2, w1);
 				i1 += w0;
 				i2 += this.w;

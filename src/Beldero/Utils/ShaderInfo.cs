@@ -153,10 +153,8 @@ namespace Beldero.Utils
                 properties_dict[Shader.PropertyToID(new_prop.name)] = new_prop;
             }
 
-            // Dropping the serialized array means LoadProperties can run only once per instance;
-            // properties_list and properties_dict stay the only copy. If another path ever nulls
-            // those caches, the indexer and enumerator would reach a null prop_infos.
-            prop_infos = null;
+            // prop_infos is kept: it is the serialized data, and the caches are rebuilt from it
+            // whenever they are reset, as a script reload does.
         }
 
         #endregion

@@ -517,7 +517,8 @@ namespace Beldero.Utils
 			// Digits never change state except to move 2 to 3. So a sign is accepted only right
 			// after 'e', and a '.' after the exponent ends the number. For example "1.5e-3x" stops
 			// at 'x' with "1.5e-3".
-			int state = 0; // 0=int,1=decimal,2=exponent,3=exponent digits
+			// A number that starts with a period is already past its decimal point.
+			int state = c == '.' ? 1 : 0; // 0=int,1=decimal,2=exponent,3=exponent digits
 			for (; pos < len; pos++)
 			{
 				c = text[pos];

@@ -132,6 +132,12 @@ namespace Beldero.Utils
 				}
 			}
 
+			// An empty size list places nothing.
+			if (tree == null)
+			{
+				return new Rect[0];
+			}
+
 			// If in grow mode, the tree's size is the total image size
 			if (grow_mode)
 			{
@@ -141,8 +147,7 @@ namespace Beldero.Utils
 
 			// Now that we know where each box goes, produce rects for them
 			Rect[] result = new Rect[size_ids.Count];
-			// Each placed image is reached once through its leaf. An empty size list leaves tree
-			// null, and this call then throws.
+			// Each placed image is reached once through its leaf.
 			tree.walk((int i, rectangle r) =>
 			{
 				result[i] = new Rect(r.x, r.y, r.w, r.h);
@@ -219,8 +224,7 @@ namespace Beldero.Utils
 				// Build the two options and compare their areas
 				rectangle top, bottom, left, right;
 				this.split_vert(h, out top, out bottom);
-				// Called with h, not w, as the split offset.
-				this.split_horz(h, out left, out right);
+				this.split_horz(w, out left, out right);
 
 				return bottom.area() > right.area();
 
