@@ -52,9 +52,9 @@ public class AlvitroCloseUI : MonoBehaviour
             int pSize = pClips.Length;
             for (int i = 0; i < pSize; i++)
             {
-                // Clips are shared assets, so the added events are cleared here or they would pile
-                // up each time the object starts.
-                pClips[i].events = null;
+                // Clips are shared assets, so the added events are removed here or they would pile
+                // up each time the object starts; the clip's own events stay.
+                pClips[i].events = System.Array.FindAll(pClips[i].events, e => e.functionName != "closeSDKUI");
             }
         }
     }

@@ -182,6 +182,11 @@ public class ButtonWidget : MonoBehaviour {
       MgAudioHelper.Click();
     }
 
+    // A touch while the last one still eases back starts from the resting scale.
+    if (_isWidgetTouch && widgetSettings.widget) {
+      widgetSettings.widget.transform.localScale = _initialScale;
+    }
+
     // touch begin
     _isWidgetTouch = true;
     _isWidgetTouchComplete = false;

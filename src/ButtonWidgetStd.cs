@@ -163,6 +163,12 @@ public class ButtonWidgetStd : MonoBehaviour
 		}
 		
 		
+		// A touch while the last one still eases back starts from the resting scale.
+		if (_isWidgetTouch && widgetSettings.widget)
+		{
+			widgetSettings.widget.transform.localScale = _initialScale;
+		}
+		
 		_isWidgetTouch = true;
 		_isWidgetTouchComplete = false;
 		

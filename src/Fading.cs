@@ -17,7 +17,8 @@ public class Fading : MonoBehaviour {
             instance = this;
 
         // a default active texture
-        fadeOutTexture = Texture2D.whiteTexture;
+        if (!fadeOutTexture)
+            fadeOutTexture = Texture2D.whiteTexture;
     }
 
     void OnGUI() {

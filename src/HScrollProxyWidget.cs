@@ -419,10 +419,9 @@ public class HScrollProxyWidget : MonoBehaviour {
                 moveItems = r.deltaTranslation.x >= 0 ? 1 : -1;
             }
 
-            // Duration grows by stepTime per item moved, held between minTime and maxTime. With
-            // the defaults 0.4, 0.1 and 0.8 a 3-item move takes 0.7 s, while a negative count
-            // clamps down to 0.4 s.
-            float time = Mathf.Clamp (settings.moving.minTime + settings.moving.stepTime * moveItems, settings.moving.minTime, settings.moving.maxTime);
+            // Duration grows by stepTime per item moved either way, held between minTime and
+            // maxTime. With the defaults 0.4, 0.1 and 0.8 a 3-item move takes 0.7 s.
+            float time = Mathf.Clamp (settings.moving.minTime + settings.moving.stepTime * Mathf.Abs (moveItems), settings.moving.minTime, settings.moving.maxTime);
             // Snap target: the nearest item index plus the swipe or push offset, times the full
             // item pitch. With itemWidth 600 and a distance of 50, _itemWFull is 650, so x = -1400
             // rounds to item -2 and a push of +1 targets -650.

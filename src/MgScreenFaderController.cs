@@ -32,6 +32,8 @@ public class MgScreenFaderController : GlobalSingletonBehaviour<MgScreenFaderCon
 		
 		MgScreenFaderController c = GlobalSingletonBehaviour<MgScreenFaderController>.instance;
 		if(c != null){	
+			// The fader sets and clears the flag by the stored params, so they follow the same setting.
+			c.fadingParams.isAutoSetUIViewMode = AppSettings.instance.effect.fading.isAutoSetUIViewMode;
 			if(duration > 0f){
 				// Only a positive duration overrides the stored one; the default -1 keeps it.
 				c.fadingParams.duration = duration;

@@ -38,14 +38,14 @@ public class Rendania_BtnEffect : MonoBehaviour
 			
 			if(_isChange)
 			{
-				// A new Material is created on every toggle.
-				gameObject.GetComponent<MeshRenderer>().material = new Material(changeMat);
+				// The two materials are swapped in, so no toggle makes a new one.
+				gameObject.GetComponent<MeshRenderer>().material = changeMat;
 				gameObject.GetComponent<MeshFilter>().mesh = changeMesh;
 				_isChange = false;
 			}
 			else
 			{
-				gameObject.GetComponent<MeshRenderer>().material = new Material(_standMat);
+				gameObject.GetComponent<MeshRenderer>().material = _standMat;
 				gameObject.GetComponent<MeshFilter>().mesh =_standMesh;
 				_isChange = true;
 			}

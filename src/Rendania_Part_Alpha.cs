@@ -24,9 +24,8 @@ public class Rendania_Part_Alpha : MonoBehaviour {
 		for(int i = 0; i < _goPartSyst.Count; i++)		
 			_goPartSyst[i].startColor = new Color(_goPartSyst[i].startColor.r, _goPartSyst[i].startColor.g, _goPartSyst[i].startColor.b, _goPartSyst[i].startColor.a - _goAlphaStand[i]/circlesBeforeHide);	
 		
-		// _countRound is an int divided by 2 with integer division, so the hide happens when that
-		// halved count equals circlesBeforeHide.
-		if(_countRound/2 == circlesBeforeHide)
+		// The hide comes with the event that takes the alpha to zero.
+		if(_countRound == circlesBeforeHide)
 		{
 			for(int i = 0; i < controlGo.Length; i++)		
 				controlGo[i].SetActive(false);

@@ -273,9 +273,8 @@ public class SpriteGUIWidget : MonoBehaviour
 			return;
 		}
 
-		{
-			// Assumes a parent transform exists; a widget at the scene root throws here. The
-			// widget always takes its parent's layer.
+		if (transform.parent != null) {
+			// The widget always takes its parent's layer; a widget at the scene root keeps its own.
 			int parentLayer = transform.parent.gameObject.layer;
 			if (parentLayer != gameObject.layer) {
 				gameObject.layer = parentLayer;
@@ -287,9 +286,8 @@ public class SpriteGUIWidget : MonoBehaviour
 		{
 			bool distribute = (DistributeAxis != DistributeAxes.None && DistributeMode != DistributeModes.None);
 			if (distribute) {
-				// These lists are static and shared by every widget. That works only because they
-				// are filled after the recursive child calls and used right away in
-				// UpdateDistribution.
+				// Each widget has its own lists, so a child that distributes its own children in
+				// the recursive call below leaves this widget's lists alone.
 				wrk_child_wdigets.Clear();
 				wrk_child_positions.Clear();
 			}
@@ -476,9 +474,8 @@ public class SpriteGUIWidget : MonoBehaviour
 				xDelta = 0f;
 				break;
 			case CoordinateUnits.Millimeter:
-				// Millimeter multiplies by PixelsPerCm with no 0.1 factor, unlike
-				// UpdateNormalization.
-				xDelta *= PlatformUtils.PixelsPerCm;
+				// PixelsPerCm * 0.1 gives pixels per millimetre, as in UpdateNormalization.
+				xDelta *= PlatformUtils.PixelsPerCm * .1f;
 				break;
 			case CoordinateUnits.Self:
 				xDelta *= myBounds.size.x;
@@ -521,7 +518,7 @@ public class SpriteGUIWidget : MonoBehaviour
 				yDelta = 0f;
 				break;
 			case CoordinateUnits.Millimeter:
-				yDelta *= PlatformUtils.PixelsPerCm;
+				yDelta *= PlatformUtils.PixelsPerCm * .1f;
 				break;
 			case CoordinateUnits.Self:
 				yDelta *= myBounds.size.y;
@@ -735,8 +732,9 @@ public class SpriteGUIWidget : MonoBehaviour
 			return false;
 		}
 
-		// The ray is moved into local space so it can be compared with local mesh or NonmeshBounds
-		// coordinates.
+		// The ray is moved into local space so it can be compared with NonmeshBounds coordinates;
+		// the MeshCollider takes the world ray.
+		Ray worldRay = ray;
 		Matrix4x4 matrix = transform.worldToLocalMatrix;
 		ray.origin      = matrix.MultiplyPoint(ray.origin);
 		ray.direction   = matrix.MultiplyVector(ray.direction);
@@ -746,7 +744,7 @@ public class SpriteGUIWidget : MonoBehaviour
 		MeshCollider meshCollider = this.GetComponent<Collider>() as MeshCollider;
 		if (meshCollider != null) {
 			RaycastHit raycastHit;
-			if (!meshCollider.Raycast(ray, out raycastHit, distance)) {
+			if (!meshCollider.Raycast(worldRay, out raycastHit, distance)) {
 				return false;
 			}
 			textureCoord = raycastHit.textureCoord;
@@ -794,6 +792,6 @@ public class SpriteGUIWidget : MonoBehaviour
  	Transform this_parent = null;
 	SpriteGUIWidget this_parent_widget = null;
 	MeshFilter mesh_filter = null;
-	static List<SpriteGUIWidget> wrk_child_wdigets = new List<SpriteGUIWidget>();
-	static List<float> wrk_child_positions = new List<float>();
+	List<SpriteGUIWidget> wrk_child_wdigets = new List<SpriteGUIWidget>();
+	List<float> wrk_child_positions = new List<float>();
 }

@@ -56,7 +56,8 @@ public class WidgetWobbleReaction : MonoBehaviour
             bool cond = me.GetButtonDown(0);
             if (ReactToClickOnly)
             {
-                cond = cond || (me.GetButton(0) && cw == widget);
+                // A held button reacts again only when it comes back onto the widget it pressed.
+                cond = cond || (me.GetButton(0) && cw == widget && pw != widget);
             }
             else
             {

@@ -160,6 +160,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ButtonTappedAgainWhileEasingBackKeepsItsSize()
+        {
+            OpenMain();
+            var plain = GameObject.Find("Button").GetComponent<ButtonWidget>().widgetSettings;
+            var std = GameObject.Find("ButtonStd").GetComponent<ButtonWidgetStd>().widgetSettings;
+            (plain.useMouseDown, plain.afterTouchSkipFrames, plain.touchEffect.extraScale) = (true, 10, new Vector3(1.2f, 1.2f, 1));
+            (std.useMouseDown, std.afterTouchSkipFrames, std.touchEffect.extraScale) = (true, 10, new Vector3(1.2f, 1.2f, 1));
+            foreach (var at in new[] { new Vector2(0, -200), new Vector2(150, -200) })
+            {
+                EngineHost.Tap(Scenes.ScreenPoint(at));
+                EngineHost.Frames(20);
+                EngineHost.Tap(Scenes.ScreenPoint(at));
+                EngineHost.Frames(60);
+            }
+            Assert.Equal((100f, 100f), (GameObject.Find("Button").transform.localScale.x, GameObject.Find("ButtonStd").transform.localScale.x));
+        }
+
+        [Fact]
         public void TapBesideOrAwayOrOnALockedButtonDoesNothing()
         {
             OpenMain();
@@ -221,8 +239,12 @@ namespace Tests
             effect.changeMesh = new Mesh { name = "Pressed" };
             EngineHost.Frame();
             Assert.Equal("Pressed", drawn.GetComponent<MeshFilter>().sharedMesh.name);
+            var pressed = drawn.GetComponent<Renderer>().sharedMaterial;
             EngineHost.Seconds(0.55f);
             Assert.NotEqual("Pressed", drawn.GetComponent<MeshFilter>().sharedMesh.name);
+            // Each toggle swaps the same two materials in, and makes none.
+            EngineHost.Seconds(0.55f);
+            Assert.Same(pressed, drawn.GetComponent<Renderer>().sharedMaterial);
         }
     }
 }

@@ -148,6 +148,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FadeByModeAfterAFadeWithoutTheFlagStillClearsIt()
+        {
+            MgScreenFaderController.Run(new Mage.Effects.FadingParams { isAutoSetUIViewMode = false });
+            EngineHost.Seconds(1f);
+            MgScreenFaderController.Run(Mage.Effects.CyreDorFadingMode.In);
+            EngineHost.Seconds(1f);
+            Assert.Equal(0, (int)AppState.instance.uiViewMode);
+        }
+
+        [Fact]
         public void BackOnTheGateOfAViewLeavesItsModeClear()
         {
             Scenes.TapAt(200, -300);
@@ -253,7 +263,7 @@ namespace Tests
             Messenger.Broadcast("CircleComplete");
             Assert.Equal(0.5f, system.startColor.a, 3);
             Assert.Equal(0.5f, ring.startColor.a, 3);
-            for (int i = 0; i < 3; i++) Messenger.Broadcast("CircleComplete");
+            Messenger.Broadcast("CircleComplete");
             Assert.False(sparkles.activeSelf);
             Assert.Equal(1f, system.startColor.a);
             EngineHost.Seconds(0.6f);

@@ -53,6 +53,47 @@ namespace Tests
         }
 
         [Fact]
+        public void NestedRowsLineUpAndMillimetreOffsetsMeasureInMillimetres()
+        {
+            Layout.Open(1024, 768, 132);
+            var row = Scenes.Child(GameObject.Find("SpriteGUI"), new GameObject("Row"), 0).AddComponent<SpriteGUIWidget>();
+            (row.NonmeshBounds, row.DistributeAxis, row.DistributeMode) = (new Bounds(Vector3.zero, new Vector3(1000, 100, 0)), SpriteGUIWidget.DistributeAxes.X, SpriteGUIWidget.DistributeModes.Start);
+            var a = Scenes.Child(row.gameObject, Scenes.Quad("A", Vector2.zero, 100), 0).AddComponent<SpriteGUIWidget>();
+            var b = Scenes.Child(row.gameObject, Scenes.Quad("B", Vector2.zero, 100), 0).AddComponent<SpriteGUIWidget>();
+            (b.DistributeAxis, b.DistributeMode) = (SpriteGUIWidget.DistributeAxes.X, SpriteGUIWidget.DistributeModes.Start);
+            foreach (var name in new[] { "B1", "B2" }) Scenes.Child(b.gameObject, Scenes.Quad(name, Vector2.zero, 0.25f), 0).AddComponent<SpriteGUIWidget>();
+            var badge = Scenes.Child(GameObject.Find("SpriteGUI"), new GameObject("Badge"), 0).AddComponent<SpriteGUIWidget>();
+            (badge.AlignmentX, badge.AlignmentUnitsX, badge.AlignmentOffset) = (SpriteGUIWidget.Alignments.Middle, SpriteGUIWidget.CoordinateUnits.Millimeter, new Vector2(10, 0));
+            EngineHost.Frames(2);
+            Assert.Equal((-450f, -350f, -0.375f), (a.transform.localPosition.x, b.transform.localPosition.x, T("B1").localPosition.x));
+            Assert.Equal(Beldero.Utils.PlatformUtils.PixelsPerCm, badge.transform.localPosition.x, 3);
+        }
+
+        [Fact]
+        public void RootWidgetAtTheSceneRootLaysOutItsTree()
+        {
+            Layout.Open(1024, 768, 132);
+            T("SpriteGUI").SetParent(null);
+            T("Star").GetComponent<WidgetWobbleReaction>().enabled = false;
+            T("Star").GetComponent<SpriteGUIWidget>().NormalizationScale = new Vector2(50, 50);
+            EngineHost.Frames(2);
+            Assert.Equal(50f, T("Star").localScale.x, 1);
+        }
+
+        [Fact]
+        public void WidgetWithAMeshColliderIsHitWhereItStands()
+        {
+            Layout.Open(1024, 768, 132);
+            var moon = Scenes.Child(GameObject.Find("SpriteGUI"), new GameObject("Moon"), 0);
+            (moon.transform.localPosition, moon.transform.localScale) = (new Vector3(700, -450, 0), new Vector3(100, 100, 1));
+            moon.AddComponent<MeshCollider>().sharedMesh = T("Star").GetComponent<MeshFilter>().sharedMesh;
+            moon.AddComponent<SpriteGUIWidget>().CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
+            EngineHost.MouseDown(Layout.At(700, -450));
+            EngineHost.Frames(2);
+            Assert.Equal("Moon", SpriteGUIController.Instance.WidgetUnderMouse?.name);
+        }
+
+        [Fact]
         public void StripScrollsBySwipeAndTapsAndTheStarReactsToItsPress()
         {
             Layout.Open(2436, 1125, 458);
