@@ -391,12 +391,14 @@ public static partial class ScenarioStages
                 if (!force && is_active) return;
 
                 int count = 0;
+                ContourDrawable first = null;
                 for(var i = 0; i < drawables.Count; ++i)
                 {
                     var drawable = drawables[i];
                     if (drawable == null) continue;
                     if (!drawable.gameObject.activeInHierarchy) continue;
                     ++count;
+                    if (first == null) first = drawable;
 
                     drawable.gameObject.EnableAllComponents();
                     drawable.DrawingEnabled = true;
@@ -419,16 +421,16 @@ public static partial class ScenarioStages
                 main.MarkerScale = MarkerScale;
                 main.EraserScale = EraserScale;
                 var emu = MouseEmulator.Instance;
-                // Puts the emulated pointer on the first drawable's zone centre, converted to
-                // world space. This reads drawables[0] directly, even if that one is inactive.
-                var screenPos = drawables[0].DrawingZoneBounds.center;
-                screenPos = drawables[0].transform.TransformPoint(screenPos);
+                // Puts the emulated pointer on the first enabled drawable's zone centre, converted
+                // to world space.
+                var screenPos = first.DrawingZoneBounds.center;
+                screenPos = first.transform.TransformPoint(screenPos);
                 emu.SetPos(screenPos);
                 is_active = true;
             }
             /// <summary>
             /// fade_direction is 1 when stepping forward and -1 when stepping back (see
-            /// SequenceIndex). End uses drawables[i] without a null check, unlike Begin.
+            /// SequenceIndex). Destroyed drawables are skipped, as in Begin.
             /// </summary>
             public void End(bool force = false, int fade_direction = 0)
             {
@@ -438,6 +440,7 @@ public static partial class ScenarioStages
                 for (var i = 0; i < drawables.Count; ++i)
                 {
                     var drawable = drawables[i];
+                    if (drawable == null) continue;
                     drawable.DrawingEnabled = false;
                     drawable.FadeDirection = fade_direction;
 
@@ -770,6 +773,9 @@ public static partial class ScenarioStages
             // or an empty object list instead restores any earlier change.
             if (!end && !entry.is_empty)
             {
+                // An earlier change not yet reverted is undone first, so the originals are saved.
+                if (were_global_changes)
+                    RevertGlobalChanges();
                 ZoneFadeDuration = analyzerSettings.ZoneFadeDuration;
                 DelayBeforeAccept = analyzerSettings.DelayBeforeAccept;
                 MarkerScale = analyzerSettings.MarkerScale;
@@ -907,10 +913,13 @@ public static partial class ScenarioStages
         /// </summary>
         public override void Update()
         {
-            if (flag_auto)
+            if (flag_auto && auto_draw_entry != null)
             {
                 auto_draw_entry.End(true);
                 is_finished = true;
+                if (were_global_changes)
+                    RevertGlobalChanges();
+                currently_drawing = false;
                 return;
             }
 

@@ -111,7 +111,7 @@ public static partial class ScenarioStages
             if (add_brackets) name = "[" + name + "]";
             if (substitutes == null)
                 substitutes = new Dictionary<string, string>();
-            substitutes[name] = v.ToString();
+            substitutes[name] = v.ToString(CultureInfo.InvariantCulture);
         }
         public void SetFloatVar
             (string name, float v, bool add_brackets = false)
@@ -119,9 +119,8 @@ public static partial class ScenarioStages
             if (add_brackets) name = "[" + name + "]";
             if (substitutes == null)
                 substitutes = new Dictionary<string, string>();
-            // This formats with the current culture, while GetFloatVar parses with the invariant
-            // one.
-            substitutes[name] = v.ToString();
+            // Invariant culture, as GetFloatVar parses it.
+            substitutes[name] = v.ToString(CultureInfo.InvariantCulture);
         }
         public void SetBoolVar
             (string name, bool v, bool add_brackets = false)
@@ -485,7 +484,7 @@ public static partial class ScenarioStages
                 }
                 if (has_any_ops)
                 {
-                    var_value = cur_val.ToString();
+                    var_value = cur_val.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                     var_value = string.Join(" ", parts);
@@ -506,7 +505,7 @@ public static partial class ScenarioStages
                 float fl;
                 if (ParseFloat(var_value, out fl))
                 {
-                    var_value = fl.ToString();
+                    var_value = fl.ToString(CultureInfo.InvariantCulture);
                     result = fl;
                     return true;
                 }
@@ -514,7 +513,7 @@ public static partial class ScenarioStages
                 int it;
                 if (ParseInt(var_value, out it))
                 {
-                    var_value = it.ToString();
+                    var_value = it.ToString(CultureInfo.InvariantCulture);
                     result = it;
                     return true;
                 }
@@ -626,7 +625,7 @@ public static partial class ScenarioStages
         public override void Update()
         {
             if (is_finished) return;
-            if (source.subentries_count == 0) return;
+            if (source.subentries_count == 0) { is_finished = true; return; }
 
             if (scenario_thread.stop_scenario)
             {
@@ -1779,7 +1778,7 @@ public static partial class ScenarioStages
         {
             if (is_finished) return;
 
-            if (!sound) is_finished = true;
+            if (!sound) { is_finished = true; return; }
             if (!sound.isPlaying) is_finished = true;
 
             // The normalised play position. A drop from one frame to the next counts as a wrap of

@@ -79,6 +79,61 @@ namespace Tests
         }
 
         [Fact]
+        public void EmptyBlocksFinishSoTheLinesAfterThemRun()
+        {
+            StartToMain();
+            Play(Line("nested"), Line("if 1"), Line("macro none"), Line("none"), Line("[after] := 1"));
+            EngineHost.Frame();
+            Assert.Equal("1", Var("[after]"));
+        }
+
+        [Fact]
+        public void NumbersKeepTheirPointOnACommaLocale()
+        {
+            StartToMain();
+            var beep = AudioClip.Create("Beep", 44100, 1, 44100, false);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Play(Line("nested thread=check", Line("wait 0.5"), Line("if [SoundSyncTime] > 0.4", Line("[synced] := 1"))),
+                     Line("[half] := 3 / 2"),
+                     Line("[x] := 2.5"),
+                     Line("if [half] = 1.5", Line("[exact] := 1")),
+                     Line("sound Beep sync=1", beep));
+                EngineHost.Seconds(0.6f);
+                Assert.Equal(("1.5", "2.5", "1", "1"), (Var("[half]"), Var("[x]"), Var("[exact]"), Var("[synced]")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            }
+        }
+
+        [Fact]
+        public void DrawStartsOnItsFirstShownPictureAndGivesItsSettingsBack()
+        {
+            StartToMain();
+            var settings = GameObject.Find("GUI").transform.Find("ContourAnalyzisSettings").gameObject;
+            settings.SetActive(true);
+            var cas = settings.GetComponent<ContourAnalyzisSettings>();
+            float scale = cas.MarkerScale;
+            var hidden = Picture("Hidden", 64);
+            hidden.transform.position = new Vector3(-200, 0, 0);
+            hidden.SetActive(false);
+            var shown = Picture("Shown", 64);
+            shown.transform.position = new Vector3(200, 0, 0);
+            Play(Line("draw 2 begin", hidden, Line("", shown)), Line("draw 2 begin", hidden, Line("", shown)), Line("draw end"));
+            EngineHost.Frame();
+            Assert.Equal(200f, MouseEmulator.Instance.GetPos().x, 1);
+            Assert.Equal(scale, cas.MarkerScale);
+
+            Play(Line("draw 2 auto", shown), Line("draw auto"), Line("[auto] := 1"));
+            EngineHost.Frames(2);
+            Assert.Equal((scale, "1"), (cas.MarkerScale, Var("[auto]")));
+            Assert.False(ScenarioStages.Stage_Draw.NextIsPossible);
+        }
+
+        [Fact]
         public void EachScenarioStartsAtTheNormalTimeScale()
         {
             StartToMain();
