@@ -379,7 +379,7 @@ public abstract class CanvasPainter
             // UVs are inset by half a texel so the first and last texel centres map onto the quad
             // edges. With size 64 the inset is 0.0078125.
             float half_texel = 0.5f / size;
-            Rect uv_rect = new Rect(0f + half_texel, 0f + half_texel, 1f - half_texel, 1f - half_texel);
+            Rect uv_rect = new Rect(0f + half_texel, 0f + half_texel, 1f - 2 * half_texel, 1f - 2 * half_texel);
             MeshUtils.SetSpriteMesh(mesh, default(Matrix4x4?), rect, 0, uv_rect, 0, rect, 0, default(Rect?), 0);
 
             ObjectUtils.ResetToParent(tfm, parent);

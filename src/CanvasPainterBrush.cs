@@ -46,9 +46,9 @@ public class CanvasPainterBrush
 		// Size 0 means the brush's own larger side.
 		if (size == 0 && brush != null) size = Mathf.Max(brush.width, brush.height);
 		// Returns false and keeps the caches when nothing changed.
-		if (BrushTexture == brush && BrushSize == size && BrushColor.SameAs(ref color))
+		if (BrushTexture == brush && BrushPixmap == null && BrushSize == size && BrushColor.SameAs(ref color))
 			return false;
-		bool only_color_changed = BrushTexture == brush && BrushSize == size;
+		bool only_color_changed = BrushTexture == brush && BrushPixmap == null && BrushSize == size;
 		bool size_changed = BrushSize != size;
 		// A colour-only change keeps the resized pixmap and texture and just recolours.
 		Cleanup(only_color_changed, size_changed);
@@ -64,9 +64,9 @@ public class CanvasPainterBrush
 	{
 		size = Mathf.Max(size, 0);
 		if (size == 0 && brush != null) size = Mathf.Max(brush.w, brush.h);
-		if (BrushPixmap == brush && BrushSize == size && BrushColor.SameAs(ref color))
+		if (BrushPixmap == brush && BrushTexture == null && BrushSize == size && BrushColor.SameAs(ref color))
 			return false;
-		bool only_color_changed = BrushPixmap == brush && BrushSize == size;
+		bool only_color_changed = BrushPixmap == brush && BrushTexture == null && BrushSize == size;
 		bool size_changed = BrushSize != size;
 		Cleanup(only_color_changed, size_changed);
 		BrushTexture = null;
@@ -85,7 +85,7 @@ public class CanvasPainterBrush
 			if (CachedTextureMustBeDestroyed && CachedTexture != null)
 				Object.Destroy(CachedTexture);
 			CachedTexture = null;
-			if (size_changed) OriginalSizePixmap = null;
+			OriginalSizePixmap = null;
 			ResizedPixmap = null;
 		}
 		CachedPixmap = null;

@@ -471,7 +471,7 @@ public class ContourDrawable : MonoBehaviour {
     /// Hiding saves the material alpha, so that showing it again restores the same value.
     /// </summary>
     void EnableRendererOnAlpha(Renderer rndr,float new_alpha,bool apply_alpha = false) {
-		var mat = PaintingMaterial;
+		var mat = apply_alpha ? PaintingMaterial : null;
 		if (new_alpha == 0.0f) {
 			if (rndr.enabled) rndr.enabled = false;
 			if (apply_alpha && mat.HasProperty("_Color")) {
@@ -1509,7 +1509,7 @@ public class ContourDrawable : MonoBehaviour {
 		string path = UserPaintingSavePath(SavePath_Final);
 		if (File.Exists(path)) {
 			var fmem = File.OpenRead(path);
-			var bin = new BinaryReader(fmem);
+			using var bin = new BinaryReader(fmem);
 			if (HasTemplate) {
 				_TileSize = bin.ReadInt32();
 				int n_tiles = bin.ReadInt32();
@@ -1597,7 +1597,7 @@ public class ContourDrawable : MonoBehaviour {
 		var dir = Path.GetDirectoryName(tmp_path);
 		if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
 		var fmem = File.OpenWrite(tmp_path);
-		var bin = new BinaryWriter(fmem);
+		using var bin = new BinaryWriter(fmem);
 		
 		if (HasTemplate) {
 			bin.Write(TileSize);

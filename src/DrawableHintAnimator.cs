@@ -107,8 +107,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
         paint_paths = null;
         used_paths = null;
 
-        // Broadcast reads drawable.gameObject, and the field was just set to null, so this only
-        // works while no listener is registered for the message.
+        // The fields were just cleared, so this message carries no drawable.
         Broadcast("SetDrawable");
 
         if (drawable == null || !drawable.ShowHintAnimation)
@@ -490,7 +489,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
         string message = "DrawableHintAnimator_" + evt_name;
         if (Messenger.eventTable.ContainsKey(message))
         {
-            Messenger.Broadcast(message, drawable.gameObject);
+            Messenger.Broadcast(message, drawable_tfm ? drawable_tfm.gameObject : null);
         }
     }
 

@@ -212,9 +212,8 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
     
 	void homeButton(){ 
 
-		// The flag is reset at the end whichever branch runs; it is cleared only so that home_now
-		// sees it set again after the reset just before it.
-		__unlock_home = false;
+		// While home_now's lock holds (until scene 1 is loading), a home request is ignored.
+		if(!__unlock_home) return;
 
 		// Leaves at once only when drawing has ended; otherwise a confirmation alert is shown.
 		if(ScenarioPlayer.GetBoolVar("[enddraw]",false,false)){
@@ -223,7 +222,6 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
 		}else{
 			GameObject.Instantiate (Resources.Load<GameObject>("alert_back"));
 		}
-		__unlock_home = true;
 	}
 
 	void setGUIColor(Color c){
@@ -294,11 +292,11 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
 	}
 
 	/// <summary>
-	/// Assumes random_color_swirl exists whenever a swatch is active.
+	/// False in a palette without a random swatch.
 	/// </summary>
 	bool random_selector_is_active {
 		get {
-			if(color_wobble_active == null) return false;
+			if(color_wobble_active == null || random_color_swirl == null) return false;
 			return color_wobble_active.gameObject == random_color_swirl.gameObject;
 		}
 	}

@@ -96,7 +96,7 @@ public class TexturePainter : MonoBehaviour
 	Vector3 ViewPoint(float x, float y)
 	{
 		var pos = cam.ViewportToWorldPoint(new Vector3(x, y));
-		return tile.tfm.worldToLocalMatrix.MultiplyVector(pos);
+		return tile.tfm.worldToLocalMatrix.MultiplyPoint3x4(pos);
 	}
 
 	void OnPostRender()

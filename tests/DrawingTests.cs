@@ -1,8 +1,10 @@
 // J25, J26, J28: the drawing screen as the example builds it: colours by tap, strokes counted
 // against the picture's contour, the eraser, completion with its save, home, the hint and the
 // painting measure.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Beldero.Utils;
 using Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -126,6 +128,85 @@ namespace Tests
             var hand = GameObject.Find("Hand").transform;
             var ys = Enumerable.Range(0, 4).Select(i => { EngineHost.Seconds(0.5f); return Mathf.Round(hand.position.y * 10) / 10; }).ToArray();
             Assert.Equal(new[] { -204.8f, 0f, 204.8f, -422.4f }, ys);
+        }
+
+        [Fact]
+        public void HintMessagesReachTheirListenersWhileTheHintDrivesThePointer()
+        {
+            var heard = new List<GameObject>();
+            Callback<GameObject> listener = heard.Add;
+            Messenger.AddListener("DrawableHintAnimator_SetDrawable", listener);
+            Messenger.AddListener("DrawableHintAnimator_IterationEnd", listener);
+            SceneManager.LoadScene(Drawing);
+            EngineHost.Frame();
+            Object.FindObjectOfType<DrawableHintAnimator>().DriveMouse = true;
+            EngineHost.Seconds(3.5f);
+            Messenger.RemoveListener("DrawableHintAnimator_SetDrawable", listener);
+            Messenger.RemoveListener("DrawableHintAnimator_IterationEnd", listener);
+            // The path's end, then the hand back at its start.
+            var drawn = Object.FindObjectOfType<ContourDrawable>().gameObject;
+            Assert.Equal(new[] { null, drawn, drawn }, heard);
+        }
+
+        [Fact]
+        public void HomeTappedTwiceAfterTheEndLeavesOnce()
+        {
+            TapAt(420, 80);
+            Stroke(150, 400, -400);
+            SettledCompleteness(picture);
+            EngineHost.Seconds(3f);
+            var home = AudioClip.Create("Home", 44100, 1, 44100, false);
+            Object.FindObjectOfType<GUI_Reactions_New>().Sound_Home = home;
+            EngineHost.Tap(ScreenPoint(new Vector2(-420, 300)));
+            EngineHost.Tap(ScreenPoint(new Vector2(-420, 300)));
+            Assert.Single(Object.FindObjectsOfType<AudioController.Sound>(), sound => sound.clip == home);
+        }
+
+        [Fact]
+        public void DrawingAgainWithAColourChosenRestoresItWithoutARandomSwatch()
+        {
+            TapAt(420, 80);
+            Stroke(150, 400, -400);
+            SettledCompleteness(picture);
+            EngineHost.Seconds(3f);
+            TapAt(-420, 200);
+            EngineHost.Seconds(0.5f);
+            Assert.True(picture.DrawingEnabled);
+            Assert.Empty(EngineHost.Errors);
+            Assert.Equal(new Color32(0, 0, 255, 255), ContourAnalyzisSettings.Instance.MarkerColor);
+        }
+
+        [Fact]
+        public void PictureWithoutATemplateFadesItsStrokesOut()
+        {
+            System.Action<Scene, LoadSceneMode> free = (scene, mode) => Object.FindObjectOfType<ContourDrawable>().deriv_info.DstMat = null;
+            SceneManager.sceneLoaded += free;
+            SceneManager.LoadScene(Drawing);
+            EngineHost.Seconds(1.2f);
+            SceneManager.sceneLoaded -= free;
+            var canvas = Object.FindObjectOfType<ContourDrawable>();
+            TapAt(420, 200);
+            Stroke(-150, 200, -200);
+            Assert.Equal(new[] { "left red" }, PaintedPixels().Keys);
+            canvas.DrawingEnabled = false;
+            EngineHost.Seconds(1f);
+            Assert.Empty(EngineHost.Errors);
+            Assert.Equal(0f, canvas.FadeAlpha);
+        }
+
+        [Fact]
+        public void BrushTakesTheShapeOfEachNewSourceAtTheSameSize()
+        {
+            var square = new Texture2D(8, 8);
+            square.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 64).ToArray());
+            var dot = new Texture2D(8, 8);
+            dot.SetPixels32(Enumerable.Range(0, 64).Select(i => new Color32(255, 255, 255, (byte)(i == 27 ? 255 : 0))).ToArray());
+            var brush = new CanvasPainterBrush(square, 8, Color.white);
+            Assert.True(brush.Set(dot, 8, Color.white));
+            Assert.Equal(0, brush.CachedPixmap[0, 0].a);
+            Assert.True(brush.Set((Pixmap<Color32>)square, 8, Color.white));
+            Assert.True(brush.Set((Texture)null, 8, Color.white));
+            Assert.Equal(0, brush.CachedPixmap[0, 0].a);
         }
 
         [Fact]
