@@ -30,6 +30,15 @@ namespace Tests
             picture = Object.FindObjectOfType<ContourDrawable>();
         }
 
+        // A blue stroke that completes the picture, then the wait past its end.
+        void FinishInBlue()
+        {
+            TapAt(420, 80);
+            Stroke(150, 400, -400);
+            SettledCompleteness(picture);
+            EngineHost.Seconds(3f);
+        }
+
         [Fact]
         public void StrokePaintsInThePickedColourAndTheEraserTakesItBack()
         {
@@ -94,10 +103,7 @@ namespace Tests
         [Fact]
         public void DoneDrawingAsksToDrawOrDanceAndATapPicksTheDance()
         {
-            TapAt(420, 80);
-            Stroke(150, 400, -400);
-            SettledCompleteness(picture);
-            EngineHost.Seconds(3f);
+            FinishInBlue();
             var player = Object.FindObjectOfType<ScenarioPlayer>();
             Assert.False(player.enabled);
             TapAt(-420, 80);
@@ -151,10 +157,7 @@ namespace Tests
         [Fact]
         public void HomeTappedTwiceAfterTheEndLeavesOnce()
         {
-            TapAt(420, 80);
-            Stroke(150, 400, -400);
-            SettledCompleteness(picture);
-            EngineHost.Seconds(3f);
+            FinishInBlue();
             var home = AudioClip.Create("Home", 44100, 1, 44100, false);
             Object.FindObjectOfType<GUI_Reactions_New>().Sound_Home = home;
             EngineHost.Tap(ScreenPoint(new Vector2(-420, 300)));
@@ -165,10 +168,7 @@ namespace Tests
         [Fact]
         public void DrawingAgainWithAColourChosenRestoresItWithoutARandomSwatch()
         {
-            TapAt(420, 80);
-            Stroke(150, 400, -400);
-            SettledCompleteness(picture);
-            EngineHost.Seconds(3f);
+            FinishInBlue();
             TapAt(-420, 200);
             EngineHost.Seconds(0.5f);
             Assert.True(picture.DrawingEnabled);
