@@ -1,4 +1,4 @@
-// J22, J23: a layout scene opened on two screens, and its sprite GUI with the scrolling strip.
+// A layout scene opened on two screens, and its sprite GUI with the scrolling strip.
 // The scene joins the build after the SDK's own, so the indexes before it stay as they are.
 using System;
 using System.Linq;

@@ -29,7 +29,7 @@ namespace Example
             Layout.Run();
         }
 
-        // J12: the music kept with the app's state and the main scene's restarter, through a short and a long pause.
+        // The music kept with the app's state and the main scene's restarter, through a short and a long pause.
         static void PauseAndMusic()
         {
             var music = GameObject.Find("Music").GetComponent<AudioSource>();
@@ -44,7 +44,7 @@ namespace Example
             Console.WriteLine("back in scene " + SceneManager.GetActiveScene().buildIndex + ": music playing " + music.isPlaying);
         }
 
-        // J24: the gallery's packs, a swipe, a locked picture, a free one opened, coloured and left.
+        // The gallery's packs, a swipe, a locked picture, a free one opened, coloured and left.
         static void Gallery()
         {
             EngineHost.Frames(10);
@@ -74,7 +74,7 @@ namespace Example
             Console.WriteLine("complete " + picture.IsComplete + ", home: " + Scenes.GalleryBoxes());
         }
 
-        // J25, J26, J28: colours picked by tap, strokes, the eraser, the hint, completion with its
+        // Colours picked by tap, strokes, the eraser, the hint, completion with its
         // save, home through the gate, the saved painting shown again, and the painting measure.
         static void Drawing()
         {
@@ -120,7 +120,7 @@ namespace Example
 
         static string Painted() => string.Join(", ", Scenes.PaintedPixels().Select(p => p.Value + " " + p.Key));
 
-        // J16-J21: gates, links, views, the offer, fades, the exit form and a screenshot.
+        // Gates, links, views, the offer, fades, the exit form and a screenshot.
         static void GrownUpParts()
         {
             EngineHost.QuitRequested = false;
@@ -210,7 +210,7 @@ namespace Example
             return views.Any() ? string.Join(", ", views) : "none";
         }
 
-        // J12, J27: the splash, the logo scenario and its end leading on to the main scene.
+        // The splash, the logo scenario and its end leading on to the main scene.
         static void Logo()
         {
             EngineHost.Frames(4);
@@ -229,7 +229,7 @@ namespace Example
             EngineHost.Frames(2);
         }
 
-        // J13: the settings assets for this platform and store, and what they drive.
+        // The settings assets for this platform and store, and what they drive.
         static void SettingsJob()
         {
             var prj = PrjSettings.instance;
@@ -240,7 +240,7 @@ namespace Example
             Console.WriteLine("edition objects: LiteOnly " + (GameObject.Find("LiteOnly") != null ? "kept" : "gone") + ", FullOnly " + (GameObject.Find("FullOnly") != null ? "kept" : "gone"));
         }
 
-        // J14, J15: language switchers and buttons, tapped at screen points.
+        // Language switchers and buttons, tapped at screen points.
         static void LanguageAndButtons()
         {
             Console.WriteLine("language: " + State());
@@ -284,7 +284,7 @@ namespace Example
         // The Beldero.Utils library and the data helpers, each called once on input made here.
         static void Library()
         {
-            // J1: a 6x6 white pixmap with a black ring, flood-filled inside.
+            // A 6x6 white pixmap with a black ring, flood-filled inside.
             var pm = new Pixmap<Color32>(6, 6, new Color32(255, 255, 255, 255));
             var black = new Color32(0, 0, 0, 255);
             var red = new Color32(255, 0, 0, 255);
@@ -295,13 +295,12 @@ namespace Example
             var half = pm.Resampled(3, 3);
             Console.WriteLine("pixmap resampled to " + half.w + "x" + half.h + ", centre " + half[1, 1]);
 
-            // J2
             var rects = TreeBinPacker.Pack(new[] { new Vector2(10, 4), new Vector2(4, 3), new Vector2(3, 3) }, out int pw, out int ph);
             Console.WriteLine("packed into " + pw + "x" + ph + ": " + string.Join(" ", rects.Select(r => r.ToString())));
             try { TreeBinPacker.Pack(new[] { new Vector2(10, 4), new Vector2(10, 4) }, 10, 6); }
             catch (TreeBinPacker.PackerException e) { Console.WriteLine("packing 2 of 10x4 into 10x6: " + e.Message); }
 
-            // J3: a chain a-b-c-d and an island e.
+            // A chain a-b-c-d and an island e.
             var graph = new SimpleGraph<string>();
             var nodes = "abcde".Select(c => graph.Add(c.ToString())).ToArray();
             for (int i = 0; i < 3; i++) nodes[i].AddLink(nodes[i + 1], true);
@@ -310,22 +309,20 @@ namespace Example
             var clusters = graph.ClusterizeData((x, y) => true);
             Console.WriteLine("graph path from a: " + string.Join("-", path) + ", " + clusters.NodesCount + " connected parts");
 
-            // J4: a quad of two triangles.
+            // A quad of two triangles.
             var quad = new[] { 0, 1, 2, 2, 1, 3 };
             var mesh = new GraphMesh(quad);
             var border = GraphMesh.CreateEdgesOfRank(quad, 1);
             Console.WriteLine("graph mesh: " + mesh.vertices.Count + " vertices, " + mesh.edges.Count + " edges, " + mesh.triangles.Count
                 + " triangles; border " + border.edges.Count + " edges, inner " + mesh.EdgesOfRank(2).Count());
 
-            // J5
             "key=value".SplitBy("=", out string k, out string v);
             Console.WriteLine("strings: '" + k + "' '" + v + "', " + StringUtils.ParseFloat("2.5") + ", " + StringUtils.ParseInt("x", -1) + ", " + "hello".Slice(-3, -1));
 
-            // J6
             SplitRect.W(new Rect(0, 0, 100, 50), out Rect left, out Rect right, 30);
             Console.WriteLine("split rect: " + left + " " + right);
 
-            // J7: the description of a shader, as its asset would hold it.
+            // The description of a shader, as its asset would hold it.
             var info = ScriptableObject.CreateInstance<ShaderInfo>();
             JsonUtility.FromJsonOverwrite(ShaderInfoJson, info);
             EngineHost.AddResource("ShaderInfos/Paint", info);
@@ -336,21 +333,17 @@ namespace Example
             Console.WriteLine("shader info: " + string.Join(", ", ShaderInfo.Find("Custom/Paint").Select(p => p.name + ":" + p.context))
                 + "; _Size 12 clamped to " + brush.Get(mat) + ", set to 12 reads " + mat.GetFloat("_Size"));
 
-            // J8
             var dir = Path.Combine(Application.persistentDataPath, "files", "a", "b.txt");
             FileUtils.EnsureDir(dir);
             File.WriteAllText(dir, "hello");
             FileUtils.SplitPath(dir, out string d, out string f, out string ext);
             Console.WriteLine("file: " + f + ext + " in " + FileUtils.RelativePath(Application.persistentDataPath, d) + " reads '" + File.ReadAllText(dir) + "'");
 
-            // J9
             Console.WriteLine("platform: " + PlatformUtils.ScreenResolutionX + "x" + PlatformUtils.ScreenResolutionY + ", " + PlatformUtils.PixelsPerCm.ToString("F1") + " px/cm");
 
-            // J10
             var line = "a" + TextWithFields.MakeMeta(TextWithFields.TAG_COLOR + "3") + "b";
             Console.WriteLine("text elements: " + TextWithFields.ParseElements(line).Count() + ", tag of the second: " + TextWithFields.GetMetaData(TextWithFields.ParseElements(line).ElementAt(1)));
 
-            // J11
             var file = Path.Combine(Application.persistentDataPath, "settings.json");
             new Settings { volume = 0.5f, name = "kid" }.SaveToFile(file);
             var loaded = Settings.CreateFromFile(file);

@@ -1,4 +1,4 @@
-// J11: JSON data saved and loaded back, the icon config and file helpers, bundle info, the
+// JSON data saved and loaded back, the icon config and file helpers, bundle info, the
 // extension and coroutine helpers; and the start through the SDK's scene.
 using System;
 using System.Collections.Generic;

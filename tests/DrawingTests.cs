@@ -1,4 +1,4 @@
-// J25, J26, J28: the drawing screen as the example builds it: colours by tap, strokes counted
+// The drawing screen as the example builds it: colours by tap, strokes counted
 // against the picture's contour, the eraser, completion with its save, home, the hint and the
 // painting measure.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// J29, J30: the effects set up their cameras, materials and motion, and the debug tools show the
+// The effects set up their cameras, materials and motion, and the debug tools show the
 // auth state, clear the keys and leave the messenger clean, in the main scene as the example
 // builds them.
 using System.Globalization;

@@ -1,4 +1,4 @@
-// J24: the gallery on the main scene as the example builds it: packs, locks, neighbours and
+// The gallery on the main scene as the example builds it: packs, locks, neighbours and
 // opening a picture, which MiniGameRunner turns into the drawing screen.
 using System.Linq;
 using AlvitroSDK;

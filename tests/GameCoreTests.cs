@@ -1,4 +1,4 @@
-// J13-J15: settings for the platform and store, the language switchers and the buttons, through
+// Settings for the platform and store, the language switchers and the buttons, through
 // the main scene as the example builds it and taps at screen points.
 using System.Linq;
 using Example;

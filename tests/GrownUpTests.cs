@@ -1,4 +1,4 @@
-// J16-J21: parental gates, the exit form, links, the full-version offer, UI views and fades,
+// Parental gates, the exit form, links, the full-version offer, UI views and fades,
 // through the main scene as the example builds it and taps at screen points.
 using System.IO;
 using System.Linq;

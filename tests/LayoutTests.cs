@@ -1,4 +1,4 @@
-// J22, J23: the layout scene opened on two screens, its sprite GUI and the scrolling strip, as
+// The layout scene opened on two screens, its sprite GUI and the scrolling strip, as
 // the example builds them.
 using System.Collections.Generic;
 using Example;

@@ -1,4 +1,4 @@
-// J2-J10: packing, graphs, graph meshes, strings, rect splitting, shader info, files, platform
+// Packing, graphs, graph meshes, strings, rect splitting, shader info, files, platform
 // facts and rich text fields, through the library's public calls.
 using System.Collections.Generic;
 using System.IO;

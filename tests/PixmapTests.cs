@@ -1,4 +1,4 @@
-// J1: pixmaps made, copied, cropped, resampled, blurred, painted, flood-filled and moved to and
+// Pixmaps made, copied, cropped, resampled, blurred, painted, flood-filled and moved to and
 // from textures, checked on pixel values computed from given pixels.
 using System.Linq;
 using Beldero.Utils;

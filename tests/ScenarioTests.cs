@@ -1,4 +1,4 @@
-// J27, J12: scenarios run their commands in order, and the start goes from the splash through
+// Scenarios run their commands in order, and the start goes from the splash through
 // the logo scenario to the main scene.
 using System.Collections.Generic;
 using System.Globalization;
