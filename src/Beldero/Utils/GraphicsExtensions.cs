@@ -8,7 +8,7 @@ namespace Beldero.Utils
 	{
 		public static Vector2 size(this Texture tex)
 		{
-			return new Vector2((float)tex.width, (float)tex.height);
+			return new Vector2(tex.width, tex.height);
 		}
 
 		public static Pixmap<Color> Resampled(this Pixmap<Color> pixmap, int w_new, int h_new, bool keep_aspect = false)
@@ -625,7 +625,7 @@ namespace Beldero.Utils
 					{
 						// Low byte comes first, matching the ToBytes layout. Example: 0x00,0xF8
 						// gives r=31*255/31=255.
-						int b = data[i++] | ((int)data[i++] << 8);
+						int b = data[i++] | (data[i++] << 8);
 						c.r = (byte) (((b & 0xf800) >> 11) * 255 / 31);
 						c.g = (byte) (((b & 0x07e0) >>  5) * 255 / 63);
 						c.b = (byte) ((b & 0x1f) * 255 / 31);

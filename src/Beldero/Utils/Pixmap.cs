@@ -883,7 +883,7 @@ namespace Beldero.Utils {
 						byte m5 = mask.Get(x + 1, y - 1, default);
 						byte m6 = mask.Get(x, y - 1, default);
 						byte m7 = mask.Get(x - 1, y - 1, default);
-						if((byte)(m0 | m1 | m2 | m3 | m4 | m5 | m6 | m7) == 0) s06 = false;
+						if((m0 | m1 | m2 | m3 | m4 | m5 | m6 | m7) == 0) s06 = false;
 					}
 
 					if(s06) {
