@@ -49,8 +49,7 @@ namespace Beldero.Utils
                 // Stays null until Update has seen a non-null pixmap.
                 if (this.skipmaps == null) return null;
                 int id = this.ID(dx, dy);
-                uint[] r = this.skipmaps[id];
-                return r;
+                return this.skipmaps[id];
             }
         }
 

@@ -404,12 +404,11 @@ namespace Beldero.Utils
 					return null;
 				}
 
-				rect_node c0, c1;
+				rect_node c0;
 				c0 = child0.find_empty_leaf(img_w, img_h);
 				if (c0 == null)
 				{
-					c1 = child1.find_empty_leaf(img_w, img_h);
-					return c1;
+					return child1.find_empty_leaf(img_w, img_h);
 				}
 				else
 				{
