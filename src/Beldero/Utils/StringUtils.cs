@@ -581,10 +581,10 @@ namespace Beldero.Utils
 
 		private static void ParseBlock(string text, int len, ref int pos, char c, ref Token tok, BlockToken bt)
 		{
-			// The name reads inverted: a block with an explicit end runs across newlines, while a
+			// A block with an explicit end runs across newlines, while a
 			// block without one stops at the first CR or LF. A line comment like "//" therefore
 			// ends at the line.
-			bool newline_terminates = !string.IsNullOrEmpty(bt.end);
+			bool spans_newlines = !string.IsNullOrEmpty(bt.end);
 			string block_end = bt.end;
 			string block_escape = bt.escape;
 			string block_escape2 = bt.escape2;
@@ -593,8 +593,8 @@ namespace Beldero.Utils
 			{
 				block_end = bt.start;
 			}
-			int start_len = !string.IsNullOrEmpty(block_end) ? block_end.Length : 0;
-			bool handle_end = start_len > 0;
+			int end_len = !string.IsNullOrEmpty(block_end) ? block_end.Length : 0;
+			bool handle_end = end_len > 0;
 			int escape_len = !string.IsNullOrEmpty(block_escape) ? block_escape.Length : 0;
 			bool handle_escape = escape_len > 0;
 			int escape_len2 = !string.IsNullOrEmpty(block_escape2) ? block_escape2.Length : 0;
@@ -621,14 +621,14 @@ namespace Beldero.Utils
 				else
 				{
 					// Find the end of the string
-					if (handle_end && string.Compare(text, pos, block_end, 0, start_len) == 0)
+					if (handle_end && string.Compare(text, pos, block_end, 0, end_len) == 0)
 					{
 						tok.bodyMax = pos;
-						pos += start_len;
+						pos += end_len;
 						tok.max = pos; // Include the end of string in the token
 						return;
 					}
-					if (!newline_terminates)
+					if (!spans_newlines)
 					{
 						// Check for new lines. These terminate the string
 						c = text[pos];
