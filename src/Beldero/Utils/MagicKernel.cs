@@ -37,8 +37,8 @@ namespace Beldero.Utils
         {
             // Example: len0 = 100 and len = 200 give step 0.5 and start -0.25, so destination 0
             // samples source position -0.25 and pixel centres line up.
-            float temp = (float)len / len0;
-            float step = 1.0f / temp;
+            float scale = (float)len / len0;
+            float step = 1.0f / scale;
             float start = 0.5f * (step - 1);
             KernelInfo kernel = default(KernelInfo);
             int ii = 0;
@@ -111,19 +111,19 @@ namespace Beldero.Utils
                     // get range
                     float m = 1.5f * step;//range
                     // Shrinking widens the support to 1.5 * step source pixels on each side.
-                    // Distances are then scaled back by temp, so the kernel spans 1.5 destination
+                    // Distances are then multiplied by scale, so the kernel spans 1.5 destination
                     // pixels.
                     kernel.ki = (short)ki;
                     kernel.min = (short)Mathf.CeilToInt(x - m);//index starts from 0
                     kernel.max = (short)Mathf.FloorToInt(x + m);
 
                     // calc weight
-                    float i = 0;
+                    float weight_sum = 0;
 
                     for (int j = kernel.min; j <= kernel.max; j++)
                     {
                         // find the distance to the source position
-                        float dx = (j - x) * temp;
+                        float dx = (j - x) * scale;
 
                         // abs()
                         if (dx < 0) dx = -dx;
@@ -146,7 +146,7 @@ namespace Beldero.Utils
                         {
                             // Only taps inside the source are stored, so the stored weights line
                             // up with the clipped min..max range below.
-                            i += k;
+                            weight_sum += k;
                             kernel_w[ki] = k;
                             ki++;
                         }
@@ -157,7 +157,7 @@ namespace Beldero.Utils
                     if (kernel.max >= len0) kernel.max = len0 - 1;
 
                     // normalize weight
-                    float r = 1.0f / i;
+                    float r = 1.0f / weight_sum;
                     // Renormalise, because the taps dropped at the edges left the sum below 1.
                     for (int j = kernel.min, k = kernel.ki; j <= kernel.max; j++, k++)
                         kernel_w[k] *= r;
