@@ -21,13 +21,13 @@ namespace Beldero.Utils
 			MagicKernel.CalcKernels(pixmap.w, pixmap.h, w_new, h_new);
 			Pixmap<Color> pixel_new = new Pixmap<Color>(w_new, h_new);
 			int i = 0;
-			for(int j=0; j<h_new; ++j)
+			for(int y=0; y<h_new; ++y)
 			{
-				MagicKernel.KernelInfo ki = MagicKernel.ky[j];
+				MagicKernel.KernelInfo ki = MagicKernel.ky[y];
 
-				for(int h=0; h<w_new; ++h)
+				for(int x=0; x<w_new; ++x)
 				{
-					MagicKernel.KernelInfo kj = MagicKernel.kx[h];
+					MagicKernel.KernelInfo kj = MagicKernel.kx[x];
 					Color sy = new Color();
 
 					// Separable filter: each source row in the vertical support is filtered
@@ -211,13 +211,13 @@ namespace Beldero.Utils
 			Pixmap<Color32> pixel_new = new Pixmap<Color32>(w_new, h_new);
 			Color32 pix = new Color32();
 			int i = 0;
-			for(int j=0; j<h_new; ++j)
+			for(int y=0; y<h_new; ++y)
 			{
-				MagicKernel.KernelInfo ki = MagicKernel.ky[j];
+				MagicKernel.KernelInfo ki = MagicKernel.ky[y];
 
-				for(int h=0; h<w_new; ++h)
+				for(int x=0; x<w_new; ++x)
 				{
-					MagicKernel.KernelInfo kj = MagicKernel.kx[h];
+					MagicKernel.KernelInfo kj = MagicKernel.kx[x];
 					Color sy = new Color();
 					
 					for(int n=ki.min, m=ki.ki; n<=ki.max; ++n, ++m)
