@@ -8,7 +8,7 @@ namespace Beldero.Utils
 	{
 		public static Vector2 size(this Texture tex)
 		{
-			return new Vector2((float)tex.width, (float)tex.height);
+			return new Vector2(tex.width, tex.height);
 		}
 
 		public static Pixmap<Color> Resampled(this Pixmap<Color> pixmap, int w_new, int h_new, bool keep_aspect = false)
@@ -21,13 +21,13 @@ namespace Beldero.Utils
 			MagicKernel.CalcKernels(pixmap.w, pixmap.h, w_new, h_new);
 			Pixmap<Color> pixel_new = new Pixmap<Color>(w_new, h_new);
 			int i = 0;
-			for(int j=0; j<h_new; ++j)
+			for(int y=0; y<h_new; ++y)
 			{
-				MagicKernel.KernelInfo ki = MagicKernel.ky[j];
+				MagicKernel.KernelInfo ki = MagicKernel.ky[y];
 
-				for(int h=0; h<w_new; ++h)
+				for(int x=0; x<w_new; ++x)
 				{
-					MagicKernel.KernelInfo kj = MagicKernel.kx[h];
+					MagicKernel.KernelInfo kj = MagicKernel.kx[x];
 					Color sy = new Color();
 
 					// Separable filter: each source row in the vertical support is filtered
@@ -211,13 +211,13 @@ namespace Beldero.Utils
 			Pixmap<Color32> pixel_new = new Pixmap<Color32>(w_new, h_new);
 			Color32 pix = new Color32();
 			int i = 0;
-			for(int j=0; j<h_new; ++j)
+			for(int y=0; y<h_new; ++y)
 			{
-				MagicKernel.KernelInfo ki = MagicKernel.ky[j];
+				MagicKernel.KernelInfo ki = MagicKernel.ky[y];
 
-				for(int h=0; h<w_new; ++h)
+				for(int x=0; x<w_new; ++x)
 				{
-					MagicKernel.KernelInfo kj = MagicKernel.kx[h];
+					MagicKernel.KernelInfo kj = MagicKernel.kx[x];
 					Color sy = new Color();
 					
 					for(int n=ki.min, m=ki.ki; n<=ki.max; ++n, ++m)
@@ -625,7 +625,7 @@ namespace Beldero.Utils
 					{
 						// Low byte comes first, matching the ToBytes layout. Example: 0x00,0xF8
 						// gives r=31*255/31=255.
-						int b = data[i++] | ((int)data[i++] << 8);
+						int b = data[i++] | (data[i++] << 8);
 						c.r = (byte) (((b & 0xf800) >> 11) * 255 / 31);
 						c.g = (byte) (((b & 0x07e0) >>  5) * 255 / 63);
 						c.b = (byte) ((b & 0x1f) * 255 / 31);
