@@ -16,10 +16,10 @@ public class BaseSelectedButtonWidget : MonoBehaviour {
 
   private Color _baseColor = Color.white;
   private Material _mat = null;
-  private bool _isLeaveMouse = false;
+  private bool _isPressed = false;
 
-  protected void SetSelectedState(bool isLeaveMouse) {
-    _isLeaveMouse = isLeaveMouse;
+  protected void SetSelectedState(bool isPressed) {
+    _isPressed = isPressed;
 
     // material not found
     if (_mat == null) {
@@ -31,7 +31,7 @@ public class BaseSelectedButtonWidget : MonoBehaviour {
       return;
     }
 
-    if (isLeaveMouse) {
+    if (isPressed) {
       _mat.SetColor("_Color", selectingColor);
     } else {
       _mat.SetColor("_Color", _baseColor);
@@ -93,7 +93,7 @@ public class BaseSelectedButtonWidget : MonoBehaviour {
   private void OnMouseUpAsButtonMT() {
     // Set on press and cleared on exit, so the action runs only when the press started and ended
     // over this object.
-    if (_isLeaveMouse) {
+    if (_isPressed) {
       TouchAction();
     }
   }

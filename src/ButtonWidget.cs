@@ -303,7 +303,7 @@ public class ButtonWidget : MonoBehaviour {
       }
     }
 
-    _isLeaveMouse = true;
+    _isPressed = true;
   }
 
   [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0051:Удалите неиспользуемые закрытые члены", Justification = "<Ожидание>")]
@@ -314,15 +314,15 @@ public class ButtonWidget : MonoBehaviour {
       }
     }
 
-    _isLeaveMouse = false;
+    _isPressed = false;
   }
 
-  private bool _isLeaveMouse = false;
+  private bool _isPressed = false;
 
   [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0051:Удалите неиспользуемые закрытые члены", Justification = "<Ожидание>")]
   private void OnMouseUpAsButtonMT() {
     // Only fires when the press started here and the pointer did not leave in between.
-    if (!widgetSettings.useMouseDown && _isLeaveMouse) {
+    if (!widgetSettings.useMouseDown && _isPressed) {
       if (widgetSettings.widget) {
         widgetSettings.widget.transform.localScale = _initialScale;
       }

@@ -93,7 +93,7 @@ public class ButtonWidgetStd : MonoBehaviour
 	private float 		_startTime = 0;
 	
 	// private mouse event for method OnMouseUpAsButtonMT
-	private bool _isLeaveMouse = false;
+	private bool _isPressed = false;
 	public bool isWidgetTouch {
 		get { return _isWidgetTouch; }
 	}
@@ -302,7 +302,7 @@ public class ButtonWidgetStd : MonoBehaviour
 			}
 		}
 		// Records the press so that a release without a prior press in this button does nothing.
-		_isLeaveMouse = true;
+		_isPressed = true;
 	}
 	
 	private void OnMouseExitMT ()
@@ -314,13 +314,13 @@ public class ButtonWidgetStd : MonoBehaviour
 				widgetSettings.widget.transform.localScale = _initialScale;
 			}
 		}
-		_isLeaveMouse = false;
+		_isPressed = false;
 	}
 	
 	private void OnMouseUpAsButtonMT ()
 	{
 		
-		if (!widgetSettings.useMouseDown && _isLeaveMouse)
+		if (!widgetSettings.useMouseDown && _isPressed)
 		{
 			if (widgetSettings.widget)
 			{
