@@ -242,7 +242,7 @@ public class ButtonWidget : MonoBehaviour {
       _deltaScale = widgetSettings.widget.transform.localScale - _initialScale;
 
       if (widgetSettings.afterTouchSkipFrames > 0) {
-        _deltaScale = (1.0F / (float)widgetSettings.afterTouchSkipFrames) * _deltaScale;
+        _deltaScale = (1.0F / widgetSettings.afterTouchSkipFrames) * _deltaScale;
       }
 
       if (!widgetSettings.asyncTouch) {

@@ -159,7 +159,7 @@ public class TextWithFields {
 
 		public int yMinL;
 		public int yMaxL;
-		public Rect rectL => Rect.MinMaxRect(rect.xMin, (float)yMinL, rect.xMax, (float)yMaxL);
+		public Rect rectL => Rect.MinMaxRect(rect.xMin, yMinL, rect.xMax, yMaxL);
 
 		public override string ToString() => text;
 		public bool IsMeta => text[0] == META_START && text[text.Length-1] == META_END;
