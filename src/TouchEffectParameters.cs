@@ -38,9 +38,7 @@ public class TouchEffectParameters {
       float d = Mathf.Pow(t, powerDecay);
       // Frame-time scaled, so speed is the turn rate at t = 0, falling to zero at t = 1.
       float angle = speed * (1F - d) * Time.smoothDeltaTime;
-      var value = eulerAngles;
-      value.z += angle;
-      eulerAngles = value;
+      eulerAngles.z += angle;
       return true;
     }
     return false;

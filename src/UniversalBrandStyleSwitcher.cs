@@ -14,9 +14,7 @@ public class UniversalBrandStyleSwitcher : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		CyreDorBrand appBrnad = PrjSettings.instance.brand;
-
-		SetStyle(appBrnad);
+		SetStyle(PrjSettings.instance.brand);
 	}
 
 	void SetStyle(CyreDorBrand _brand) {
