@@ -54,8 +54,8 @@ public class Fading : MonoBehaviour {
     }
 
     // Запуск затемнения в заданном направлении.
-    public void EndFade(int speed) {
+    public void EndFade(int direction) {
         // The parameter is passed on as a direction, -1 to fade in and 1 to fade out.
-        BeginFade(speed);
+        BeginFade(direction);
     }
 }
