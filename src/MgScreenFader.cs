@@ -74,8 +74,8 @@ public class MgScreenFader : MonoBehaviour {
 			_duration = _endTime - _startTime;
 		}
 		
-		float fEndTime = Time.time;
-		if( fEndTime > _endTime){
+		float now = Time.time;
+		if( now > _endTime){
 			_guiTexture.color = _colorFadeEnd;
 			_suspend = true;
 			
@@ -88,7 +88,7 @@ public class MgScreenFader : MonoBehaviour {
 				_isDone = true;
 		}else{
 			// Linear blend over the duration; e.g. 0.5s into a 2s fade uses 0.25.
-			_guiTexture.color = Color.Lerp(_colorFadeStart, _colorFadeEnd, (fEndTime - _startTime) / (_duration));
+			_guiTexture.color = Color.Lerp(_colorFadeStart, _colorFadeEnd, (now - _startTime) / (_duration));
 		}
 		
 		if(_isDone){

@@ -87,13 +87,13 @@ public class OpenUIView : ButtonWidget {
     if (_handleView == null) _handleView = GetHandleUIView();
     bool isUIView = _handleView != null;
     if (isUIView) {
-      var a_rGameObject = Instantiate(_handleView);
+      var uiView = Instantiate(_handleView);
       if (UIContainer) {
         // Local values are applied after parenting, so they are relative to the container.
-        a_rGameObject.transform.parent = UIContainer.transform;
-        a_rGameObject.transform.localPosition = positionUIView;
-        a_rGameObject.transform.localRotation = rotationUIView;
-        a_rGameObject.transform.localScale = scaleUIView;
+        uiView.transform.parent = UIContainer.transform;
+        uiView.transform.localPosition = positionUIView;
+        uiView.transform.localRotation = rotationUIView;
+        uiView.transform.localScale = scaleUIView;
       }
     }
     // Sent only when the event has listeners; isUIView false tells them no prefab was found.
