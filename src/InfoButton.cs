@@ -93,7 +93,7 @@ public class InfoButton : ButtonWidget {
   protected void OnAction() {
     MgScreenFaderController.Run(CyreDorFadingMode.OutContinued, infoSettings.fadingOutTime);
 
-    StartCoroutine(MgCoroutineHelper.WaitThenCallback(infoSettings.fadingOutTime + 0.25f, new Action(() => {
+    StartCoroutine(MgCoroutineHelper.WaitThenCallback(infoSettings.fadingOutTime + 0.25f, () => {
       if (infoSettings.customInfoUIView) {
         CreateUIView(infoSettings.parentUIView);
       } else {
@@ -103,7 +103,7 @@ public class InfoButton : ButtonWidget {
       }
 
       MgScreenFaderController.Run(CyreDorFadingMode.In, infoSettings.fadingInTime);
-    })));
+    }));
   }
 
   protected override void DoStart() {

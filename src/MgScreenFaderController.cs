@@ -50,7 +50,7 @@ public class MgScreenFaderController : GlobalSingletonBehaviour<MgScreenFaderCon
 			// The overlay is loaded once from Resources and reused for every later fade.
 			GameObject faderPrefab = Resources.Load<GameObject>("UI/MgScreenFader");
 			if(faderPrefab != null) {
-				_hFader = (GameObject)Instantiate(faderPrefab);
+				_hFader = Instantiate(faderPrefab);
 			}
 			
 			if(_hFader == null)

@@ -89,7 +89,7 @@ public class MgTransparentEffect: MonoBehaviour {
 			
 		_noEffect = false;
 		// Frame counts assume 60 frames per second; e.g. 30 frames at speed 1 is 0.5s.
-		_duration = (float)frameCount / (speed * 60f);
+		_duration = frameCount / (speed * 60f);
 		_endAlpha = alphaEnd;
 		// Always starts from the opposite alpha: ending at 0 starts at 1, ending at 0.3 starts at
 		// 0.7.

@@ -23,7 +23,7 @@ public class ParentalGateController : BaseParentalGateController {
 
     void Awake() {
 		// Set value.
-		_magnitudeMoving = (int)(Screen.height / 30);
+		_magnitudeMoving = Screen.height / 30;
 		if (_magnitudeMoving<16) {
 			_magnitudeMoving = 16;
 		} else if (_magnitudeMoving > 32) {
