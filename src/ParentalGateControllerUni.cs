@@ -74,8 +74,7 @@ public class ParentalGateControllerUni : BaseParentalGateController {
         int newValue = 0;
 
         while (i < 3) {
-            System.DateTime dateTime = System.DateTime.Now;
-	        Random.InitState(dateTime.Millisecond);
+	        Random.InitState(System.DateTime.Now.Millisecond);
 	        newValue = Random.Range (1, maxValue + 1);
 	        if (!records.Contains(newValue)) {
 				records[i] = newValue;
@@ -88,16 +87,14 @@ public class ParentalGateControllerUni : BaseParentalGateController {
 	        }
         }
 
-        System.DateTime nowTime = System.DateTime.Now;
-		Random.InitState(nowTime.Millisecond);
+		Random.InitState(System.DateTime.Now.Millisecond);
         // One of the three shown values becomes the right answer.
         _trueAnswer = records[Random.Range(0, 3)];
 		_answer = _trueAnswer.ToString();
     }
 
     void GenerateQuestion () {
-        System.DateTime dateTime = System.DateTime.Now;
-	    Random.InitState(dateTime.Millisecond);
+	    Random.InitState(System.DateTime.Now.Millisecond);
 
         int a = 0;
         int b = 0;
