@@ -34,7 +34,7 @@ public class SupportButton : BaseOpenUrlButton {
       AddLine(strBuilder, "GPU: ", SystemInfo.graphicsDeviceName, "; GPU_VER: ", SystemInfo.graphicsDeviceVersion);
       AddLine(strBuilder, "RAM: ", SystemInfo.systemMemorySize, "; GPU_RAM: ", SystemInfo.graphicsMemorySize);
       AddLine(strBuilder, "UNITY_VER: ", Application.unityVersion);
-      AddLine(strBuilder, "TOOLKIT_VER: ", "1.3.1");
+      AddLine(strBuilder, "TOOLKIT_VER: ", AppConfig.mtkVersion);
       strBuilder.AppendLine(divider);
       strBuilder.AppendLine((isRu) ? "ТЕКСТ СООБЩЕНИЯ:" : "ENTER YOUR MESSAGE:");
       strBuilder.AppendLine();
