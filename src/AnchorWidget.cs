@@ -156,7 +156,7 @@ public class AnchorWidget : MonoBehaviour
 				case AnchorType.TopLeft:
 					// Screen coordinates start at the bottom left, so (0, height) is the top-left
 					// corner. z stays 0, so the result depends on the camera's projection.
-					r_pos = WorkCamera.ScreenToWorldPoint((float)Screen.height*Vector3.up);
+					r_pos = WorkCamera.ScreenToWorldPoint(Screen.height*Vector3.up);
 					// Half the bounds moves the centre inward, so the edge touches the screen
 					// edge.
 					currPosition.x = r_pos.x + 0.5f*rendererWigWide.bounds.size.x;
@@ -189,7 +189,7 @@ public class AnchorWidget : MonoBehaviour
 					break;
 					
 				case AnchorType.BottomRight:
-					r_pos = WorkCamera.ScreenToWorldPoint((float)Screen.width*Vector3.right);
+					r_pos = WorkCamera.ScreenToWorldPoint(Screen.width*Vector3.right);
 					currPosition.x = r_pos.x - 0.5f*rendererWigWide.bounds.size.x;
 					currPosition.y = r_pos.y + 0.5f*rendererWigWide.bounds.size.y;
 					break;

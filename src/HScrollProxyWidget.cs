@@ -330,8 +330,8 @@ public class HScrollProxyWidget : MonoBehaviour {
         // Pixels per world unit for an orthographic camera. The visible height is
         // 2*orthographicSize and the visible width is that times the aspect.
         Vector2 cameraScreenPointsMultiplier = new Vector2 (
-            (float)Screen.width / (widthModif * workCamera.orthographicSize * workCamera.aspect),
-            (float)Screen.height / (widthModif * workCamera.orthographicSize)
+            Screen.width / (widthModif * workCamera.orthographicSize * workCamera.aspect),
+            Screen.height / (widthModif * workCamera.orthographicSize)
         );
 
         var boundFrame = settings.boundFrameData;
@@ -816,7 +816,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         Vector3 _v = transform.localPosition;
         float time = settings.moving.minTime;
         float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
-        float speed = velocity * settings.scaleLongTapVelocity * ((float)(countItem * _itemWFull) / time);
+        float speed = velocity * settings.scaleLongTapVelocity * (countItem * _itemWFull / time);
         float multiplyTime = 1f / time;
 
         // Starting t at 2 makes the first iteration take the else branch, so the navigation event
