@@ -8,7 +8,7 @@ public class AdaptUIContainer : MonoBehaviour
 	/// <summary>
 	/// The base user interface cam size.
 	/// </summary>
-	public float baseUICamSize = 768f;
+	public float baseUICamSize = MgCommonUtils.baseOrtographicSizeToUI;
 
 	
     /// <summary>

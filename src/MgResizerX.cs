@@ -65,7 +65,7 @@ public class MgResizerX : MonoBehaviour
 	/// <summary>
     /// The base user interface cam size.
     /// </summary>
-    private float baseUICamSize = 768f;
+    private float baseUICamSize = MgCommonUtils.baseOrtographicSizeToUI;
 
 	/// <summary>
     /// The base user interface scale.
