@@ -395,12 +395,12 @@ public class SpriteGUIWidget : MonoBehaviour
 		for (int i = 0; i < childCount; i++) {
 			Transform child_transform = wrk_child_wdigets[i].transform;
 			Vector3 localPosition = child_transform.localPosition;
-			Vector3 localPosition2 = localPosition;
+			Vector3 newLocalPosition = localPosition;
 
-			localPosition2[axis] = wrk_child_positions[i] + position;
+			newLocalPosition[axis] = wrk_child_positions[i] + position;
 
-			if (localPosition2 != localPosition) {
-				child_transform.localPosition = localPosition2;
+			if (newLocalPosition != localPosition) {
+				child_transform.localPosition = newLocalPosition;
 			}
 
 			position += step;
@@ -770,10 +770,10 @@ public class SpriteGUIWidget : MonoBehaviour
 				return false;
 			}
 			Material material = renderer.sharedMaterial;
-			Texture2D texture1 = (material != null ? material.mainTexture as Texture2D : null);
-			if (texture1 != null) {
+			Texture2D texture = (material != null ? material.mainTexture as Texture2D : null);
+			if (texture != null) {
 				try {
-					Color pixel = texture1.GetPixelBilinear(textureCoord.x, textureCoord.y);
+					Color pixel = texture.GetPixelBilinear(textureCoord.x, textureCoord.y);
 					// Pixels with alpha below 0.25 count as a miss. An unreadable texture throws,
 					// is logged, and then counts as a hit.
 					if (pixel.a < 0.25f) {
@@ -781,7 +781,7 @@ public class SpriteGUIWidget : MonoBehaviour
 					}
 				} catch (UnityException) {
 					if (Debug.isDebugBuild) {
-						Debug.LogError(string.Format("GUI widget selection failed: {0} has unreadable texture {1}", this.name, texture1.name));
+						Debug.LogError(string.Format("GUI widget selection failed: {0} has unreadable texture {1}", this.name, texture.name));
 					}
 				}
 			}
