@@ -316,7 +316,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         // TouchKit.
         RemoveRecognizers ();
 
-        float pinchToVelocityMultiplier = 1.1f;
+        float allowableMovementCm = 1.1f;
 
         #region для swipe
         float swipeStartTime = Time.time;
@@ -345,7 +345,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         #endregion 
 
         #region tkTap
-        _tapRecognizer = new TKTapRecognizer (1f, pinchToVelocityMultiplier);
+        _tapRecognizer = new TKTapRecognizer (1f, allowableMovementCm);
         _tapRecognizer.boundaryFrame = GetBoundaryFrame (boundFrame.toTapFrame, cameraScreenPointsMultiplier);
 
         // Resetting swipeVelocity makes a tap cancel any pending swipe impulse.
@@ -436,7 +436,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         // A long press is only registered for durations above 0.35 s; shorter settings turn the
         // long-tap scroll off entirely.
         if (settings.durationLongTap > 0.35f) {
-            _longPressRecognizer = new TKLongPressRecognizer (settings.durationLongTap, pinchToVelocityMultiplier);
+            _longPressRecognizer = new TKLongPressRecognizer (settings.durationLongTap, allowableMovementCm);
             _longPressRecognizer.boundaryFrame = GetBoundaryFrame (boundFrame.toTapFrame, cameraScreenPointsMultiplier);
 
             _longPressRecognizer.gestureRecognizedEvent += (r) => {
