@@ -316,7 +316,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         // TouchKit.
         RemoveRecognizers ();
 
-        float pinchToVelocityMultiplier = 1.1f;
+        float allowableMovementCm = 1.1f;
 
         #region для swipe
         float swipeStartTime = Time.time;
@@ -330,8 +330,8 @@ public class HScrollProxyWidget : MonoBehaviour {
         // Pixels per world unit for an orthographic camera. The visible height is
         // 2*orthographicSize and the visible width is that times the aspect.
         Vector2 cameraScreenPointsMultiplier = new Vector2 (
-            (float)Screen.width / (widthModif * workCamera.orthographicSize * workCamera.aspect),
-            (float)Screen.height / (widthModif * workCamera.orthographicSize)
+            Screen.width / (widthModif * workCamera.orthographicSize * workCamera.aspect),
+            Screen.height / (widthModif * workCamera.orthographicSize)
         );
 
         var boundFrame = settings.boundFrameData;
@@ -345,7 +345,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         #endregion 
 
         #region tkTap
-        _tapRecognizer = new TKTapRecognizer (1f, pinchToVelocityMultiplier);
+        _tapRecognizer = new TKTapRecognizer (1f, allowableMovementCm);
         _tapRecognizer.boundaryFrame = GetBoundaryFrame (boundFrame.toTapFrame, cameraScreenPointsMultiplier);
 
         // Resetting swipeVelocity makes a tap cancel any pending swipe impulse.
@@ -436,7 +436,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         // A long press is only registered for durations above 0.35 s; shorter settings turn the
         // long-tap scroll off entirely.
         if (settings.durationLongTap > 0.35f) {
-            _longPressRecognizer = new TKLongPressRecognizer (settings.durationLongTap, pinchToVelocityMultiplier);
+            _longPressRecognizer = new TKLongPressRecognizer (settings.durationLongTap, allowableMovementCm);
             _longPressRecognizer.boundaryFrame = GetBoundaryFrame (boundFrame.toTapFrame, cameraScreenPointsMultiplier);
 
             _longPressRecognizer.gestureRecognizedEvent += (r) => {
@@ -816,7 +816,7 @@ public class HScrollProxyWidget : MonoBehaviour {
         Vector3 _v = transform.localPosition;
         float time = settings.moving.minTime;
         float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
-        float speed = velocity * settings.scaleLongTapVelocity * ((float)(countItem * _itemWFull) / time);
+        float speed = velocity * settings.scaleLongTapVelocity * (countItem * _itemWFull / time);
         float multiplyTime = 1f / time;
 
         // Starting t at 2 makes the first iteration take the else branch, so the navigation event
