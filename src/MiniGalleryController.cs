@@ -921,14 +921,14 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
             if (type < 0 || type >= packCount) {
                 type = 0;
             }
-            GameObject createItem = Instantiate(sourceBoxes[type], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject createItem = Instantiate(sourceBoxes[type], Vector3.zero, Quaternion.identity);
             createItem.name = sourceBoxes[type].name + i;
             _items.Add((int)vPos.x, createItem);
             createItem.transform.parent = this.transform;
             createItem.transform.localPosition = vPos;
             vPos.x += _itemWFull;
 
-            GameObject child = Instantiate(itemData, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject child = Instantiate(itemData, Vector3.zero, Quaternion.identity);
             child.transform.parent = createItem.transform;
             child.transform.localPosition = Vector3.zero;
 

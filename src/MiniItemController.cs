@@ -32,7 +32,7 @@ public class MiniItemController : MonoBehaviour
         // The clone is made only once. Later activations reuse the child already in the sandbox.
         if (_sandBox.transform.childCount < 1)
         {                                   
-            var sceneClone = Instantiate(_activeScenario.gameObject) as GameObject;
+            var sceneClone = Instantiate(_activeScenario.gameObject);
             if (sceneClone)
             {                                       
                     sceneClone.transform.parent = _sandBox.transform;
@@ -56,7 +56,7 @@ public class MiniItemController : MonoBehaviour
         // the sandbox is empty.
         if (_sandBox.transform.childCount <= 0)
         {                                   
-            var sceneClone = Instantiate(_activeScenario.gameObject) as GameObject;
+            var sceneClone = Instantiate(_activeScenario.gameObject);
             if (sceneClone)
             {                
                 sceneClone.transform.parent = _sandBox.transform;

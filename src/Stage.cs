@@ -2005,7 +2005,7 @@ public static partial class ScenarioStages
             {
                 var child = src[i];
                 var varname = childrenVarNames[i];
-                var clone = Object.Instantiate(cur) as GameObject;
+                var clone = Object.Instantiate(cur);
                 if (nam) clone.name = child.name;
                 else clone.name = cur.name;
                 if (tag) clone.tag = child.tag;
