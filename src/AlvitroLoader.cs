@@ -101,8 +101,8 @@ public class AlvitroLoader : MonoBehaviour
     //从json加载配置
     public static EnterIconConfig LoadEnterIconConfigWWW(string filePath)
     {
-        string ttt = loadFileWWW(filePath);
-        return JsonUtility.FromJson<EnterIconConfig>(ttt);
+        string json = loadFileWWW(filePath);
+        return JsonUtility.FromJson<EnterIconConfig>(json);
     }
 
     //通过WWW来更换Icon图片  需要在协同程序中调用该方法

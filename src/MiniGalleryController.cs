@@ -450,14 +450,14 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
             if (Mathf.Abs(_activeItem.transform.position.x) > Mathf.Abs(x)) {
                 activeItem = item;
             }
-            float scale1 = 1f;
+            float scale = 1f;
 
             // Only boxes within one box width (_x1) of the centre grow. With activeItemGrowth 0.2,
             // the scale is 1.2 at x = 0 and eases by a quarter sine back to 1.0 at |x| = _x1.
             if (Mathf.Abs(x) < _x1) {
-                scale1 += activeItemGrowth * Mathf.Sin((_x1 - Mathf.Abs(x)) / _x1 * PI05);
+                scale += activeItemGrowth * Mathf.Sin((_x1 - Mathf.Abs(x)) / _x1 * PI05);
             }
-            item.transform.localScale = new Vector3(scale1, scale1, 1);
+            item.transform.localScale = new Vector3(scale, scale, 1);
         }
         __recalcRange = false;
     }
@@ -882,13 +882,13 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
         if (tkIgnoreBounds == null) {
             tkIgnoreBounds = new GameObject[0];
         }
-        CyreDorAspectRatio ondPanAspect = _appState.aspect;
+        CyreDorAspectRatio aspect = _appState.aspect;
         // If this aspect has no entry, the AspectOthers entry is used, which ItemDistanceByAspect
         // always adds.
-        if (!ItemDistanceByAspect.ContainsKey(ondPanAspect)) {
-            ondPanAspect = CyreDorAspectRatio.AspectOthers;
+        if (!ItemDistanceByAspect.ContainsKey(aspect)) {
+            aspect = CyreDorAspectRatio.AspectOthers;
         }
-        _itemDistance = ItemDistanceByAspect[ondPanAspect];
+        _itemDistance = ItemDistanceByAspect[aspect];
 
         #region gallery
         Bounds itemBounds = sourceBoxes[0].GetComponent<Renderer>().bounds;
