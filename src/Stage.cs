@@ -1351,15 +1351,15 @@ public static partial class ScenarioStages
         }
         public override void Init(string cmd_name, string[] args)
         {
-            bool is_RT = ArgsContain(args, "gametime");
-            bool is_ST = ArgsContain(args, "realtime");
+            bool is_gametime = ArgsContain(args, "gametime");
+            bool is_realtime = ArgsContain(args, "realtime");
             string sound_name = FindArg(args, "sound", "");
             bool have_sound = !string.IsNullOrEmpty(sound_name);
 
             // "gametime" wins over "realtime" when both are given. A sound under the main camera
             // may be found by its name or under an "Audio:" prefix.
-            if (is_RT) ScenarioPlayer.SyncTimeRealtime = false;
-            else if (is_ST) ScenarioPlayer.SyncTimeRealtime = true;
+            if (is_gametime) ScenarioPlayer.SyncTimeRealtime = false;
+            else if (is_realtime) ScenarioPlayer.SyncTimeRealtime = true;
             if (have_sound)
             {
                 var cam = Camera.main;
@@ -2177,11 +2177,11 @@ public static partial class ScenarioStages
                 // Cached after the first read. An aspect ratio close to 4:3 in either orientation
                 // counts as 1, otherwise 0.
                 if (_devIs4_3 >= 0) return _devIs4_3;
-                float s1 = (float)Screen.width / Screen.height;
+                float aspect = (float)Screen.width / Screen.height;
                 if (Screen.height > Screen.width)
-                    _devIs4_3 = s1 > 0.74f ? 1 : 0;
+                    _devIs4_3 = aspect > 0.74f ? 1 : 0;
                 else
-                    _devIs4_3 = s1 < 1.48f ? 1 : 0;
+                    _devIs4_3 = aspect < 1.48f ? 1 : 0;
                 return _devIs4_3;
             }
         }
