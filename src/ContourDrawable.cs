@@ -427,13 +427,13 @@ public class ContourDrawable : MonoBehaviour {
 	/// painting is shown directly or inversely to the zone alpha.
 	/// </summary>
 	void ApplyFadeAlpha(float new_alpha,float alpha_step) {
-		float new_alpha_is0 = new_alpha==1.0f ? 1.0f : 0.0f;
+		float new_alpha_is1 = new_alpha==1.0f ? 1.0f : 0.0f;
 		if (HasTemplate) {
 			if (!DrawingEnabled && FadeAlpha == 1.0f) UpdatePaintingTexture();
 			if (!deriv_info.ReproductionMode) {
 				var painting_mat = PaintingMaterial;
-				if (new_alpha_is0 == 1.0f) {
-					SetShaderKeepQueue(painting_mat,PaintingShader1);
+				if (new_alpha_is1 == 1.0f) {
+					SetShaderKeepQueue(painting_mat,FillingShader);
 				} else {
 					SetShaderKeepQueue(painting_mat,PaintingShader);
 				}
@@ -443,7 +443,7 @@ public class ContourDrawable : MonoBehaviour {
 					} else {
 						painting_mat.SetFloat("_FillingAlpha",(1.0f - new_alpha)*FillingAlphaMax);
 					}
-					painting_mat.SetFloat("_PaintingAlpha",1.0f - new_alpha_is0);
+					painting_mat.SetFloat("_PaintingAlpha",1.0f - new_alpha_is1);
 					EnableRendererOnAlpha(GetComponent<Renderer>(),1.0f-new_alpha,apply_alpha:true);
 				} else {
 					EnableRendererOnAlpha(GetComponent<Renderer>(),new_alpha,apply_alpha:true);
@@ -860,9 +860,9 @@ public class ContourDrawable : MonoBehaviour {
 		UpdateBrush();
 		bool begin_painting = true;
 		painter.Begin();
-		foreach (var v2 in deriv_info.Metadata.Points) {
-			float x = v2.x*scale_x+canvas_offset.x;
-			float y = v2.y*scale_y+canvas_offset.y;
+		foreach (var point in deriv_info.Metadata.Points) {
+			float x = point.x*scale_x+canvas_offset.x;
+			float y = point.y*scale_y+canvas_offset.y;
 			if (OnPencilDrew != null) { OnPencilDrew(); UpdateBrush(); }
 			Paint((Vector2i)new Vector2(x,y),begin_painting);
 			begin_painting = false;
@@ -928,7 +928,7 @@ public class ContourDrawable : MonoBehaviour {
 	}
 	
 	Shader PaintingShader = null;
-	Shader PaintingShader1 = null;
+	Shader FillingShader = null;
 	Material _PaintingMaterial = null;
 	Material PaintingMaterial { get {
 		if (_PaintingMaterial != null) return _PaintingMaterial;
@@ -951,7 +951,7 @@ public class ContourDrawable : MonoBehaviour {
 			}
 
 			PaintingShader = _PaintingMaterial.shader;
-			PaintingShader1 = Shader.Find("Custom/FillingShader");
+			FillingShader = Shader.Find("Custom/FillingShader");
 		}
 		return _PaintingMaterial;
 	} }
@@ -1393,7 +1393,7 @@ public class ContourDrawable : MonoBehaviour {
 		AllowedTiles = null;
 		NonemptyTiles = null;
 		PaintingShader = null;
-		PaintingShader1 = null;
+		FillingShader = null;
 		_PaintingMaterial = _PaintingMaterial.Dispose();
 		if (_painter != null) _painter.Dispose();
 		_painter = null;
@@ -1422,7 +1422,7 @@ public class ContourDrawable : MonoBehaviour {
 		AllowedTiles = null;
 		NonemptyTiles = null;
 		PaintingShader = null;
-		PaintingShader1 = null;
+		FillingShader = null;
 		if (_painter != null) _painter.Dispose();
 		_painter = null;
 		_canvas_coodrsys = _canvas_coodrsys.Dispose();
@@ -1740,19 +1740,19 @@ public class ContourDrawable : MonoBehaviour {
 		var tfm = transform;
 		var rect = DrawingZoneFullRect;
 		var ltw = tfm.localToWorldMatrix;
-		var ltwc = Color.red;		ltwc.a = 0.35f;
-		var ltwc1 = Color.green;	ltwc1.a = 0.35f;
+		var start_color = Color.red;		start_color.a = 0.35f;
+		var end_color = Color.green;	end_color.a = 0.35f;
 		for (int i=0;i<pp.Count;i++) {
 			var path = pp[i];
-			DrawPaintPathGizmo(rect,ltw,ltwc,ltwc1,path);
+			DrawPaintPathGizmo(rect,ltw,start_color,end_color,path);
 		}
-		ltwc = Color.red; 
-		ltwc1 = Color.green;
+		start_color = Color.red; 
+		end_color = Color.green;
 		foreach (var id in PaintPath_Indices()) {
 			int idx = Mathf.Abs(id)-1;
 			int sign = Math.Sign(id);
 			var path = pp[idx];
-			DrawPaintPathGizmo(rect,ltw,ltwc,ltwc1,path,sign);
+			DrawPaintPathGizmo(rect,ltw,start_color,end_color,path,sign);
 		}
 	}
 	
