@@ -1861,7 +1861,7 @@ public class ContourDrawable : MonoBehaviour {
 		// Neighbouring tiles share one edge pixel, so the stride between tile origins is
 		// TileSize-1. For a TileSize of 65, tile 3 starts at x = 3*64 = 192 minus the canvas
 		// offset.
-		int tile_size = pst.tile_size-1;
+		int tile_step = pst.tile_size-1;
 		int dst_w=pst.dst_w, dst_h=pst.dst_h;
 		var dst_pixels = pst.dst_pixels;
 		// The msk_pixels index is the destination index, so the mask must be exactly the painting
@@ -1875,7 +1875,7 @@ public class ContourDrawable : MonoBehaviour {
 		int ref_count = 0;
 		// Counts each reference id at most once per pass, so a contour that is covered many times
 		// still adds only 1 to ref_count.
-		Action<int> times_8pt = (rc_id) => {
+		Action<int> account_ref_id = (rc_id) => {
 			if (ref_accounted[rc_id]) return;
 			ref_count++;
 			ref_accounted[rc_id] = true;
@@ -1883,7 +1883,7 @@ public class ContourDrawable : MonoBehaviour {
 		// The grid has one cell per tile plus a spare row and column, so tiles reaching past the
 		// painting still have a cell. A 1000 px width with a 64 px stride gives 1001/64+1 = 16
 		// columns.
-		var completed_tiles = new Pixmap<bool>((dst_w+1)/tile_size+1,(dst_h+1)/tile_size+1);
+		var completed_tiles = new Pixmap<bool>((dst_w+1)/tile_step+1,(dst_h+1)/tile_step+1);
 		byte ref_threshold = pst.ref_threshold;
 		for (int ctile_id=0;ctile_id<pst.tiles.Count;ctile_id++) {
 			var ctile = pst.tiles[ctile_id];
@@ -1893,12 +1893,12 @@ public class ContourDrawable : MonoBehaviour {
 			if (ctile.tx<0 || ctile.tx>=completed_tiles.w || ctile.ty<0 || ctile.ty>=completed_tiles.h) continue;
 			var ctile_width = ctile.pixmap.w;
 			var cpixels = ctile.pixmap.pixels;
-			int x0 = ctile.tx*tile_size - (int)canvas_offset.x;	// destx = x0 + cx
-			int y0 = ctile.ty*tile_size - (int)canvas_offset.y;	// desty = y0 + cy
+			int x0 = ctile.tx*tile_step - (int)canvas_offset.x;	// destx = x0 + cx
+			int y0 = ctile.ty*tile_step - (int)canvas_offset.y;	// desty = y0 + cy
 			int xmin = Mathf.Max(x0,0), ymin = Mathf.Max(y0,0);
 			// The clamp to dst_w-1 and dst_h-1 keeps the inclusive loops inside the destination,
-			// even though a tile covers tile_size+1 pixels.
-			int xmax = Mathf.Min(x0+tile_size,dst_w-1), ymax = Mathf.Min(y0+tile_size,dst_h-1);
+			// even though a tile covers tile_step+1 pixels.
+			int xmax = Mathf.Min(x0+tile_step,dst_w-1), ymax = Mathf.Min(y0+tile_step,dst_h-1);
 			bool anything_here = false;
 			bool anything_here_on_borders_x = false;
 			bool anything_here_on_borders_y = false;
@@ -1929,18 +1929,16 @@ public class ContourDrawable : MonoBehaviour {
 						// The low 24 bits hold the id. Each of the top 8 bits flags one of the 8
 						// neighbouring ids as also reached: left, right, up, down, then the four
 						// diagonals, with neighbours offset by ±1 and ±ref_w.
-						int crc_8b = cr_id&0xffffff;
-						times_8pt(crc_8b);
-						// The mask is written as unchecked because 0x80000000 does not fit in a
-						// signed int literal.
-						if ((cr_id&unchecked((int)0x80000000)) != 0) times_8pt(crc_8b-1);
-						if ((cr_id&0x40000000) != 0) times_8pt(crc_8b+1);
-						if ((cr_id&0x20000000) != 0) times_8pt(crc_8b-ref_w);
-						if ((cr_id&0x10000000) != 0) times_8pt(crc_8b+ref_w);
-						if ((cr_id&0x08000000) != 0) times_8pt(crc_8b-1-ref_w);
-						if ((cr_id&0x04000000) != 0) times_8pt(crc_8b-1+ref_w);
-						if ((cr_id&0x02000000) != 0) times_8pt(crc_8b+1-ref_w);
-						if ((cr_id&0x01000000) != 0) times_8pt(crc_8b+1+ref_w);
+						int ref_id = cr_id&ContourRefMap.BIT_ID_MASK;
+						account_ref_id(ref_id);
+						if ((cr_id&ContourRefMap.BIT_NB0) != 0) account_ref_id(ref_id-1);
+						if ((cr_id&ContourRefMap.BIT_NB1) != 0) account_ref_id(ref_id+1);
+						if ((cr_id&ContourRefMap.BIT_NB2) != 0) account_ref_id(ref_id-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB3) != 0) account_ref_id(ref_id+ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB4) != 0) account_ref_id(ref_id-1-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB5) != 0) account_ref_id(ref_id-1+ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB6) != 0) account_ref_id(ref_id+1-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB7) != 0) account_ref_id(ref_id+1+ref_w);
 					}
 					if (pix.a > 0) {
 						anything_here = true;
