@@ -142,6 +142,6 @@ public class CanvasPainterBrush
 	public void Clear()
 	{
 		// Drops the brush and caches; size 0 with no brush builds nothing.
-		Set((Texture)null, 0, (Color32)Color.white);
+		Set((Texture)null, 0, Color.white);
 	}
 }

@@ -195,7 +195,7 @@ public class CanvasPainter_CPU : CanvasPainter
         Color32 dst = dst_pixels[i];
         // The brush alpha scales the remaining opacity down. For example, dst.a 200 with src_a 128
         // gives 200 * 127 / 255 = 99. Full brush alpha clears to 0.
-        dst.a = (byte)(src_a == 255 ? 0 : (dst.a * ((byte)255 - src_a) / 255));
+        dst.a = (byte)(src_a == 255 ? 0 : (dst.a * (255 - src_a) / 255));
         dst_pixels[i] = dst;
     }
 
@@ -214,7 +214,7 @@ public class CanvasPainter_CPU : CanvasPainter
         Color32 dst = dst_pixels[i];
 
         int src_alpha = (255 * src_a);
-        int dst_alpha = (dst.a * ((byte)255 - src_a));
+        int dst_alpha = (dst.a * (255 - src_a));
         // Source-over with weights scaled by 255, so a = src_a + dst_a * (255 - src_a) / 255. For
         // example, 128 over 200 gives 227.
         int total_alpha = src_alpha + dst_alpha;
@@ -242,7 +242,7 @@ public class CanvasPainter_CPU : CanvasPainter
         Color32 dst = dst_pixels[i];
 
         int src_alpha = (255 * src_a);
-        int dst_alpha = (dst.a * ((byte)255 - src_a));
+        int dst_alpha = (dst.a * (255 - src_a));
         int total_alpha = src_alpha + dst_alpha;
 
         // Alpha becomes the larger of the two alphas instead of accumulating. This keeps

@@ -49,8 +49,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (max_mips <= 0.0f) max_mips = Screen.width*Screen.height;
 		CalcRequiredTextureSize(out int w,out int h,out float scaledW,out float scaledH,1.0f);
 		float size_factor = Mathf.Max(1.0f,w*h/max_mips);
-		var sr = SpatialResolution * Mathf.Max(total_mips,size_factor);
-		return sr;
+		return SpatialResolution * Mathf.Max(total_mips,size_factor);
 	}
 	float CalcSpatialResolution_Old(ContourAnalyzisSettings cas) {
 		var sr = SpatialResolution * cas.SpatialResolution;
@@ -104,7 +103,7 @@ public class ContourDrawable : MonoBehaviour {
 			byte r = (byte)Mathf.Clamp(sumRA/sumA,0,255);
 			byte g = (byte)Mathf.Clamp(sumGA/sumA,0,255);
 			byte b = (byte)Mathf.Clamp(sumBA/sumA,0,255);
-			return new Color32(r,g,b,(byte)255);
+			return new Color32(r,g,b,255);
 		}
 		set {
 			AssignAverageColor(value.r,value.g,value.b,1.0f);
@@ -159,8 +158,8 @@ public class ContourDrawable : MonoBehaviour {
 		if (!HasTemplate) {
 			var c = Camera.main;
 			if (c == null) c = Camera.current;
-			var screen_min = (Vector3)c.ScreenToWorldPoint(new Vector3(0,0));
-			var screen_max = (Vector3)c.ScreenToWorldPoint(new Vector3(Screen.width,Screen.height));
+			var screen_min = c.ScreenToWorldPoint(new Vector3(0,0));
+			var screen_max = c.ScreenToWorldPoint(new Vector3(Screen.width,Screen.height));
 			var w2l = transform.worldToLocalMatrix;
 			var wp = transform.position;
 			var lsz_x = new Vector3(screen_max.x-screen_min.x,0.0f,0.0f);
@@ -650,8 +649,7 @@ public class ContourDrawable : MonoBehaviour {
 			if (InputMT.GetMouseButtonDown(0) || InputMT.GetMouseButtonDown(1)) {
 				var sgc = MonoBehaviourSingleton<SpriteGUIController>.Instance;
 				if (sgc != null) {
-					var wdgt_ud_mouse = sgc.WidgetUnderMouse;
-					startedOnWidget = wdgt_ud_mouse != null;
+					startedOnWidget = sgc.WidgetUnderMouse != null;
 				}
 				startedOnWidget |= IsPointerOverUIObject();
 			}
@@ -960,7 +958,7 @@ public class ContourDrawable : MonoBehaviour {
 	Pixmap<Color32> PaintingPixmap { get {
 		if (_PaintingPixmap == null) {
 			if (PaintingTexture != null) {
-				_PaintingPixmap = (Pixmap<Color32>)(Texture)PaintingTexture;
+				_PaintingPixmap = (Pixmap<Color32>)PaintingTexture;
 			} else {
 				var tz = PaintingTextureSize;
 				_PaintingPixmap = new Pixmap<Color32>(tz.x,tz.y,((Color32)Color.white.SetA(0.0f)));
@@ -1080,8 +1078,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (_DrawingZone == null) {
 			_DrawingZone = new GameObject("<DrawingZone>");
 			_DrawingZone.transform.ResetToParent(transform);
-			var zone = gameObject;
-			zone.CloneMeshAndRenderer(_DrawingZone);
+			gameObject.CloneMeshAndRenderer(_DrawingZone);
 			var dzbounds = _DrawingZone.GetMesh().CalculateBounds();
 			var collider = _DrawingZone.AddComponent<BoxCollider>();
 			collider.center = dzbounds.center;
@@ -1489,8 +1486,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (HasTemplate) user_id = deriv_info.SrcPath;
 		else user_id = (SaveTilesGlobal ? "GlobalTiles/" : (deriv_info.SrcPath+"_")) + name;
 		user_id = superdir + "/" + user_id;
-		var path = Application.persistentDataPath + "/" + user_id + ".painting";
-		return path;
+		return Application.persistentDataPath + "/" + user_id + ".painting";
 	}
 
 	public bool SaveTilesGlobal = false;
@@ -1630,7 +1626,7 @@ public class ContourDrawable : MonoBehaviour {
 						// new alpha. For alpha 0 and mask 255, the weights are 0 and 65025, so the
 						// pixel takes the fill colour at alpha 255.
 						int v_aw = 255*alpha;
-						int f_aw = ((int)(mdfpix*FillingAlphaMax) * (255-(int)alpha));
+						int f_aw = ((int)(mdfpix*FillingAlphaMax) * (255-alpha));
 						alpha = v_aw + f_aw;
 						vpix.r = (byte)((vpix.r * v_aw + color.r * f_aw) / alpha);
 						vpix.g = (byte)((vpix.g * v_aw + color.g * f_aw) / alpha);
@@ -1775,7 +1771,7 @@ public class ContourDrawable : MonoBehaviour {
 			// A negative direction walks the points backward. The offset rotates the starting
 			// point modulo the count.
 			int id = point_direction >= 0 ? i : total-1-i;
-			var wpt = (Vector2.Scale((Vector2)path.Points[(point_id_offset+id)%total],sz) + pt).To3D();
+			var wpt = (Vector2.Scale(path.Points[(point_id_offset+id)%total],sz) + pt).To3D();
 			if (i != 0 || total == 1) {
 				var color = (ColorHSV)Color.Lerp(c0,c1,tf);
 				color.s = color.v = 1.0f;
