@@ -80,9 +80,9 @@ public class TexturePainter : MonoBehaviour
 		CamSetup();
 		if (mesh == null) mesh = MeshUtils.SpriteMesh(new Rect());
 		var center = new Vector3(-.5f, .5f) * .5f;
-		var z = ViewPoint(0, 0) + center;
-		var zi = ViewPoint(1, 1) + center - z;
-		var r = new Rect(z.x, z.y, zi.x, zi.y);
+		var min = ViewPoint(0, 0) + center;
+		var size = ViewPoint(1, 1) + center - min;
+		var r = new Rect(min.x, min.y, size.x, size.y);
 		mesh.vertices = new[] {
 			new Vector3(r.xMin, r.yMin, 0),
 			new Vector3(r.xMin, r.yMax, 0),
