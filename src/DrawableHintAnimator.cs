@@ -294,7 +294,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
     /// </summary>
     private void InitHandRenderer()
     {
-        bool manual = hand_renderer != null;
+        bool initialized_before = hand_renderer != null;
         hand_renderer = GetComponentInChildren<Renderer>();
         if (OnTopOfEverything)
         {
@@ -303,7 +303,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
             hand_renderer.material.renderQueue = 5002;
         }
         fade_direction = 0;
-        if (!manual)
+        if (!initialized_before)
         {
             HideHand(force: true);
             wait_period = wait_initial;
@@ -337,7 +337,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
 
     //===============================================================================
 
-    private int drawables_counter;
+    private int restart_counter;
 
     private bool hand_is_hidden;
     private bool has_prev_waypoint;
@@ -440,13 +440,13 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
             react_to_user = true;
         }
 
-        drawables_counter++;
+        restart_counter++;
         for (int i = 0; i < used_paths.Length; i++)
             used_paths[i] = false;
         path_counter = 0;
         // When the mouse is driven and never hidden, later runs carry on from where the hand is
         // instead of jumping back to the start.
-        if (drawables_counter <= 1 || !DriveMouse || !DontHide)
+        if (restart_counter <= 1 || !DriveMouse || !DontHide)
         {
             transform.position = AbsInitialPos;
         }
