@@ -232,17 +232,17 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
 	}
 
 	void setRendererQUEUE(int queue){
-		GameObject GUIgo = GameObject.Find ("CanvasCoordSystem");
-		GameObject canvas = GameObject.Find ("<DrawingZone>");
-		if (GUIgo) {
-			var guies = GUIgo.GetComponentsInChildren<MeshRenderer> ();
-			foreach (var v in guies) {
+		GameObject canvas_coordsys = GameObject.Find ("CanvasCoordSystem");
+		GameObject drawing_zone = GameObject.Find ("<DrawingZone>");
+		if (canvas_coordsys) {
+			var tile_renderers = canvas_coordsys.GetComponentsInChildren<MeshRenderer> ();
+			foreach (var v in tile_renderers) {
 				v.material.renderQueue = queue;
 			}
 		}
-		if (canvas) {
-			Debug.Log(canvas.GetComponent<MeshRenderer>().material.renderQueue);
-			canvas.GetComponent<MeshRenderer>().material.renderQueue = queue;
+		if (drawing_zone) {
+			Debug.Log(drawing_zone.GetComponent<MeshRenderer>().material.renderQueue);
+			drawing_zone.GetComponent<MeshRenderer>().material.renderQueue = queue;
 		}
 	}
 
@@ -254,9 +254,9 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
 			if(__unlock_home)
 			{
 				__unlock_home = false;
-				var ap = SceneObjects.FirstComponent<ScenarioPlayer> ();
-				if (ap) {
-					ap.enabled = false;
+				var scenario_player = SceneObjects.FirstComponent<ScenarioPlayer> ();
+				if (scenario_player) {
+					scenario_player.enabled = false;
 				}
 				
 				ScenarioUtils.PlaySound(Sound_Home);
