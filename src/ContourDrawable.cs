@@ -49,8 +49,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (max_mips <= 0.0f) max_mips = Screen.width*Screen.height;
 		CalcRequiredTextureSize(out int w,out int h,out float scaledW,out float scaledH,1.0f);
 		float size_factor = Mathf.Max(1.0f,w*h/max_mips);
-		var sr = SpatialResolution * Mathf.Max(total_mips,size_factor);
-		return sr;
+		return SpatialResolution * Mathf.Max(total_mips,size_factor);
 	}
 	float CalcSpatialResolution_Old(ContourAnalyzisSettings cas) {
 		var sr = SpatialResolution * cas.SpatialResolution;
@@ -104,7 +103,7 @@ public class ContourDrawable : MonoBehaviour {
 			byte r = (byte)Mathf.Clamp(sumRA/sumA,0,255);
 			byte g = (byte)Mathf.Clamp(sumGA/sumA,0,255);
 			byte b = (byte)Mathf.Clamp(sumBA/sumA,0,255);
-			return new Color32(r,g,b,(byte)255);
+			return new Color32(r,g,b,255);
 		}
 		set {
 			AssignAverageColor(value.r,value.g,value.b,1.0f);
@@ -159,8 +158,8 @@ public class ContourDrawable : MonoBehaviour {
 		if (!HasTemplate) {
 			var c = Camera.main;
 			if (c == null) c = Camera.current;
-			var screen_min = (Vector3)c.ScreenToWorldPoint(new Vector3(0,0));
-			var screen_max = (Vector3)c.ScreenToWorldPoint(new Vector3(Screen.width,Screen.height));
+			var screen_min = c.ScreenToWorldPoint(new Vector3(0,0));
+			var screen_max = c.ScreenToWorldPoint(new Vector3(Screen.width,Screen.height));
 			var w2l = transform.worldToLocalMatrix;
 			var wp = transform.position;
 			var lsz_x = new Vector3(screen_max.x-screen_min.x,0.0f,0.0f);
@@ -427,13 +426,13 @@ public class ContourDrawable : MonoBehaviour {
 	/// painting is shown directly or inversely to the zone alpha.
 	/// </summary>
 	void ApplyFadeAlpha(float new_alpha,float alpha_step) {
-		float new_alpha_is0 = new_alpha==1.0f ? 1.0f : 0.0f;
+		float new_alpha_is1 = new_alpha==1.0f ? 1.0f : 0.0f;
 		if (HasTemplate) {
 			if (!DrawingEnabled && FadeAlpha == 1.0f) UpdatePaintingTexture();
 			if (!deriv_info.ReproductionMode) {
 				var painting_mat = PaintingMaterial;
-				if (new_alpha_is0 == 1.0f) {
-					SetShaderKeepQueue(painting_mat,PaintingShader1);
+				if (new_alpha_is1 == 1.0f) {
+					SetShaderKeepQueue(painting_mat,FillingShader);
 				} else {
 					SetShaderKeepQueue(painting_mat,PaintingShader);
 				}
@@ -443,7 +442,7 @@ public class ContourDrawable : MonoBehaviour {
 					} else {
 						painting_mat.SetFloat("_FillingAlpha",(1.0f - new_alpha)*FillingAlphaMax);
 					}
-					painting_mat.SetFloat("_PaintingAlpha",1.0f - new_alpha_is0);
+					painting_mat.SetFloat("_PaintingAlpha",1.0f - new_alpha_is1);
 					EnableRendererOnAlpha(GetComponent<Renderer>(),1.0f-new_alpha,apply_alpha:true);
 				} else {
 					EnableRendererOnAlpha(GetComponent<Renderer>(),new_alpha,apply_alpha:true);
@@ -650,8 +649,7 @@ public class ContourDrawable : MonoBehaviour {
 			if (InputMT.GetMouseButtonDown(0) || InputMT.GetMouseButtonDown(1)) {
 				var sgc = MonoBehaviourSingleton<SpriteGUIController>.Instance;
 				if (sgc != null) {
-					var wdgt_ud_mouse = sgc.WidgetUnderMouse;
-					startedOnWidget = wdgt_ud_mouse != null;
+					startedOnWidget = sgc.WidgetUnderMouse != null;
 				}
 				startedOnWidget |= IsPointerOverUIObject();
 			}
@@ -860,9 +858,9 @@ public class ContourDrawable : MonoBehaviour {
 		UpdateBrush();
 		bool begin_painting = true;
 		painter.Begin();
-		foreach (var v2 in deriv_info.Metadata.Points) {
-			float x = v2.x*scale_x+canvas_offset.x;
-			float y = v2.y*scale_y+canvas_offset.y;
+		foreach (var point in deriv_info.Metadata.Points) {
+			float x = point.x*scale_x+canvas_offset.x;
+			float y = point.y*scale_y+canvas_offset.y;
 			if (OnPencilDrew != null) { OnPencilDrew(); UpdateBrush(); }
 			Paint((Vector2i)new Vector2(x,y),begin_painting);
 			begin_painting = false;
@@ -928,7 +926,7 @@ public class ContourDrawable : MonoBehaviour {
 	}
 	
 	Shader PaintingShader = null;
-	Shader PaintingShader1 = null;
+	Shader FillingShader = null;
 	Material _PaintingMaterial = null;
 	Material PaintingMaterial { get {
 		if (_PaintingMaterial != null) return _PaintingMaterial;
@@ -951,7 +949,7 @@ public class ContourDrawable : MonoBehaviour {
 			}
 
 			PaintingShader = _PaintingMaterial.shader;
-			PaintingShader1 = Shader.Find("Custom/FillingShader");
+			FillingShader = Shader.Find("Custom/FillingShader");
 		}
 		return _PaintingMaterial;
 	} }
@@ -960,7 +958,7 @@ public class ContourDrawable : MonoBehaviour {
 	Pixmap<Color32> PaintingPixmap { get {
 		if (_PaintingPixmap == null) {
 			if (PaintingTexture != null) {
-				_PaintingPixmap = (Pixmap<Color32>)(Texture)PaintingTexture;
+				_PaintingPixmap = (Pixmap<Color32>)PaintingTexture;
 			} else {
 				var tz = PaintingTextureSize;
 				_PaintingPixmap = new Pixmap<Color32>(tz.x,tz.y,((Color32)Color.white.SetA(0.0f)));
@@ -1080,8 +1078,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (_DrawingZone == null) {
 			_DrawingZone = new GameObject("<DrawingZone>");
 			_DrawingZone.transform.ResetToParent(transform);
-			var zone = gameObject;
-			zone.CloneMeshAndRenderer(_DrawingZone);
+			gameObject.CloneMeshAndRenderer(_DrawingZone);
 			var dzbounds = _DrawingZone.GetMesh().CalculateBounds();
 			var collider = _DrawingZone.AddComponent<BoxCollider>();
 			collider.center = dzbounds.center;
@@ -1393,7 +1390,7 @@ public class ContourDrawable : MonoBehaviour {
 		AllowedTiles = null;
 		NonemptyTiles = null;
 		PaintingShader = null;
-		PaintingShader1 = null;
+		FillingShader = null;
 		_PaintingMaterial = _PaintingMaterial.Dispose();
 		if (_painter != null) _painter.Dispose();
 		_painter = null;
@@ -1422,7 +1419,7 @@ public class ContourDrawable : MonoBehaviour {
 		AllowedTiles = null;
 		NonemptyTiles = null;
 		PaintingShader = null;
-		PaintingShader1 = null;
+		FillingShader = null;
 		if (_painter != null) _painter.Dispose();
 		_painter = null;
 		_canvas_coodrsys = _canvas_coodrsys.Dispose();
@@ -1489,8 +1486,7 @@ public class ContourDrawable : MonoBehaviour {
 		if (HasTemplate) user_id = deriv_info.SrcPath;
 		else user_id = (SaveTilesGlobal ? "GlobalTiles/" : (deriv_info.SrcPath+"_")) + name;
 		user_id = superdir + "/" + user_id;
-		var path = Application.persistentDataPath + "/" + user_id + ".painting";
-		return path;
+		return Application.persistentDataPath + "/" + user_id + ".painting";
 	}
 
 	public bool SaveTilesGlobal = false;
@@ -1630,7 +1626,7 @@ public class ContourDrawable : MonoBehaviour {
 						// new alpha. For alpha 0 and mask 255, the weights are 0 and 65025, so the
 						// pixel takes the fill colour at alpha 255.
 						int v_aw = 255*alpha;
-						int f_aw = ((int)(mdfpix*FillingAlphaMax) * (255-(int)alpha));
+						int f_aw = ((int)(mdfpix*FillingAlphaMax) * (255-alpha));
 						alpha = v_aw + f_aw;
 						vpix.r = (byte)((vpix.r * v_aw + color.r * f_aw) / alpha);
 						vpix.g = (byte)((vpix.g * v_aw + color.g * f_aw) / alpha);
@@ -1740,19 +1736,19 @@ public class ContourDrawable : MonoBehaviour {
 		var tfm = transform;
 		var rect = DrawingZoneFullRect;
 		var ltw = tfm.localToWorldMatrix;
-		var ltwc = Color.red;		ltwc.a = 0.35f;
-		var ltwc1 = Color.green;	ltwc1.a = 0.35f;
+		var start_color = Color.red;		start_color.a = 0.35f;
+		var end_color = Color.green;	end_color.a = 0.35f;
 		for (int i=0;i<pp.Count;i++) {
 			var path = pp[i];
-			DrawPaintPathGizmo(rect,ltw,ltwc,ltwc1,path);
+			DrawPaintPathGizmo(rect,ltw,start_color,end_color,path);
 		}
-		ltwc = Color.red; 
-		ltwc1 = Color.green;
+		start_color = Color.red; 
+		end_color = Color.green;
 		foreach (var id in PaintPath_Indices()) {
 			int idx = Mathf.Abs(id)-1;
 			int sign = Math.Sign(id);
 			var path = pp[idx];
-			DrawPaintPathGizmo(rect,ltw,ltwc,ltwc1,path,sign);
+			DrawPaintPathGizmo(rect,ltw,start_color,end_color,path,sign);
 		}
 	}
 	
@@ -1775,7 +1771,7 @@ public class ContourDrawable : MonoBehaviour {
 			// A negative direction walks the points backward. The offset rotates the starting
 			// point modulo the count.
 			int id = point_direction >= 0 ? i : total-1-i;
-			var wpt = (Vector2.Scale((Vector2)path.Points[(point_id_offset+id)%total],sz) + pt).To3D();
+			var wpt = (Vector2.Scale(path.Points[(point_id_offset+id)%total],sz) + pt).To3D();
 			if (i != 0 || total == 1) {
 				var color = (ColorHSV)Color.Lerp(c0,c1,tf);
 				color.s = color.v = 1.0f;
@@ -1861,7 +1857,7 @@ public class ContourDrawable : MonoBehaviour {
 		// Neighbouring tiles share one edge pixel, so the stride between tile origins is
 		// TileSize-1. For a TileSize of 65, tile 3 starts at x = 3*64 = 192 minus the canvas
 		// offset.
-		int tile_size = pst.tile_size-1;
+		int tile_step = pst.tile_size-1;
 		int dst_w=pst.dst_w, dst_h=pst.dst_h;
 		var dst_pixels = pst.dst_pixels;
 		// The msk_pixels index is the destination index, so the mask must be exactly the painting
@@ -1875,7 +1871,7 @@ public class ContourDrawable : MonoBehaviour {
 		int ref_count = 0;
 		// Counts each reference id at most once per pass, so a contour that is covered many times
 		// still adds only 1 to ref_count.
-		Action<int> times_8pt = (rc_id) => {
+		Action<int> account_ref_id = (rc_id) => {
 			if (ref_accounted[rc_id]) return;
 			ref_count++;
 			ref_accounted[rc_id] = true;
@@ -1883,7 +1879,7 @@ public class ContourDrawable : MonoBehaviour {
 		// The grid has one cell per tile plus a spare row and column, so tiles reaching past the
 		// painting still have a cell. A 1000 px width with a 64 px stride gives 1001/64+1 = 16
 		// columns.
-		var completed_tiles = new Pixmap<bool>((dst_w+1)/tile_size+1,(dst_h+1)/tile_size+1);
+		var completed_tiles = new Pixmap<bool>((dst_w+1)/tile_step+1,(dst_h+1)/tile_step+1);
 		byte ref_threshold = pst.ref_threshold;
 		for (int ctile_id=0;ctile_id<pst.tiles.Count;ctile_id++) {
 			var ctile = pst.tiles[ctile_id];
@@ -1893,12 +1889,12 @@ public class ContourDrawable : MonoBehaviour {
 			if (ctile.tx<0 || ctile.tx>=completed_tiles.w || ctile.ty<0 || ctile.ty>=completed_tiles.h) continue;
 			var ctile_width = ctile.pixmap.w;
 			var cpixels = ctile.pixmap.pixels;
-			int x0 = ctile.tx*tile_size - (int)canvas_offset.x;	// destx = x0 + cx
-			int y0 = ctile.ty*tile_size - (int)canvas_offset.y;	// desty = y0 + cy
+			int x0 = ctile.tx*tile_step - (int)canvas_offset.x;	// destx = x0 + cx
+			int y0 = ctile.ty*tile_step - (int)canvas_offset.y;	// desty = y0 + cy
 			int xmin = Mathf.Max(x0,0), ymin = Mathf.Max(y0,0);
 			// The clamp to dst_w-1 and dst_h-1 keeps the inclusive loops inside the destination,
-			// even though a tile covers tile_size+1 pixels.
-			int xmax = Mathf.Min(x0+tile_size,dst_w-1), ymax = Mathf.Min(y0+tile_size,dst_h-1);
+			// even though a tile covers tile_step+1 pixels.
+			int xmax = Mathf.Min(x0+tile_step,dst_w-1), ymax = Mathf.Min(y0+tile_step,dst_h-1);
 			bool anything_here = false;
 			bool anything_here_on_borders_x = false;
 			bool anything_here_on_borders_y = false;
@@ -1929,18 +1925,16 @@ public class ContourDrawable : MonoBehaviour {
 						// The low 24 bits hold the id. Each of the top 8 bits flags one of the 8
 						// neighbouring ids as also reached: left, right, up, down, then the four
 						// diagonals, with neighbours offset by ±1 and ±ref_w.
-						int crc_8b = cr_id&0xffffff;
-						times_8pt(crc_8b);
-						// The mask is written as unchecked because 0x80000000 does not fit in a
-						// signed int literal.
-						if ((cr_id&unchecked((int)0x80000000)) != 0) times_8pt(crc_8b-1);
-						if ((cr_id&0x40000000) != 0) times_8pt(crc_8b+1);
-						if ((cr_id&0x20000000) != 0) times_8pt(crc_8b-ref_w);
-						if ((cr_id&0x10000000) != 0) times_8pt(crc_8b+ref_w);
-						if ((cr_id&0x08000000) != 0) times_8pt(crc_8b-1-ref_w);
-						if ((cr_id&0x04000000) != 0) times_8pt(crc_8b-1+ref_w);
-						if ((cr_id&0x02000000) != 0) times_8pt(crc_8b+1-ref_w);
-						if ((cr_id&0x01000000) != 0) times_8pt(crc_8b+1+ref_w);
+						int ref_id = cr_id&ContourRefMap.BIT_ID_MASK;
+						account_ref_id(ref_id);
+						if ((cr_id&ContourRefMap.BIT_NB0) != 0) account_ref_id(ref_id-1);
+						if ((cr_id&ContourRefMap.BIT_NB1) != 0) account_ref_id(ref_id+1);
+						if ((cr_id&ContourRefMap.BIT_NB2) != 0) account_ref_id(ref_id-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB3) != 0) account_ref_id(ref_id+ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB4) != 0) account_ref_id(ref_id-1-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB5) != 0) account_ref_id(ref_id-1+ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB6) != 0) account_ref_id(ref_id+1-ref_w);
+						if ((cr_id&ContourRefMap.BIT_NB7) != 0) account_ref_id(ref_id+1+ref_w);
 					}
 					if (pix.a > 0) {
 						anything_here = true;
