@@ -98,8 +98,8 @@ public class ContourFrameAnim : MonoBehaviour
 			if (tex == null) tex = default_tex;
 			// In play mode this edits a per-renderer material instance instead of the shared
 			// asset.
-			var drndr = Application.isPlaying ? rndr.material.MarkGC() : rndr.sharedMaterial;
-			drndr.mainTexture = tex;
+			var mat = Application.isPlaying ? rndr.material.MarkGC() : rndr.sharedMaterial;
+			mat.mainTexture = tex;
 			usingDefault = tex == default_tex;
 		}
 
