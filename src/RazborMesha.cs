@@ -169,19 +169,19 @@ public class RazborMesha : MonoBehaviour
     }
 
     [ContextMenu("matr")]
-    void debM()
+    void MirrorBindPoses()
     {
 		SkinnedMeshRenderer skin = GetComponent<SkinnedMeshRenderer>();
         var mesh = skin.sharedMesh;
 
         // A -1 X scale is its own inverse, so each bind pose is mirrored on X. Running it twice
         // restores the original.
-        Matrix4x4 mm = Matrix4x4.Scale(new Vector3(-1, 1, 1)).inverse;
+        Matrix4x4 mirror = Matrix4x4.Scale(new Vector3(-1, 1, 1)).inverse;
 
         Matrix4x4[] mats = mesh.bindposes;
         for (int i = 0; i < mats.Length; i++)
         {
-            mats[i] = mats[i] * mm;
+            mats[i] = mats[i] * mirror;
         }
 
 
