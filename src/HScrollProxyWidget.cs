@@ -320,7 +320,7 @@ public class HScrollProxyWidget : MonoBehaviour {
 
         #region для swipe
         float swipeStartTime = Time.time;
-        float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
+        float unitsPerPixel = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
         float pixelIsPerCm = TouchKit.instance.ScreenPixelsPerCm;
         float swipeVelocity = 0f;
         #endregion
@@ -366,7 +366,7 @@ public class HScrollProxyWidget : MonoBehaviour {
             if (lockScroll) return;
 
             if (r.state == TKGestureRecognizerState.Recognized) {
-                swipeVelocity = velocity * r.swipeVelocity * pixelIsPerCm;
+                swipeVelocity = unitsPerPixel * r.swipeVelocity * pixelIsPerCm;
                 swipeStartTime = Time.time;
                 if (r.completedSwipeDirection == TKSwipeDirection.Left) {
                     swipeVelocity = -swipeVelocity;
@@ -387,7 +387,7 @@ public class HScrollProxyWidget : MonoBehaviour {
             _smoothMoving = false;
 
             _v_cached = transform.localPosition;
-            _v_cached.x += velocity * r.deltaTranslation.x;
+            _v_cached.x += unitsPerPixel * r.deltaTranslation.x;
 
             transform.localPosition = _v_cached;
         };
@@ -815,8 +815,8 @@ public class HScrollProxyWidget : MonoBehaviour {
 
         Vector3 _v = transform.localPosition;
         float time = settings.moving.minTime;
-        float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
-        float speed = velocity * settings.scaleLongTapVelocity * (countItem * _itemWFull / time);
+        float unitsPerPixel = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
+        float speed = unitsPerPixel * settings.scaleLongTapVelocity * (countItem * _itemWFull / time);
         float multiplyTime = 1f / time;
 
         // Starting t at 2 makes the first iteration take the else branch, so the navigation event

@@ -217,7 +217,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
         float shortPushRange = 0.45f * _itemWFull;
         float deltaTime = 1.1f;
         float swipeStartTime = Time.time;
-        float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
+        float unitsPerPixel = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
         float pixelIsPerCm = TouchKit.instance.ScreenPixelsPerCm;
         float swipeVelocity = 0;
 
@@ -246,7 +246,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
             }
 
             if (r.state == TKGestureRecognizerState.Recognized) {
-                swipeVelocity = velocity * r.swipeVelocity * pixelIsPerCm;
+                swipeVelocity = unitsPerPixel * r.swipeVelocity * pixelIsPerCm;
                 swipeStartTime = Time.time;
                 if (r.completedSwipeDirection == TKSwipeDirection.Left) {
                     swipeVelocity = -swipeVelocity;
@@ -272,7 +272,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior {
                 prevItem = _activeItem;
             }
             _v_cached = transform.localPosition;
-            _v_cached.x += velocity * r.deltaTranslation.x;
+            _v_cached.x += unitsPerPixel * r.deltaTranslation.x;
 
             UpdateScrollBox(_v_cached);
         };
